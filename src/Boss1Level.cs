@@ -110,8 +110,8 @@ public class Boss1Level : MonoBehaviour
         {
             if (GameController.instance.level.faces[i].hasWarningSign)
             {
-                GameController.instance.level.faces[i].warningSign.show();
                 GameController.instance.level.faces[i].warningSign.active = true;
+                GameController.instance.level.faces[i].warningSign.show();
             }
         }
     }

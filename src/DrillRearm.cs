@@ -149,7 +149,7 @@ public class DrillRearm : MonoBehaviour
         drillBit.transform.localRotation = transform.localRotation;
         drillBit.transform.parent = transform.parent;
         drillBit.GetComponent<MovingObject>().currentFace = face;
-        // The new bit waits 9 steps before moving.
+        // The new bit is drawn at sorting order 9, under the walls (16).
         drillBit.GetComponent<DrillBit>().reset(9);
 
         Vector3 direction = arrowBitPos.position - transform.position;

@@ -807,32 +807,32 @@ public class EditorController : MonoBehaviour
             Face face = GameController.instance.level.faces[i];
             // The colouring does not depend on j, so the loop repeats the same work once per quad.
             for (int j = 0; j < face.quads.Length; j++) {
-                if (!show || face.INDENT_TL.type == Face.INDENT_TYPE.NONE) {
-                    face.colorIndentQuad(Face.QUARTER.TOP_LEFT, false);
+                if (!show || face.INDENT_TL.type == Face.INDENT_TYPE.QUARTER_QUAD) {
+                    face.colorIndentQuad((int)Face.QUARTER.TOP_LEFT, false);
                 }
                 else {
-                    face.colorIndentQuad(Face.QUARTER.TOP_LEFT, true);
+                    face.colorIndentQuad((int)Face.QUARTER.TOP_LEFT, true);
                 }
 
-                if (!show || face.INDENT_TR.type == Face.INDENT_TYPE.NONE) {
-                    face.colorIndentQuad(Face.QUARTER.TOP_RIGHT, false);
+                if (!show || face.INDENT_TR.type == Face.INDENT_TYPE.QUARTER_QUAD) {
+                    face.colorIndentQuad((int)Face.QUARTER.TOP_RIGHT, false);
                 }
                 else {
-                    face.colorIndentQuad(Face.QUARTER.TOP_RIGHT, true);
+                    face.colorIndentQuad((int)Face.QUARTER.TOP_RIGHT, true);
                 }
 
-                if (!show || face.INDENT_BL.type == Face.INDENT_TYPE.NONE) {
-                    face.colorIndentQuad(Face.QUARTER.BOTTOM_LEFT, false);
+                if (!show || face.INDENT_BL.type == Face.INDENT_TYPE.QUARTER_QUAD) {
+                    face.colorIndentQuad((int)Face.QUARTER.BOTTOM_LEFT, false);
                 }
                 else {
-                    face.colorIndentQuad(Face.QUARTER.BOTTOM_LEFT, true);
+                    face.colorIndentQuad((int)Face.QUARTER.BOTTOM_LEFT, true);
                 }
 
-                if (!show || face.INDENT_BR.type == Face.INDENT_TYPE.NONE) {
-                    face.colorIndentQuad(Face.QUARTER.BOTTOM_RIGHT, false);
+                if (!show || face.INDENT_BR.type == Face.INDENT_TYPE.QUARTER_QUAD) {
+                    face.colorIndentQuad((int)Face.QUARTER.BOTTOM_RIGHT, false);
                 }
                 else {
-                    face.colorIndentQuad(Face.QUARTER.BOTTOM_RIGHT, true);
+                    face.colorIndentQuad((int)Face.QUARTER.BOTTOM_RIGHT, true);
                 }
             }
         }

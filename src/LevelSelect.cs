@@ -356,7 +356,7 @@ public class LevelSelect : MonoBehaviour {
 			levelNode.GetComponent<RectTransform>().localPosition = new Vector3(i * LEVEL_GAP, 0, 0);
 			levelNode.transform.localScale = new Vector3(1, 1, 1);
 
-			LevelData ld = GlobalSettings.getInstance().getLevelData(i);
+			GlobalSettings.LEVEL_DATA ld = GlobalSettings.getInstance().getLevelData(i);
 
 			Transform tick = levelNode.transform.Find("tick");
 			Transform level = levelNode.transform.Find("level img");
@@ -518,7 +518,7 @@ public class LevelSelect : MonoBehaviour {
 
 		// Navigation and buttons are ignored mid-transition so a second scene change cannot be
 		// queued.
-		if(transition.phase != TransitionController.TRANSITION_PHASE.NOT_TRANSITIONING)return;
+		if(transition.phase != TransitionController.PHASE.NONE)return;
 
 		if(leftButton.isPressed())
 		{
@@ -794,7 +794,7 @@ public class LevelSelect : MonoBehaviour {
 			return;
 		}
 
-		if(transition.phase != TransitionController.TRANSITION_PHASE.NOT_TRANSITIONING)return;
+		if(transition.phase != TransitionController.PHASE.NONE)return;
 
 		if(AR_levelPackButton.gameObject.activeInHierarchy && !AR_levelPackButton.isDown())
 		{

@@ -8,7 +8,7 @@ public class SoundManager : MonoBehaviour {
         public AudioClip clip;
         public string name;
     }
-    public enum MUSIC {INTRO, MAIN_1, MAIN_2, BOSS, WIN, FAIL};
+    public enum MUSIC {INTRO, MAIN_1, MAIN_2, BOSS, WIN, FAIL, NONE};
 
 
     protected AudioClip lastSoundPlayed;

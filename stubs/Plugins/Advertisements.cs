@@ -1,0 +1,55 @@
+// Stand-in for the Unity Ads plug-in: not initialised and no ad ever ready, unless a test's own
+// call (makeReadyForTest) makes one ready and decides how it ends. The player never calls it.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Advertisements
+{
+	public enum ShowResult { Failed, Skipped, Finished }
+
+	public class ShowOptions {
+		public Action<ShowResult> resultCallback { get; set; }
+	}
+
+	public static class Advertisement {
+		private static bool initialized;
+		private static Dictionary<string, ShowResult> ready = new Dictionary<string, ShowResult>();
+
+		public static bool isInitialized {
+			get { return initialized; }
+		}
+
+		// No network here: the service never answers, so it stays not initialised.
+		public static void Initialize(string gameId) {
+		}
+
+		public static bool IsReady(string placementId) {
+			return initialized && placementId != null && ready.ContainsKey(placementId);
+		}
+
+		// A ready ad is shown once ("ad: <placement>") and ends as the test said; otherwise the
+		// show fails at once.
+		public static void Show(string placementId, ShowOptions showOptions) {
+			ShowResult result = ShowResult.Failed;
+			if (IsReady(placementId)) {
+				result = ready[placementId];
+				ready.Remove(placementId);
+				EngineHost.print("ad: " + placementId);
+			}
+			if (showOptions != null && showOptions.resultCallback != null) {
+				showOptions.resultCallback(result);
+			}
+		}
+
+		// Test side only.
+		public static void makeReadyForTest(string placementId, ShowResult outcome) {
+			initialized = true;
+			ready[placementId] = outcome;
+		}
+
+		public static void resetForTest() {
+			initialized = false;
+			ready.Clear();
+		}
+	}
+}

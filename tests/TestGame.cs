@@ -1,0 +1,36 @@
+// Starts the player as the program does, on a fresh progress file, and keeps what it prints.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public static class TestGame {
+	public static List<string> printed = new List<string>();
+
+	// The repository root, where Assets/Resources lives.
+	static string root() {
+		string dir = AppContext.BaseDirectory;
+		while(!Directory.Exists(Path.Combine(dir, "Assets"))) dir = Path.GetDirectoryName(dir);
+		return dir;
+	}
+
+	public static void start(bool keepProgress = false) {
+		Directory.SetCurrentDirectory(root());
+		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "game-tests-prefs.txt");
+		if(!keepProgress && File.Exists(PlayerPrefs.path)) File.Delete(PlayerPrefs.path);
+		printed.Clear();
+		EngineHost.output = printed.Add;
+		Player.start();
+	}
+
+	public static void run(params string[] commands) {
+		foreach(string c in commands) Player.run(c);
+	}
+
+	public static bool saw(string line) { return printed.Contains(line); }
+	public static bool sawStart(string prefix) { return printed.Any(l => l.StartsWith(prefix)); }
+}
