@@ -187,10 +187,17 @@ public static class GameScene {
 		return go;
 	}
 
+	// A pickup's trigger, on a layer that the character's ground and wall probes leave out.
+	static GameObject trigger(string name) {
+		GameObject go = Build.child(assets, name);
+		go.layer = LayerMask.NameToLayer("Ignore Raycast");
+		return go;
+	}
+
 	// A shard or the star: a trigger tagged "gem" that rides its face (MovingObject), with a
 	// sprite and a glow child.
 	static GameObject collectible(string name, bool star) {
-		GameObject go = Build.child(assets, name);
+		GameObject go = trigger(name);
 		go.tag = "gem";
 		CircleCollider2D col = go.AddComponent<CircleCollider2D>();
 		col.isTrigger = true;
@@ -210,7 +217,7 @@ public static class GameScene {
 
 	// The exit gate, two tiles wide: its trigger is switched on when six shards activate it.
 	static GameObject exit() {
-		GameObject go = Build.child(assets, "exit");
+		GameObject go = trigger("exit");
 		go.AddComponent<SpriteRenderer>().sprite = Build.sprite("exit inactive");
 		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
 		box.size = new Vector2(2.5f, 2.5f);
@@ -270,8 +277,9 @@ public static class GameScene {
 		return p;
 	}
 
-	static SimpleButton button(Transform parent, string name) {
+	static SimpleButton button(Transform parent, string name, float x = 0, float y = 0) {
 		Image image = Build.image(parent, name);
+		image.transform.localPosition = new Vector3(x, y, 0);
 		SimpleButton b = add<SimpleButton>(image.gameObject);
 		b.upSprite = image.sprite;
 		b.downSprite = Build.sprite(name + " down");
@@ -355,12 +363,12 @@ public static class GameScene {
 		GameObject slide = Build.child(gc.ingameButtons.transform, "slide buttons");
 		slide.AddComponent<RectTransform>();
 		gc.ingameButtons.slideButtons = slide;
-		gc.ingameButtons.removeAdsButton = button(slide.transform, "remove_ads");
-		gc.ingameButtons.ralnozoButton = button(slide.transform, "more_games");
-		gc.ingameButtons.googlePlayButton = button(slide.transform, "google_play");
+		gc.ingameButtons.removeAdsButton = button(slide.transform, "remove ads button", -200);
+		gc.ingameButtons.ralnozoButton = button(slide.transform, "more games button");
+		gc.ingameButtons.googlePlayButton = button(slide.transform, "google play button", 200);
 
 		// AR mode is forced off: its button and positioning menu stay hidden.
-		gc.arSettingsButton = button(ui, "ar_settings");
+		gc.arSettingsButton = button(ui, "AR settings button", 260, 480);
 		gc.arSettingsButton.gameObject.SetActive(false);
 		gc.arPositioningMenu = Build.child(ui, "ar positioning menu");
 		ARPositioningMenu arMenu = add<ARPositioningMenu>(gc.arPositioningMenu);
@@ -371,14 +379,14 @@ public static class GameScene {
 		gc.menu = Build.child(ui, "menu");
 		PopupWindow pause = popup(gc.menu.transform, "pause menu", true);
 		gc.pauseMenu = add<PauseMenu>(pause.gameObject);
-		gc.pauseMenu.continueButton = button(pause.transform, "continue");
-		gc.pauseMenu.restartButton = button(pause.transform, "restart");
-		gc.pauseMenu.levelSelectButton = button(pause.transform, "level_select");
-		gc.pauseMenu.exitButton = button(pause.transform, "exit_to_title");
+		gc.pauseMenu.continueButton = button(pause.transform, "continue button", 0, 90);
+		gc.pauseMenu.restartButton = button(pause.transform, "restart button", 0, 30);
+		gc.pauseMenu.levelSelectButton = button(pause.transform, "level select button", 0, -30);
+		gc.pauseMenu.exitButton = button(pause.transform, "exit button", 0, -90);
 		PopupWindow complete = popup(gc.menu.transform, "level complete popup", false);
 		gc.levelCompletePopup = add<LevelCompletePopup>(complete.gameObject);
-		gc.levelCompletePopup.restartButton = button(complete.transform, "complete_restart");
-		gc.levelCompletePopup.continueButton = button(complete.transform, "complete_continue");
+		gc.levelCompletePopup.restartButton = button(complete.transform, "complete restart button", -90, -90);
+		gc.levelCompletePopup.continueButton = button(complete.transform, "complete continue button", 90, -90);
 		gc.levelCompletePopup.star = Build.image(complete.transform, "complete star").gameObject;
 		gc.levelCompletePopup.starSprites = Build.sprites("complete star", 6);
 
@@ -399,8 +407,8 @@ public static class GameScene {
 		gc.editor.collisionMask = LayerMask.GetMask("cube");
 		gc.editor.container = container;
 		gc.editor.background = editorBack;
-		gc.editor.indentButtons = Enum.GetNames(typeof(Face.INDENT_TYPE)).Select(n => button(ui, "indent_" + n.ToLower()).gameObject).ToArray();
-		gc.editor.indentBackground = button(ui, "indent_background").gameObject;
+		gc.editor.indentButtons = Enum.GetNames(typeof(Face.INDENT_TYPE)).Select(n => button(ui, "indent " + n.ToLower() + " button").gameObject).ToArray();
+		gc.editor.indentBackground = button(ui, "indent background").gameObject;
 		foreach(GameObject b in gc.editor.indentButtons.Append(gc.editor.indentBackground)) b.SetActive(false);
 		gc.editor.gameObject.SetActive(false);
 

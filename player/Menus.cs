@@ -95,7 +95,7 @@ public static class Menus {
 	}
 
 	static void levelSelect() {
-		Camera cam = camera(true);
+		camera(true);
 		Transform canvas = Build.child(null, "canvas").transform;
 		LevelSelect ls = Build.child<LevelSelect>(canvas, "level select");
 		ls.topHeader = Build.image(canvas, "top header").gameObject;
@@ -173,7 +173,6 @@ public static class Menus {
 		end.questionMark.SetActive(false);
 		end.starCounter = text(canvas, "star counter");
 		end.starMagicAnim = Build.child<GAFMovieClip>(canvas, "star magic");
-		end.starMagicAnim.totalFrames = 150;
 		end.starMagicAnim.gameObject.SetActive(false);
 		end.transition = transition(canvas);
 	}
@@ -188,16 +187,14 @@ public static class Menus {
 	}
 
 	// Camera.main; the level select turns the AR camera parts off.
-	static Camera camera(bool ar) {
+	static void camera(bool ar) {
 		GameObject go = Build.child(null, "main camera");
 		go.tag = "MainCamera";
-		Camera cam = go.AddComponent<Camera>();
-		cam.orthographic = true;
+		go.AddComponent<Camera>().orthographic = true;
 		if(ar) {
 			go.AddComponent<UnityEngine.XR.iOS.UnityARVideo>();
 			go.AddComponent<UnityARCameraNearFar>();
 		}
-		return cam;
 	}
 
 	// The full-screen fade with its logo clip and loading animation; uiElements fade with the logo.
