@@ -12,12 +12,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.XR.iOS;
 
-public static class GameScene {
+public static partial class GameScene {
 
-	// Tile names the layouts use. Walls are auto tiles (Face.isSolidTileName: the name holds
-	// "tile"); the others are prefabs in GameController.tilePrefs.
+	// Walls are auto tiles (Face.isSolidTileName: the name holds "tile"); the other tiles that
+	// layouts name are prefabs in GameController.tilePrefs.
 	public const string WALL = "wall_tile";
-	public static readonly string[] TILES = { "character_start", "character", "shard_gem", "shard_gem_offset", "star", "exit", "small_mine" };
 
 	// The six faces of a cube of side 10 around its centre: name, outward normal, the face's up.
 	// A face's forward (+z) points into the cube: the camera and Exit look at it from its -z side.
@@ -47,9 +46,10 @@ public static class GameScene {
 			.Select(n => new GlobalSettings.LEVEL_DATA { level_pref = level(n), name = n, levelIcon = Build.sprite(n + " icon"), levelIconGrey = Build.sprite(n + " icon grey") })
 			.ToArray();
 
-		editorSprites = new[] { WALL }.Concat(TILES).Select(n => Build.sprite(n)).ToArray();
-		editorSprites[Array.IndexOf(TILES, "exit") + 1] = Sprite.Create("exit", 32, 32);
-		tilePrefs = new[] { characterStart(), character(), collectible("shard_gem", false), collectible("shard_gem_offset", false), collectible("star", true), exit(), smallMine() };
+		tilePrefs = new[] { characterStart(), character(), collectible("shard_gem", false), collectible("shard_gem_offset", false), collectible("star", true), exit(), smallMine() }
+			.Concat(mechanicTiles()).Concat(enemyTiles()).ToArray();
+		// Every tile has an editor sprite of its name; the exit's is two tiles wide and high.
+		editorSprites = new[] { WALL }.Concat(tilePrefs.Select(t => t.name)).Select(n => n == "exit" ? Sprite.Create(n, 32, 32) : Build.sprite(n)).ToArray();
 		indentPrefs = Enum.GetNames(typeof(Face.INDENT_TYPE)).Select((n, i) => quad(assets, i == 0 ? "quarter quad" : n.ToLower(), i == 0 ? 1f : 0.5f)).ToArray();
 		cornerPrefs = Enumerable.Range(0, 4).Select(i => spritePrefab("background corner " + i)).ToArray();
 		edgePrefs = Enumerable.Range(0, 5).Select(i => spritePrefab("background edge " + i)).ToArray();
@@ -108,7 +108,16 @@ public static class GameScene {
 		GameObject go = Build.child(assets, name);
 		LevelController level = add<LevelController>(go);
 		level.music = SoundManager.MUSIC.MAIN_1;
-		GameObject cube = Build.child(go.transform, "cube");
+		// The tutorial looks up more cubes by name on the first two levels: they stand apart
+		// from "cube", each 20 further along x.
+		string[] cubes = name == "intro level" ? new[] { "cube", "cube (4)", "cube (6)", "cube (7)", "cube (8)", "cube (9)", "cube (10)", "cube (12)" }
+			: name == "gravity switch" ? new[] { "cube", "small cube (11)" } : new[] { "cube" };
+		for(int i = 0; i < cubes.Length; i++) polyhedron(go.transform, cubes[i]).transform.localPosition = new Vector3(20 * i, 0, 0);
+		return go;
+	}
+
+	static GameObject polyhedron(Transform level, string name) {
+		GameObject cube = Build.child(level, name);
 		add<Polyhedron>(cube);
 		foreach(var f in FACES) {
 			GameObject faceGo = Build.child(cube.transform, f.name);
@@ -118,7 +127,7 @@ public static class GameScene {
 			face.quad = quad(faceGo.transform, "quad", 1f);
 			face.quad.transform.localScale = new Vector3(10, 10, 10);
 		}
-		return go;
+		return cube;
 	}
 
 	// The gate the character appears from: GateStart shows frame 50 when it lets the character go.

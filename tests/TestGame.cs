@@ -20,7 +20,7 @@ public static class TestGame {
 
 	public static void start(bool keepProgress = false) {
 		Directory.SetCurrentDirectory(root());
-		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "game-tests-prefs.txt");
+		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".txt");
 		if(!keepProgress && File.Exists(PlayerPrefs.path)) File.Delete(PlayerPrefs.path);
 		printed.Clear();
 		EngineHost.output = printed.Add;
