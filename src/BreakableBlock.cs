@@ -157,12 +157,13 @@ public class BreakableBlock : MonoBehaviour {
 				// 100 is far above 3, so updateState always takes the break branch.
 				damage = 100;
 			}
-			updateState();
-
-			shakeTimer = 1;
+			// Set before updateState, whose particles fly along this hit's shake direction.
 			Vector2 dir = face.face2d.transform.InverseTransformVector(Physics2D.gravity);
 
 			shakeDirection = dir.normalized;
+			updateState();
+
+			shakeTimer = 1;
 
 			if (star != null) {
 				GameController.instance.character.gameObject.GetComponent<PlayerControls>().disableJump = true;
