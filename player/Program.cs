@@ -36,8 +36,18 @@ public static class Player {
 
 	static float number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
+	// Where several objects share a name, a path picks one: "level scroller/3/level img" starts at
+	// the named object, a number is a child's index, a word a child's name.
 	static GameObject named(string name) {
 		GameObject go = EngineHost.find(name);
+		string[] path = name.Split('/');
+		if(go == null && path.Length > 1) {
+			Transform t = EngineHost.find(path[0])?.transform;
+			foreach(string part in path.Skip(1)) {
+				if(t != null) t = int.TryParse(part, out int i) ? (i < t.childCount ? t.GetChild(i) : null) : t.Find(part);
+			}
+			go = t != null ? t.gameObject : null;
+		}
 		if(go == null) throw new ArgumentException("no object named \"" + name + "\"");
 		return go;
 	}
