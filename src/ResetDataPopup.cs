@@ -23,13 +23,13 @@ public class ResetDataPopup : MonoBehaviour
 		if(yesButton.isPressed()){
 			gameObject.GetComponent<PopupWindow>().close();
 			SoundManager.getInstance().playSound("reset data", 0.7f);
-			GlobalSettings.getInstance().resetData();
-			titleScreen.restartAnim();
 			
-			// The achievement reads the saved state after resetData has run.
+			// The achievement reads the saved state before resetData wipes it.
 			if(PlayerPrefs.GetInt("lvl" + 28.ToString()) == 2){
 				Achievements.report(Achievements.ACHIEVEMENTS.reset_data_after_finish);
 			}
+			GlobalSettings.getInstance().resetData();
+			titleScreen.restartAnim();
 		}
 		
 		if(Input.GetKeyDown(KeyCode.Escape)){
