@@ -23,6 +23,9 @@ public static class TestGame {
 		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".txt");
 		if(!keepProgress && File.Exists(PlayerPrefs.path)) File.Delete(PlayerPrefs.path);
 		printed.Clear();
+		// The ads and the store answer as on the player unless a test's own call changes them.
+		UnityEngine.Advertisements.Advertisement.resetForTest();
+		PlatformServices.Store.setPaidForTest(false);
 		EngineHost.output = printed.Add;
 		Player.start();
 	}

@@ -14,6 +14,8 @@ namespace UnityEngine.Advertisements
 	public static class Advertisement {
 		private static bool initialized;
 		private static Dictionary<string, ShowResult> ready = new Dictionary<string, ShowResult>();
+		private static bool heldOpen;
+		private static Action closeShown;
 
 		public static bool isInitialized {
 			get { return initialized; }
@@ -27,29 +29,44 @@ namespace UnityEngine.Advertisements
 			return initialized && placementId != null && ready.ContainsKey(placementId);
 		}
 
-		// A ready ad is shown once ("ad: <placement>") and ends as the test said; otherwise the
-		// show fails at once.
+		// A ready ad is shown once ("ad: <placement>") and ends as the test said, at once or, if
+		// the test holds it open, when the test closes it; otherwise the show fails at once.
 		public static void Show(string placementId, ShowOptions showOptions) {
 			ShowResult result = ShowResult.Failed;
+			bool held = false;
 			if (IsReady(placementId)) {
 				result = ready[placementId];
 				ready.Remove(placementId);
+				held = heldOpen;
 				EngineHost.print("ad: " + placementId);
 			}
-			if (showOptions != null && showOptions.resultCallback != null) {
-				showOptions.resultCallback(result);
-			}
+			Action end = () => {
+				if (showOptions != null && showOptions.resultCallback != null) {
+					showOptions.resultCallback(result);
+				}
+			};
+			if (held) closeShown = end;
+			else end();
 		}
 
 		// Test side only.
-		public static void makeReadyForTest(string placementId, ShowResult outcome) {
+		public static void makeReadyForTest(string placementId, ShowResult outcome, bool holdOpen = false) {
 			initialized = true;
 			ready[placementId] = outcome;
+			heldOpen = holdOpen;
+		}
+
+		public static void closeForTest() {
+			Action end = closeShown;
+			closeShown = null;
+			if (end != null) end();
 		}
 
 		public static void resetForTest() {
 			initialized = false;
 			ready.Clear();
+			heldOpen = false;
+			closeShown = null;
 		}
 	}
 }
