@@ -22,6 +22,13 @@ public class ProgressTests {
 		Assert.Equal(1, settings.getLevelUnlocked(last));
 		Assert.True(settings.setLevelUnlocked(-3, 2));
 		Assert.Equal(2, settings.getLevelUnlocked(0));
+
+		settings.setCurrentLevel(last);
+		settings.nextLevel();
+		Assert.Equal(last, PlayerPrefs.GetInt("level number"));
+		settings.setCurrentLevel(0);
+		settings.previousLevel();
+		Assert.Equal(0, settings.readCurrentLevel());
 	}
 
 	[Fact]
