@@ -41,7 +41,10 @@ namespace UnityEngine {
 		public PhysicsMaterial2D sharedMaterial;
 
 		internal bool live { get { return enabled && !destroyed && gameObject.activeInHierarchy && !gameObject.isAsset; } }
-		internal Vector2 world(Vector2 local) { return transform.TransformPoint(local); }
+		internal Vector2[] world(params Vector2[] local) {
+			Matrix4x4 m = transform.localToWorldMatrix;
+			return local.Select(p => (Vector2)m.MultiplyPoint(p)).ToArray();
+		}
 
 		// The collider's outline in world space, or null for a circle.
 		internal abstract Vector2[] polygon();
@@ -49,7 +52,7 @@ namespace UnityEngine {
 
 		internal float distanceTo(Vector2 p) {
 			Vector2[] poly = polygon();
-			if(poly == null) return Math.Max(0, (p - world(offset)).magnitude - worldRadius());
+			if(poly == null) return Math.Max(0, (p - world(offset)[0]).magnitude - worldRadius());
 			if(Physics2D.inside(poly, p)) return 0;
 			float best = float.MaxValue;
 			for(int i = 0; i < poly.Length; i++) best = Math.Min(best, Physics2D.segmentDistance(p, poly[i], poly[(i + 1) % poly.Length]));
@@ -63,7 +66,7 @@ namespace UnityEngine {
 		public Vector2 size = new Vector2(1, 1);
 		internal override Vector2[] polygon() {
 			Vector2 h = size / 2f;
-			return new[] { world(offset + new Vector2(-h.x, -h.y)), world(offset + new Vector2(h.x, -h.y)), world(offset + new Vector2(h.x, h.y)), world(offset + new Vector2(-h.x, h.y)) };
+			return world(offset + new Vector2(-h.x, -h.y), offset + new Vector2(h.x, -h.y), offset + new Vector2(h.x, h.y), offset + new Vector2(-h.x, h.y));
 		}
 	}
 
@@ -78,7 +81,7 @@ namespace UnityEngine {
 
 	public class PolygonCollider2D : Collider2D {
 		public Vector2[] points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
-		internal override Vector2[] polygon() { return points.Select(p => world(offset + p)).ToArray(); }
+		internal override Vector2[] polygon() { return world(points.Select(p => offset + p).ToArray()); }
 	}
 
 	public struct ContactPoint2D {
@@ -108,7 +111,7 @@ namespace UnityEngine {
 		public static Vector2 gravity = new Vector2(0, -9.81f);
 
 		static IEnumerable<Collider2D> colliders(int layerMask) {
-			return EngineHost.findInScene<Collider2D>().Where(c => c.live && (layerMask & (1 << c.gameObject.layer)) != 0);
+			return EngineHost.collidersInScene<Collider2D>().Where(c => c.live && (layerMask & (1 << c.gameObject.layer)) != 0);
 		}
 
 		public static Collider2D OverlapCircle(Vector2 point, float radius) { return OverlapCircle(point, radius, -1); }
@@ -202,7 +205,7 @@ namespace UnityEngine {
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask) {
 			hit = new RaycastHit { distance = float.MaxValue };
 			Vector3 dir = direction.normalized;
-			foreach(Collider c in EngineHost.findInScene<Collider>()) {
+			foreach(Collider c in EngineHost.collidersInScene<Collider>()) {
 				if(!c.live || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
 				float d = c.raycast(origin, dir);
 				if(d >= 0 && d <= maxDistance && d < hit.distance) hit = new RaycastHit { collider = c, distance = d, point = origin + dir * d };
@@ -211,7 +214,7 @@ namespace UnityEngine {
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius) {
-			return EngineHost.findInScene<Collider>().Where(c => c.live && (c.ClosestPointOnBounds(position) - position).magnitude <= radius).ToArray();
+			return EngineHost.collidersInScene<Collider>().Where(c => c.live && (c.ClosestPointOnBounds(position) - position).magnitude <= radius).ToArray();
 		}
 	}
 }
