@@ -69,7 +69,7 @@ public class Collectible : MonoBehaviour
 		}
 
 
-		if(this.gameObject.name=="shard_gem_offset(Clone)")
+		if(this.gameObject.name=="shard_gem_offset")
 		{
 			// Shifts this variant by 0.5625 on each local axis from its grid spot.
 			this.transform.localPosition+=new Vector3(0.5625f,0.5625f,0);
