@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,7 +19,26 @@ public static class TestGame {
 		return dir;
 	}
 
+	// The game's static fields as a new process has them, read before any test ran.
+	static Dictionary<FieldInfo, object> initialStatics;
+
+	// Each start is a new run of the program: the game's statics go back to their first values
+	// (a collection to a new empty one).
+	static void resetStatics() {
+		if(initialStatics == null) {
+			initialStatics = typeof(GameController).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters)
+				.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				.Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+		}
+		foreach(KeyValuePair<FieldInfo, object> field in initialStatics) {
+			object value = field.Value;
+			if(value is System.Collections.ICollection && !(value is Array)) value = Activator.CreateInstance(value.GetType());
+			field.Key.SetValue(null, value);
+		}
+	}
+
 	public static void start(bool keepProgress = false) {
+		resetStatics();
 		Directory.SetCurrentDirectory(root());
 		PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "game-tests-prefs-" + Environment.ProcessId + ".txt");
 		if(!keepProgress && File.Exists(PlayerPrefs.path)) File.Delete(PlayerPrefs.path);
