@@ -61,6 +61,12 @@ namespace UnityEngine {
 
 	public class BoxCollider2D : Collider2D {
 		public Vector2 size = new Vector2(1, 1);
+
+		// Added to an object that shows a sprite, the box takes the sprite's size, as in the engine.
+		internal void fitSprite() {
+			SpriteRenderer sr = gameObject.GetComponent<SpriteRenderer>();
+			if(sr != null && sr.sprite != null) size = new Vector2(sr.sprite.rect.width, sr.sprite.rect.height) / sr.sprite.pixelsPerUnit;
+		}
 		internal override Vector2[] polygon() {
 			Vector2 h = size / 2f;
 			return new[] { world(offset + new Vector2(-h.x, -h.y)), world(offset + new Vector2(h.x, -h.y)), world(offset + new Vector2(h.x, h.y)), world(offset + new Vector2(-h.x, h.y)) };

@@ -39,9 +39,11 @@ namespace UnityEngine
 	}
 
 	// A sprite with no pixels: its name, its size in pixels (rect) and a texture of the same name.
+	// The placeholders are at the game's tile scale: 16 pixels to a tile of 1.25 units.
 	public class Sprite : Object {
 		public Rect rect { get; private set; }
 		public Texture2D texture { get; private set; }
+		public float pixelsPerUnit { get { return 12.8f; } }
 
 		private Sprite() {
 		}
