@@ -55,7 +55,7 @@ public static partial class GameScene {
 		edgePrefs = Enumerable.Range(0, 5).Select(i => spritePrefab("background edge " + i)).ToArray();
 		face2d = Build.child(assets, "face2d");
 		playerClone = clone("player clone", null);
-		enemyClone = clone("enemy clone", typeof(EnemyCloneObject));
+		enemyClone = enemyClonePrefab();
 		bossClone = clone("boss clone", typeof(BossCloneObject));
 		shardTrail = Build.child(assets, "shard trail");
 		add<ShardTrail>(shardTrail).sprites = Build.sprites("shard trail", 3);
@@ -113,6 +113,7 @@ public static partial class GameScene {
 		string[] cubes = name == "intro level" ? new[] { "cube", "cube (4)", "cube (6)", "cube (7)", "cube (8)", "cube (9)", "cube (10)", "cube (12)" }
 			: name == "gravity switch" ? new[] { "cube", "small cube (11)" } : new[] { "cube" };
 		for(int i = 0; i < cubes.Length; i++) polyhedron(go.transform, cubes[i]).transform.localPosition = new Vector3(20 * i, 0, 0);
+		if(name == "rotating tower") rotatingTower(go);
 		return go;
 	}
 
@@ -283,6 +284,7 @@ public static partial class GameScene {
 		death.layer = LayerMask.NameToLayer("rendering_character");
 		add<FallingParticle>(death);
 		p.thiefDeathPrefs = new[] { death };
+		enemyParticles(p);
 		return p;
 	}
 
