@@ -18,7 +18,7 @@ public class MovingMine : MonoBehaviour {
 	// Use this for initialization 
 	void Start () {
 		if (horizontalMove)
-			gameObject.GetComponent<MovingObject>().velocity = new Vector3(0.08f, 0, 0);
+			gameObject.GetComponent<MovingObject>().velocity = new Vector3(-0.08f, 0, 0);
 		else
 			gameObject.GetComponent<MovingObject>().velocity = new Vector3(0, 0.08f, 0);
 	}

@@ -152,6 +152,25 @@ public class EnemyTests {
 	}
 
 	[Fact]
+	public void movingMineGoesToAndFroBetweenWallsAndKills () {
+		play("spike course", 2);
+		GameObject mine = find("moving_mine");
+		float right = mine.transform.position.x;
+		for(int i = 0; i < 80; i++) {
+			TestGame.run("frames 1");
+			right = Math.Max(right, mine.transform.position.x);
+		}
+		// Off the wall on its left first, it turned just short of the wall to its right.
+		float wall = face("front").getTile(7, 1).transform.position.x - 0.625f;
+		Assert.InRange(right, wall - 0.7f, wall - 0.55f);
+		Assert.True(mine.GetComponent<MovingObject>().velocity.x < 0);
+
+		TestGame.run("contact character moving_mine", "frames 1");
+		Assert.True(character.deadTimer > 0);
+		noException();
+	}
+
+	[Fact]
 	public void drillTrapShootsAtTheCharacterInLineAndItsBitSticksInTheWall () {
 		play("arrows", 100);
 		moveNear("drill_trap", -5, 0);
