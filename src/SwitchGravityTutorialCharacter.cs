@@ -34,14 +34,14 @@ public class SwitchGravityTutorialCharacter : MonoBehaviour
 				return;
 			}
 
-			// Two 80-frame phases that differ only in the sprite's horizontal flip; velocity stays
-			// at 0.03 up in both.
+			// Two 80-frame phases, 0.03 up and then as far back down, each with its own horizontal
+			// flip of the sprite.
 			if(phase==0) {
 				timer++;
 				if(timer==80) {
 					phase = 1;
 					timer = 0;
-					GetComponent<MovingObject>().velocity = new Vector3(0,0.03f,0);
+					GetComponent<MovingObject>().velocity = new Vector3(0,-0.03f,0);
 					transform.localScale = new Vector3(1,1,1);
 				}
 				// Walking frames advance one per tick, wrapping with the modulo.

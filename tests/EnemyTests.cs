@@ -222,6 +222,35 @@ public class EnemyTests {
 		noException();
 	}
 
+	[Fact]
+	public void pinkTilesTakeTheTutorialTintAndTheTutorialCharacterWalksUpAndBack () {
+		play("gravity switch", 2);
+		// On the face where the character starts.
+		Face left = face("left");
+		for(int y = 1; y < 4; y++) left.createObject("pink_block", 0, y);
+		GameObject walker = left.createObject("tutorial_character", 1, 2, 16, 16, -90, true);
+		TestGame.run("frames 1");
+		Assert.Equal(3, GameController.instance.tutorial.pinkTiles.Count);
+
+		// Up for 80 steps, then as far back down, facing the other way.
+		float low = walker.transform.position.y, high = low;
+		bool turned = false;
+		for(int i = 0; i < 133; i++) {
+			TestGame.run("frames 1");
+			low = Math.Min(low, walker.transform.position.y);
+			high = Math.Max(high, walker.transform.position.y);
+			turned |= walker.transform.localScale.x == 1;
+		}
+		Assert.Equal(2.4f, high - low, 1);
+		Assert.Equal(low, walker.transform.position.y, 1);
+		Assert.True(turned);
+
+		// The character is on their face: the tint has faded in.
+		Material pink = left.getTile(0, 1).GetComponent<SpriteRenderer>().material;
+		Assert.Equal(1, pink.GetFloat("_Intensity"), 3);
+		noException();
+	}
+
 	// The character meets an enemy that stands above it by a rise, at a jump step.
 	static void meet(string enemy, float rise, int jumpStep) {
 		character.jumpTimer = jumpStep;
