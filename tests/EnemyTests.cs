@@ -48,7 +48,8 @@ public class EnemyTests {
 		Assert.True((at("star(Clone)") - start).magnitude < 1);
 		Assert.True(TestGame.saw("sound: enemy hit"));
 
-		TestGame.run("frames 60");
+		// Once the five steps after a kill are over, a touch from the side kills the character.
+		TestGame.run("frames 6");
 		moveNear("walker_enemy", -1, 0);
 		TestGame.run("contact character walker_enemy", "frames 1");
 		Assert.True(character.deadTimer > 0);
