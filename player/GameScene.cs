@@ -55,7 +55,7 @@ public static partial class GameScene {
 		edgePrefs = Enumerable.Range(0, 5).Select(i => spritePrefab("background edge " + i)).ToArray();
 		face2d = Build.child(assets, "face2d");
 		playerClone = clone("player clone", null);
-		enemyClone = clone("enemy clone", typeof(EnemyCloneObject));
+		enemyClone = enemyClonePrefab();
 		bossClone = clone("boss clone", typeof(BossCloneObject));
 		shardTrail = Build.child(assets, "shard trail");
 		add<ShardTrail>(shardTrail).sprites = Build.sprites("shard trail", 3);
@@ -114,6 +114,7 @@ public static partial class GameScene {
 			: name == "gravity switch" ? new[] { "cube", "small cube (11)" } : new[] { "cube" };
 		for(int i = 0; i < cubes.Length; i++) polyhedron(go.transform, cubes[i]).transform.localPosition = new Vector3(20 * i, 0, 0);
 		mechanicLevel(go, name);
+		if(name == "rotating tower") rotatingTower(go);
 		return go;
 	}
 
@@ -285,6 +286,7 @@ public static partial class GameScene {
 		add<FallingParticle>(death);
 		p.thiefDeathPrefs = new[] { death };
 		mechanicParticles(p);
+		enemyParticles(p);
 		return p;
 	}
 
