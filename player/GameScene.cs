@@ -116,7 +116,7 @@ public static partial class GameScene {
 		return go;
 	}
 
-	static GameObject polyhedron(Transform level, string name) {
+	public static GameObject polyhedron(Transform level, string name) {
 		GameObject cube = Build.child(level, name);
 		add<Polyhedron>(cube);
 		foreach(var f in FACES) {
