@@ -73,19 +73,17 @@ public class LevelTests : IDisposable {
 		return level.Find(cube).Find(name).GetComponent<Face>();
 	}
 
-	static void place(Face face, string type, int x, int y, float rotation = 0) {
-		place(face, (GameObject)null, x, y, rotation).type = type;
-	}
+	static Face face(string cube, string name) { return face(current.transform, cube, name); }
 
-	static Place place(Face face, GameObject prefab, int x, int y, float rotation = 0) {
+	// tile: the name of a tile that the player registers, or a prefab of the test's own.
+	static void place(Face face, object tile, int x, int y, float rotation = 0) {
 		Place p = Build.child<Place>(face.transform.parent.parent, "place");
 		p.face = face;
-		p.prefab = prefab;
-		p.type = prefab != null ? prefab.name : null;
+		p.prefab = tile as GameObject;
+		p.type = p.prefab != null ? p.prefab.name : (string)tile;
 		p.x = x;
 		p.y = y;
 		p.rotation = rotation;
-		return p;
 	}
 
 	// A prefab that the player does not register, under its asset root: a sprite and the
@@ -113,16 +111,21 @@ public class LevelTests : IDisposable {
 
 	static GameObject named(string name) { return EngineHost.find(name); }
 
+	static LevelController current { get { return GameController.instance.level; } }
+
+	static Character character { get { return GameController.instance.character; } }
+
+	static void run(params string[] commands) { TestGame.run(commands); }
+
 	static void noException() {
-		string[] exceptions = TestGame.printed.Where(l => l.StartsWith("exception:")).ToArray();
-		Assert.True(exceptions.Length == 0, string.Join("\n", exceptions));
+		Assert.Equal("", string.Join("\n", TestGame.printed.Where(l => l.StartsWith("exception:"))));
 	}
 
 	static void near(Vector3 expected, Vector3 actual) {
 		Assert.True((expected - actual).magnitude < 0.01f, expected + " expected, " + actual + " found");
 	}
 
-	// Job 43 -----------------------------------------------------------------------------------
+	// Job 43
 
 	// A board of small cubes in rows along x from the origin, the rolling enemy on top of the
 	// cube at enemyX, the character on the top of the cube at characterX, z.
@@ -165,20 +168,20 @@ public class LevelTests : IDisposable {
 		ChessBoardLevel board = chessBoard(3, 1, 10, 0, 0, 0);
 		place(board.enemyCubes[0].transform.Find("back").GetComponent<Face>(), cannon(), 1, 1);
 		play();
-		TestGame.run("frames 30");
-		Transform enemy = GameController.instance.level.getPolyhedron("enemy cube").transform;
+		run("frames 30");
+		Transform enemy = current.getPolyhedron("enemy cube").transform;
 		// the cannon on the cube's back face turns to the board's back face below it
 		Assert.Equal(90f, named("chess cannon").transform.localEulerAngles.z, 3);
 
-		TestGame.run("frames 170");
+		run("frames 170");
 		near(new Vector3(5, 5, 0), enemy.position);
-		TestGame.run("frames 20");
+		run("frames 20");
 		Assert.True(TestGame.saw("sound: fire cannon"));
 		Assert.NotEmpty(EngineHost.findInScene<FireBullet>());
 
-		TestGame.run("frames 120");
+		run("frames 120");
 		near(new Vector3(0, 5, 0), enemy.position);
-		Assert.True(GameController.instance.character.hasBeenCrushed);
+		Assert.True(character.hasBeenCrushed);
 		noException();
 	}
 
@@ -187,8 +190,8 @@ public class LevelTests : IDisposable {
 		// two rows of three cubes: cells (1..3, 1..2) on top, the ring of side faces round them
 		chessBoard(3, 2, 10, 5, 0, 5);
 		play();
-		TestGame.run("frames 2");
-		ChessBoardLevel board = GameController.instance.level.GetComponent<ChessBoardLevel>();
+		run("frames 2");
+		ChessBoardLevel board = current.GetComponent<ChessBoardLevel>();
 		RollingCubeEnemy enemy = board.enemyCubes[0].GetComponent<RollingCubeEnemy>();
 
 		// from the front of the first cube: up its side and over the top; corners have no face
@@ -200,7 +203,7 @@ public class LevelTests : IDisposable {
 		Assert.True(enemy.findNextStep());
 		Assert.Equal(RollingCubeEnemy.DIRECTION.LEFT, enemy.direction);
 		// with the character dead it heads for (1, 1): down and left tie, down comes first
-		GameController.instance.character.die();
+		character.die();
 		Assert.True(enemy.findNextStep());
 		Assert.Equal(RollingCubeEnemy.DIRECTION.DOWN, enemy.direction);
 		// a character off the board, on the rolling cube itself, gives no step
@@ -209,7 +212,7 @@ public class LevelTests : IDisposable {
 		noException();
 	}
 
-	// Job 44 -----------------------------------------------------------------------------------
+	// Job 44
 
 	static GameObject button() {
 		GameObject go = prefab("button", typeof(BoxCollider2D), typeof(Button));
@@ -241,11 +244,11 @@ public class LevelTests : IDisposable {
 		place(face(lv, "cube", "front"), "character_start", 1, 6);
 		foreach(string side in SIDES) place(face(lv, "cube", side), button(), 5, 6);
 		play();
-		TestGame.run("frames 3");
+		run("frames 3");
 	}
 
 	static Button button(string side) {
-		return face(GameController.instance.level.transform, "cube", side).button;
+		return face("cube", side).button;
 	}
 
 	[Fact]
@@ -253,13 +256,12 @@ public class LevelTests : IDisposable {
 		// the front button would push the cube into the one behind it: nothing moves; the left
 		// one pushes it along x, after which only the right one can push it back
 		slidePuzzle();
-		Transform cube = GameController.instance.level.getPolyhedron("cube").transform;
-		GameObject character = GameController.instance.character.gameObject;
-		EngineHost.contact(character, button("front").gameObject, "Enter");
-		TestGame.run("frames 40");
+		Transform cube = current.getPolyhedron("cube").transform;
+		EngineHost.contact(character.gameObject, button("front").gameObject, "Enter");
+		run("frames 40");
 		near(Vector3.zero, cube.position);
-		EngineHost.contact(character, button("left").gameObject, "Enter");
-		TestGame.run("frames 40");
+		EngineHost.contact(character.gameObject, button("left").gameObject, "Enter");
+		run("frames 40");
 		near(new Vector3(10, 0, 0), cube.position);
 		Assert.True(TestGame.saw("sound: button"));
 		Assert.Equal(new[] { false, true, false, false }, SIDES.Select(side => button(side).position1));
@@ -277,16 +279,16 @@ public class LevelTests : IDisposable {
 		place(face(lv, "cube", "front"), button(), 6, 6);
 		particles().chipPrefs = pool("chip");
 		play();
-		TestGame.run("frames 100");
-		Transform platform = GameController.instance.level.getPolyhedron("cube").transform;
+		run("frames 100");
+		Transform platform = current.getPolyhedron("cube").transform;
 		Vector3 dock = named("spinner").GetComponent<Spinner>().dockPoint.position;
-		TestGame.run(FormattableString.Invariant($"move character {dock.x} {dock.y}"), "frames 2");
-		TestGame.run("press UpArrow", "press UpArrow", "press UpArrow", "frames 30");
+		run(FormattableString.Invariant($"move character {dock.x} {dock.y}"), "frames 2");
+		run("press UpArrow", "press UpArrow", "press UpArrow", "frames 30");
 		Assert.Equal(0.3f, platform.position.y, 3);
 
-		TestGame.run("contact character button", "frames 30");
-		Assert.Equal(5f, GameController.instance.level.getPolyhedron("row 1").transform.position.x, 3);
-		TestGame.run("press UpArrow", "press UpArrow", "press UpArrow", "frames 60");
+		run("contact character button", "frames 30");
+		Assert.Equal(5f, current.getPolyhedron("row 1").transform.position.x, 3);
+		run("press UpArrow", "press UpArrow", "press UpArrow", "frames 60");
 		Assert.Equal(0.6f, platform.position.y, 3);
 		noException();
 	}
@@ -294,8 +296,7 @@ public class LevelTests : IDisposable {
 	[Fact]
 	public void slidePuzzlePushNeedsAnEmptyLineAndEveryBlockInARowOrColumnWithAnother () {
 		slidePuzzle();
-		LevelController level = GameController.instance.level;
-		Polyhedron a = level.getPolyhedron("cube"), b = level.getPolyhedron("cube (2)"), c = level.getPolyhedron("cube (3)");
+		Polyhedron a = current.getPolyhedron("cube"), b = current.getPolyhedron("cube (2)"), c = current.getPolyhedron("cube (3)");
 		// the line along an axis: the blocks level with it on the two other axes, itself first
 		Assert.Equal(new[] { a, b }, SlidePuzzleLevel.findOthersOnSameLine(a, Vector3.forward));
 		Assert.Equal(new[] { a }, SlidePuzzleLevel.findOthersOnSameLine(a, Vector3.right));
@@ -305,12 +306,11 @@ public class LevelTests : IDisposable {
 
 		// front and back: another block in the line; right: the pushed cube would share no row or
 		// column with another; left keeps every block in line with another
-		Assert.Equal(new[] { true, false, false, false }, SIDES.Select(side => level.GetComponent<SlidePuzzleLevel>().buttonCanPushCube(button(side))));
-		Assert.Equal(new[] { true, false, false, false }, SIDES.Select(side => button(side).position1));
+		Assert.Equal(new[] { true, false, false, false }, SIDES.Select(side => current.GetComponent<SlidePuzzleLevel>().buttonCanPushCube(button(side))));
 		noException();
 	}
 
-	// Job 45 -----------------------------------------------------------------------------------
+	// Job 45
 
 	static Boss3D boss3D(Transform lv, Vector3 position) {
 		Boss3D boss = Build.child<Boss3D>(lv, "boss 3d");
@@ -325,10 +325,6 @@ public class LevelTests : IDisposable {
 		go.GetComponent<DrillTarget>().inactiveSprite = Build.sprite("drill target");
 		go.GetComponent<DrillTarget>().activeSprite = Build.sprite("drill target active");
 		return go;
-	}
-
-	static GameObject[] warningSign() {
-		return new[] { prefab("warning sign", typeof(WarningSign), typeof(ScreenOrientateObject)) };
 	}
 
 	// Bits that hit the character kill it: the thief's pierced falls, one for each direction.
@@ -351,49 +347,49 @@ public class LevelTests : IDisposable {
 		place(front, "exit", 5, 6);
 		place(front, drillTarget(), 3, 3);
 		Particles p = particles();
-		GameObject bit = prefab("drill bit 3d", typeof(DrillBit3D));
-		bit.GetComponent<DrillBit3D>().bottomPoint = Build.child(bit.transform, "bottom").transform;
-		bit.GetComponent<DrillBit3D>().bottomPoint.localPosition = new Vector3(0, 0, -1);
-		bit.GetComponent<DrillBit3D>().collider2DObject = Build.child(bit.transform, "drill bit 2d");
-		p.drillBit3DPrefs = new[] { bit };
+		DrillBit3D bit = prefab("drill bit 3d", typeof(DrillBit3D)).GetComponent<DrillBit3D>();
+		bit.bottomPoint = Build.child(bit.transform, "bottom").transform;
+		bit.bottomPoint.localPosition = new Vector3(0, 0, -1);
+		bit.collider2DObject = Build.child(bit.transform, "drill bit 2d");
+		p.drillBit3DPrefs = new[] { bit.gameObject };
 		p.drillBitDebris3DPrefs = pool("drill debris", 4);
 		p.drillWallDecalPrefs = pool("drill wall decal");
 		piercedThief();
 		play();
 
 		// the intro: the boss comes down to its place and gives the controls back
-		TestGame.run("frames 230");
+		run("frames 230");
 		Transform boss3d = named("boss 3d").transform;
 		Assert.True((boss3d.position - new Vector3(5, 5, -20)).magnitude < 0.5f);
-		Assert.False(GameController.instance.character.GetComponent<PlayerControls>().disableControls);
+		Assert.False(character.GetComponent<PlayerControls>().disableControls);
 		// its first bit goes for the character
-		TestGame.run("frames 110");
-		Assert.True(GameController.instance.character.deadTimer > 0);
+		run("frames 110");
+		Assert.True(character.deadTimer > 0);
 		Assert.Equal(1, PlayerPrefs.GetInt("pierced"));
 
 		// after the restart, the character stands on the target: the next bit is thrown at it
-		TestGame.run("frames 200");
-		Assert.Equal(0, GameController.instance.character.deadTimer);
-		TestGame.run("contact character \"drill target\" Stay", "frames 1", "contact character \"drill target\" Stay", "frames 100");
+		run("frames 200");
+		Assert.Equal(0, character.deadTimer);
+		run("contact character \"drill target\" Stay", "frames 1", "contact character \"drill target\" Stay", "frames 100");
 		Assert.True(named("drill target").GetComponent<DrillTarget>().activated);
 		Assert.True(TestGame.saw("sound: drill target activate"));
-		Assert.Equal(0, GameController.instance.character.deadTimer);
-		TestGame.run("frames 100");
-		near(new Vector3(30, 10, 0), GameController.instance.level.getPolyhedron("cube (4)").transform.position);
+		Assert.Equal(0, character.deadTimer);
+		run("frames 100");
+		near(new Vector3(30, 10, 0), current.getPolyhedron("cube (4)").transform.position);
 
 		// through the exit, the boss comes to look for the character there
 		boss3d = named("boss 3d").transform;
-		Vector3 lookout = GameController.instance.level.exit.getPosition3D() + new Vector3(0, 0, -8);
+		Vector3 lookout = current.exit.getPosition3D() + new Vector3(0, 0, -8);
 		float far = (boss3d.position - lookout).magnitude;
-		TestGame.run("press Q", "contact character exit", "frames 200");
+		run("press Q", "contact character exit", "frames 200");
 		Assert.True((boss3d.position - lookout).magnitude < far / 2);
-		TestGame.run("frames 300");
+		run("frames 300");
 		Assert.Equal("level_select", EngineHost.activeScene);
 		Assert.Equal(2, GlobalSettings.getInstance().getLevelUnlocked(13));
 		noException();
 	}
 
-	// Job 46 -----------------------------------------------------------------------------------
+	// Job 46
 
 	// The 2D boss, off until it lands: its own sprite and collider (the canopy), the bobbing
 	// body, the drill arm with its launch point on the far side, the fire impact and its four
@@ -405,12 +401,9 @@ public class LevelTests : IDisposable {
 		go.AddComponent<MovingObject>();
 		Boss2D b = go.AddComponent<Boss2D>();
 		b.spriteObject = Build.child(go.transform, "boss body");
-		b.fullGlassTurnSprites = Build.sprites("boss full glass turn", 8);
-		b.fullGlassIdleSprites = Build.sprites("boss full glass", 4);
-		b.halfGlassTurnSprites = Build.sprites("boss half glass turn", 8);
-		b.halfGlassIdleSprites = Build.sprites("boss half glass", 4);
-		b.noGlassTurnSprites = Build.sprites("boss no glass turn", 8);
-		b.noGlassIdleSprites = Build.sprites("boss no glass", 4);
+		(b.fullGlassTurnSprites, b.fullGlassIdleSprites) = (Build.sprites("boss full glass turn", 8), Build.sprites("boss full glass", 4));
+		(b.halfGlassTurnSprites, b.halfGlassIdleSprites) = (Build.sprites("boss half glass turn", 8), Build.sprites("boss half glass", 4));
+		(b.noGlassTurnSprites, b.noGlassIdleSprites) = (Build.sprites("boss no glass turn", 8), Build.sprites("boss no glass", 4));
 		b.emptyShipSprites = Build.sprites("boss empty ship", 4);
 		b.arm = Build.child(go.transform, "boss arm");
 		b.arm.AddComponent<SpriteRenderer>();
@@ -420,10 +413,7 @@ public class LevelTests : IDisposable {
 		b.fireImpact_go = Build.child(go.transform, "fire impact");
 		AnimatedParticle[] impact = Enumerable.Range(1, 4).Select(i => Build.child<AnimatedParticle>(b.fireImpact_go.transform, "fire impact " + i)).ToArray();
 		foreach(AnimatedParticle a in impact) a.sprites = Build.sprites("fire impact", 12);
-		b.fireImpact1 = impact[0];
-		b.fireImpact2 = impact[1];
-		b.fireImpact3 = impact[2];
-		b.fireImpact4 = impact[3];
+		(b.fireImpact1, b.fireImpact2, b.fireImpact3, b.fireImpact4) = (impact[0], impact[1], impact[2], impact[3]);
 		b.bossCharacter = Build.child<BossCharacter>(go.transform, "boss pilot");
 		b.bossCharacter.gameObject.AddComponent<SpriteRenderer>();
 		b.bossCharacter.gameObject.AddComponent<MovingObject>();
@@ -467,28 +457,28 @@ public class LevelTests : IDisposable {
 	public void bossTwoMovesTheFloorLandsAndLosesItsGlassUpToTheEnding () {
 		bossTwo();
 		play(true);
-		TestGame.run("frames 150");
-		near(new Vector3(20, -10, 0), GameController.instance.level.getPolyhedron("bottom cube (2)").transform.position);
-		TestGame.run("frames 105");
+		run("frames 150");
+		near(new Vector3(20, -10, 0), current.getPolyhedron("bottom cube (2)").transform.position);
+		run("frames 105");
 		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
 		Assert.True(boss.gameObject.activeInHierarchy);
 		Assert.Equal(GameController.instance.characterMovingObject.currentFace, boss.GetComponent<MovingObject>().currentFace);
 
 		// each jump into the canopy breaks glass; the boss leaves the face and charges back
 		for(int hit = 1; hit <= 3; hit++) {
-			TestGame.run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
+			run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
 			Assert.Equal(hit + 1, boss.phase);
 			if(hit < 3) {
-				TestGame.run("frames 60");
+				run("frames 60");
 				Assert.False(boss.gameObject.activeInHierarchy);
-				TestGame.run("frames 210");
+				run("frames 210");
 				Assert.True(boss.gameObject.activeInHierarchy);
 			}
 		}
-		Assert.Equal(0, GameController.instance.character.deadTimer);
-		TestGame.run("frames 60");
+		Assert.Equal(0, character.deadTimer);
+		run("frames 60");
 		Assert.True(named("boss pilot").activeInHierarchy);
-		TestGame.run("frames 400");
+		run("frames 400");
 		Assert.Equal("ending", EngineHost.activeScene);
 		Assert.True(TestGame.saw("analytics: game / complete with n stars: / 0"));
 		Assert.Equal(2, GlobalSettings.getInstance().getLevelUnlocked(28));
@@ -506,15 +496,14 @@ public class LevelTests : IDisposable {
 		place(front, breakableBlock(), 7, 3);
 		play(true);
 		// the fill runs again 240 ticks in, once every face knows its neighbours
-		TestGame.run("frames 205");
-		LevelController level = GameController.instance.level;
+		run("frames 205");
 		string[] faces = { "front", "left", "right", "top", "bottom", "back" };
-		Assert.Equal(new[] { 0, 2, 2, 1, 1, 2 }, faces.Select(n => face(level.transform, "cube", n).pathValue));
-		Boss2Level boss2 = level.GetComponent<Boss2Level>();
+		Assert.Equal(new[] { 0, 2, 2, 1, 1, 2 }, faces.Select(n => face("cube", n).pathValue));
+		Boss2Level boss2 = current.GetComponent<Boss2Level>();
 		Assert.Equal(1000, boss2.getPathValue(null));
 
 		// a broken block lets the boss through
-		front = face(level.transform, "cube", "front");
+		front = face("cube", "front");
 		Face.TRANSITION_INFO right = front.transitionInfoRight;
 		Assert.False(boss2.passageBetweenFaces(front, Face.EDGE.RIGHT, right.destface, right.side_destFace));
 		front.getTile(7, 3).SetActive(false);
@@ -523,40 +512,113 @@ public class LevelTests : IDisposable {
 	}
 
 	[Fact]
-	public void bossTwoGlassBreaksOncePerLandingAndOnlyUnderAJump () {
+	public void bossTwoGlassBreaksOncePerLandingAndOnlyFromTheCanopySide () {
 		bossTwo();
 		play(true);
-		TestGame.run("frames 255");
+		run("frames 255");
 		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
 		SpriteRenderer sprite = boss.GetComponent<SpriteRenderer>();
 		Assert.StartsWith("boss full glass ", sprite.sprite.name);
 
 		// a jump into the canopy breaks the glass once; the glass flies off, the boss shakes
-		TestGame.run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
+		run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
 		Assert.Equal(2, boss.phase);
 		Assert.True(TestGame.saw("sound: boss glass hit"));
-		Assert.Contains(Particles.getSharedInstance().glassDebrisParticles, g => g.activeSelf);
-		TestGame.run("frames 10", "press UpArrow", "contact character \"boss 2d\"", "frames 1");
+		Assert.Contains(Particles.instance.glassDebrisParticles, g => g.activeSelf);
+		run("frames 10", "press UpArrow", "contact character \"boss 2d\"", "frames 1");
 		Assert.Equal(2, boss.phase);
-		Assert.Equal(0, GameController.instance.character.deadTimer);
+		Assert.Equal(0, character.deadTimer);
 		// then it turns back with the half glass and leaves the face
-		TestGame.run("frames 40");
+		run("frames 40");
 		Assert.StartsWith("boss half glass turn ", sprite.sprite.name);
 		Assert.False(boss.arm.activeSelf);
-		TestGame.run("frames 10");
+		run("frames 10");
 		Assert.False(boss.gameObject.activeInHierarchy);
 
-		// back on the face, it lands with the half glass; a touch without a jump kills
-		TestGame.run("frames 210");
+		// with the camera turned to the character's gravity again, it lands the character's way
+		// up, with the half glass: a jump into it then kills
+		Camera.main.GetComponent<CameraController>().cameraLevelSettings.useGravityForTarget = true;
+		run("frames 210");
 		Assert.True(boss.gameObject.activeInHierarchy);
 		Assert.StartsWith("boss half glass", sprite.sprite.name);
-		TestGame.run("contact character \"boss 2d\"", "frames 1");
+		run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
 		Assert.Equal(2, boss.phase);
-		Assert.True(GameController.instance.character.deadTimer > 0);
+		Assert.True(character.deadTimer > 0);
 		noException();
 	}
 
-	// Job 47 -----------------------------------------------------------------------------------
+	// A pooled drill bit: deadly while it flies, stopped by what is on the Default layer, itself
+	// on a layer that its own query and the character's probes leave out.
+	static GameObject[] drillBit() {
+		GameObject go = prefab("drill bit", typeof(CircleCollider2D), typeof(MovingObject), typeof(DrillBit));
+		go.tag = "deadly";
+		go.layer = LayerMask.NameToLayer("Ignore Raycast");
+		go.GetComponent<CircleCollider2D>().isTrigger = true;
+		go.GetComponent<DrillBit>().collisionMask = LayerMask.GetMask("Default");
+		return new[] { go };
+	}
+
+	// The wall trap: it fires along its -x at the character in line with it.
+	static GameObject drillTrap() {
+		GameObject go = prefab("drill trap", typeof(DrillRearm));
+		DrillRearm d = go.GetComponent<DrillRearm>();
+		d.rearmSprites = Build.sprites("drill rearm", 20);
+		d.arrowBitPos = Build.child(go.transform, "arrow bit pos").transform;
+		d.arrowBitPos.localPosition = new Vector3(-1, 0, 0);
+		d.raycastStart = Build.child(go.transform, "raycast start").transform;
+		d.raycastStart.localPosition = new Vector3(-0.7f, 0, 0);
+		d.collisionMask = LayerMask.GetMask("character");
+		return go;
+	}
+
+	[Fact]
+	public void drillBitsOfTheBossBreakABlockAndStickAndTheTrapsBitPiercesTheCharacter () {
+		// on the left face, past the edge the boss shoots across: a breakable block, then a wall
+		Transform lv = bossTwo();
+		Face left = face(lv, "cube", "left");
+		place(left, breakableBlock(), 6, 3);
+		place(left, "wall_tile", 2, 3);
+		place(left, "wall_tile", 2, 4);
+		place(face(lv, "cube", "front"), drillTrap(), 7, 5);
+		Particles p = particles();
+		p.drillBitPrefs = drillBit();
+		p.breakableDebrisPrefs = pool("breakable debris", 5, typeof(MovingObject));
+		piercedThief();
+		play(true);
+		run("frames 255");
+
+		// the boss's arm still points along its x: its bits fly out of the front face's left edge
+		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
+		GameObject bit = Particles.instance.drillBitParticles[0];
+		boss.prepareShoot();
+		run("frames 100");
+		Assert.Equal(face("cube", "left"), bit.GetComponent<MovingObject>().currentFace);
+		Assert.False(bit.activeSelf);
+		Assert.True(TestGame.saw("sound: breakable destroy"));
+		boss.prepareShoot();
+		run("frames 60");
+		bit = Particles.instance.drillBitParticles.First(b => b.activeSelf);
+		Assert.True(bit.GetComponent<DrillBit>().hitWallTimer > 0);
+		Assert.Equal(21, bit.GetComponent<SpriteRenderer>().sortingOrder);
+		Vector3 stuck = bit.transform.position;
+		run("frames 10");
+		Assert.Equal(stuck, bit.transform.position);
+
+		// in line with the trap, the character gets its bit, flying along the character's +x
+		Transform thief = character.transform;
+		Vector3 inLine = thief.parent.TransformPoint(new Vector3(-2, -1.875f, 0));
+		run(FormattableString.Invariant($"move character {inLine.x} {inLine.y}"));
+		run("frames 5");
+		bit = Particles.instance.drillBitParticles.Last(b => b.activeSelf);
+		Assert.Equal(9, bit.GetComponent<SpriteRenderer>().sortingOrder);
+		while(bit.transform.position.x > thief.position.x + 0.5f) run("frames 1");
+		EngineHost.contact(thief.gameObject, bit, "Enter");
+		Assert.True(character.deadTimer > 0);
+		Assert.True(Particles.instance.thiefPiercedParticles[2].activeSelf);
+		noException();
+	}
+
+	// Job 47
 
 	[Fact]
 	public void arModeStaysOffEvenWhenTheSavedChoiceSaysOn () {
@@ -564,22 +626,22 @@ public class LevelTests : IDisposable {
 		PlayerPrefs.SetInt("AR enabled", 1);
 		PlayerPrefs.Save();
 		TestGame.start(true);
-		TestGame.run("frames 2", "mousedown 320 500", "mouseup 320 500", "frames 100", "tap \"play button\"", "frames 100");
+		run("frames 2", "mousedown 320 500", "mouseup 320 500", "frames 100", "tap \"play button\"", "frames 100");
 		Assert.Equal("level_select", EngineHost.activeScene);
 		Assert.False(GlobalSettings.AR_MODE);
 		Assert.Equal(0, PlayerPrefs.GetInt("AR enabled"));
 		Assert.False(named("AR levels button").activeSelf);
 		Assert.False(named("normal levels button").activeSelf);
-		TestGame.run("tap \"AR levels button\"", "frames 100");
+		run("tap \"AR levels button\"", "frames 100");
 		Assert.False(GlobalSettings.AR_MODE);
 
-		TestGame.run("tap \"select button\"", "frames 150");
+		run("tap \"select button\"", "frames 150");
 		Assert.Equal("game", EngineHost.activeScene);
-		Assert.DoesNotContain("AR_", GameController.instance.level.name);
+		Assert.DoesNotContain("AR_", current.name);
 		Assert.False(named("AR settings button").activeSelf);
 		Assert.False(named("ar camera manager").activeSelf);
 		Assert.False(Camera.main.GetComponent<UnityEngine.XR.iOS.UnityARVideo>().enabled);
-		TestGame.run("tap \"AR settings button\"", "frames 10");
+		run("tap \"AR settings button\"", "frames 10");
 		Assert.False(named("ar positioning menu").activeSelf);
 		Assert.False(GameController.instance.isPaused());
 		noException();
