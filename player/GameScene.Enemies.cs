@@ -67,8 +67,8 @@ public static partial class GameScene {
 	static GameObject walker(string name, bool star) {
 		GameObject go = deadly(assets, name);
 		triggerCollider<BoxCollider2D>(go).size = new Vector2(1, 0.9f);
-		add<MovingObject>(go);
-		WalkerEnemy w = add<WalkerEnemy>(go);
+		go.AddComponent<MovingObject>();
+		WalkerEnemy w = go.AddComponent<WalkerEnemy>();
 		w.hasStar = star;
 		w.walkSprites = Build.sprites("walker walk", 24);
 		w.turnSprites = Build.sprites("walker turn", 2);
@@ -82,8 +82,8 @@ public static partial class GameScene {
 	static GameObject flyer(string name, bool star) {
 		GameObject go = deadly(assets, name);
 		triggerCollider<CircleCollider2D>(go).radius = 0.45f;
-		add<MovingObject>(go);
-		FlyingEnemy f = add<FlyingEnemy>(go);
+		go.AddComponent<MovingObject>();
+		FlyingEnemy f = go.AddComponent<FlyingEnemy>();
 		f.hasStar = star;
 		f.flySprites = Build.sprites("flyer fly", 6);
 		f.turnSprites = Build.sprites("flyer turn", 4);
@@ -98,11 +98,11 @@ public static partial class GameScene {
 	// A cannon block firing along its -x from its muzzle; the chess board's kind aims itself.
 	static GameObject cannon(string name, bool customRotation) {
 		GameObject go = block(name, "cannon shoot 0");
-		Cannon c = add<Cannon>(go);
+		Cannon c = go.AddComponent<Cannon>();
 		c.shootSprites = Build.sprites("cannon shoot", 20);
 		c.bulletPos = probe(go, "bullet pos", -0.8f, 0);
 		c.bullet_pref = fireBullet();
-		if(customRotation) add<CannonCustomRotation>(go);
+		if(customRotation) go.AddComponent<CannonCustomRotation>();
 		return go;
 	}
 
@@ -110,8 +110,8 @@ public static partial class GameScene {
 		GameObject go = deadly(assets, "fire bullet");
 		go.AddComponent<SpriteRenderer>().sprite = Build.sprite("fire bullet 0");
 		triggerCollider<CircleCollider2D>(go).radius = 0.3f;
-		add<MovingObject>(go);
-		FireBullet b = add<FireBullet>(go);
+		go.AddComponent<MovingObject>();
+		FireBullet b = go.AddComponent<FireBullet>();
 		b.sprites = Build.sprites("fire bullet", 4);
 		b.explosionSprites = Build.sprites("fire bullet explosion", 6);
 		b.collisionMask = WALLS;
@@ -121,7 +121,7 @@ public static partial class GameScene {
 	// The launch cannon: the character standing on its top is sucked in at the top point.
 	static GameObject launchCannon() {
 		GameObject go = Build.child(assets, "launch_cannon");
-		LaunchCannon l = add<LaunchCannon>(go);
+		LaunchCannon l = go.AddComponent<LaunchCannon>();
 		spriteChild(go.transform, "sprite", "launch cannon 0");
 		l.sprites = Build.sprites("launch cannon", 80);
 		l.suckInPoint = probe(go, "suck in point", 0, 0.8f);
@@ -136,8 +136,8 @@ public static partial class GameScene {
 	static GameObject blade() {
 		GameObject go = deadly(assets, "rotating_blade");
 		triggerCollider<CircleCollider2D>(go).radius = 0.5f;
-		add<MovingObject>(go);
-		Blade b = add<Blade>(go);
+		go.AddComponent<MovingObject>();
+		Blade b = go.AddComponent<Blade>();
 		b.sprites = Build.sprites("blade", 4);
 		b.collisionMask = WALLS;
 		spriteChild(go.transform, "sprite", "blade 0");
@@ -147,7 +147,7 @@ public static partial class GameScene {
 	// A path piece entered from the tile's top edge and left at end, through its middle.
 	static GameObject bladePath(string name, Vector3 end, bool hasBlade) {
 		GameObject go = Build.child(assets, name);
-		BladePathTile t = add<BladePathTile>(go);
+		BladePathTile t = go.AddComponent<BladePathTile>();
 		spriteChild(go.transform, "sprite", "blade path 0");
 		t.sprites = Build.sprites("blade path", 2);
 		t.start = probe(go, "start", 0, 0.625f);
@@ -162,8 +162,8 @@ public static partial class GameScene {
 		GameObject go = trigger("spike_trap_3d");
 		go.AddComponent<SpriteRenderer>().sprite = Build.sprite("spike trap");
 		triggerCollider<BoxCollider2D>(go).size = new Vector2(1.25f, 1.25f);
-		add<ScreenOrientateObject>(go);
-		add<SpikeTrap3D>(go).spike_pref = Build.child(assets, "3D spike");
+		go.AddComponent<ScreenOrientateObject>();
+		go.AddComponent<SpikeTrap3D>().spike_pref = Build.child(assets, "3D spike");
 		triggerCollider<BoxCollider2D>(deadly(go.transform, "spikes")).size = new Vector2(1.25f, 1.25f);
 		return go;
 	}
@@ -173,8 +173,8 @@ public static partial class GameScene {
 		go.tag = "deadly";
 		go.AddComponent<CircleCollider2D>().radius = 0.4f;
 		spriteChild(go.transform, "sprite", "small mine");
-		add<MovingObject>(go);
-		MovingMine m = add<MovingMine>(go);
+		go.AddComponent<MovingObject>();
+		MovingMine m = go.AddComponent<MovingMine>();
 		m.horizontalMove = horizontal;
 		m.collisionMask = WALLS;
 		m.collisionLeft = probe(go, "collision left", -0.55f, 0);
@@ -187,7 +187,7 @@ public static partial class GameScene {
 	// A wall trap looking along its -x for the character, and firing a drill bit from the pool.
 	static GameObject drillTrap() {
 		GameObject go = block("drill_trap", "drill rearm 16");
-		DrillRearm d = add<DrillRearm>(go);
+		DrillRearm d = go.AddComponent<DrillRearm>();
 		d.rearmSprites = Build.sprites("drill rearm", 24);
 		d.arrowBitPos = probe(go, "arrow bit pos", -0.7f, 0);
 		d.raycastStart = probe(go, "raycast start", -0.7f, 0);
@@ -199,8 +199,8 @@ public static partial class GameScene {
 		GameObject go = deadly(assets, "drill bit");
 		go.AddComponent<SpriteRenderer>().sprite = Build.sprite("drill bit");
 		triggerCollider<CircleCollider2D>(go).radius = 0.3f;
-		add<MovingObject>(go);
-		add<DrillBit>(go).collisionMask = WALLS;
+		go.AddComponent<MovingObject>();
+		go.AddComponent<DrillBit>().collisionMask = WALLS;
 		return go;
 	}
 
@@ -209,24 +209,24 @@ public static partial class GameScene {
 	static void rotatingTower(GameObject level) {
 		GameObject tower = polyhedron(level.transform, "tower");
 		tower.transform.localPosition = new Vector3(20, 0, 0);
-		add<RotateScript1>(tower).waitTimer = 1;
+		tower.AddComponent<RotateScript1>().waitTimer = 1;
 	}
 
 	static GameObject gridBlock() {
 		GameObject go = block("grid_block");
-		add<AlignCharacterOnGrid>(go);
+		go.AddComponent<AlignCharacterOnGrid>();
 		return go;
 	}
 
 	static GameObject screenOrientated(string name) {
 		GameObject go = spritePrefab(name);
-		add<ScreenOrientateObject>(go);
+		go.AddComponent<ScreenOrientateObject>();
 		return go;
 	}
 
 	static GameObject explosives(string name) {
 		GameObject go = spritePrefab(name);
-		add<Explosives>(go);
+		go.AddComponent<Explosives>();
 		return go;
 	}
 
@@ -234,14 +234,14 @@ public static partial class GameScene {
 	static GameObject pinkBlock() {
 		GameObject go = block("pink_block");
 		go.GetComponent<SpriteRenderer>().sharedMaterial = new Material("pink tutorial tile");
-		add<SwitchGravityTutorialTile>(go);
+		go.AddComponent<SwitchGravityTutorialTile>();
 		return go;
 	}
 
 	static GameObject tutorialCharacter() {
 		GameObject go = Build.child(assets, "tutorial_character");
-		add<MovingObject>(go);
-		add<SwitchGravityTutorialCharacter>(go).spriteObject = spriteChild(go.transform, "sprite", "thief walk 0");
+		go.AddComponent<MovingObject>();
+		go.AddComponent<SwitchGravityTutorialCharacter>().spriteObject = spriteChild(go.transform, "sprite", "thief walk 0");
 		return go;
 	}
 
@@ -249,7 +249,7 @@ public static partial class GameScene {
 	static GameObject falling(string name) {
 		GameObject go = spritePrefab(name);
 		go.layer = LayerMask.NameToLayer("rendering_character");
-		add<FallingParticle>(go);
+		go.AddComponent<FallingParticle>();
 		return go;
 	}
 
@@ -263,8 +263,8 @@ public static partial class GameScene {
 		p.thiefPiercedPrefs = new[] { "up", "down", "right", "left" }.Select(d => falling("thief pierced " + d)).ToArray();
 		GameObject cannoned = Build.child(assets, "thief cannoned");
 		cannoned.layer = LayerMask.NameToLayer("rendering_character");
-		add<FallingParticle>(cannoned);
-		add<CharacterCannoned>(cannoned).frames = Enumerable.Range(0, 5).Select(i => spriteChild(cannoned.transform, "frame " + i, "thief cannoned " + i)).ToArray();
+		cannoned.AddComponent<FallingParticle>();
+		cannoned.AddComponent<CharacterCannoned>().frames = Enumerable.Range(0, 5).Select(i => spriteChild(cannoned.transform, "frame " + i, "thief cannoned " + i)).ToArray();
 		p.thiefCannonedPrefs = new[] { cannoned };
 		p.littleFlamePrefs = new[] { particle("little flame", 6) };
 		p.drillBitPrefs = new[] { drillBit() };

@@ -32,7 +32,7 @@ public static partial class GameScene {
 		GameObject go = solidTile("button", 1.25f, 0.5f);
 		go.tag = "button switch";
 		go.GetComponent<BoxCollider2D>().offset = new Vector2(0, -0.375f);
-		Button b = add<Button>(go);
+		Button b = go.AddComponent<Button>();
 		b.position1Srite = Build.sprite("button up");
 		b.position2Srite = Build.sprite("button down");
 		b.sprites = Build.sprites("button press", 4);
@@ -44,7 +44,7 @@ public static partial class GameScene {
 	// the press.
 	static GameObject pressureSwitch() {
 		GameObject go = solidTile("pressure_switch", 2.2f, 0.5f);
-		PressureSwitch p = add<PressureSwitch>(go);
+		PressureSwitch p = go.AddComponent<PressureSwitch>();
 		p.solidCollider = go.GetComponent<BoxCollider2D>();
 		p.sprites = Build.sprites("pressure switch", 4);
 		spriteChild(go.transform, "sprite", "pressure switch 0");
@@ -56,7 +56,7 @@ public static partial class GameScene {
 	static GameObject tntBox() {
 		GameObject go = solidTile("tnt_box", 1.25f, 1.25f);
 		go.AddComponent<SpriteRenderer>().sprite = Build.sprite("tnt box 0");
-		add<TntBox>(go).sprites = Build.sprites("tnt box", 16);
+		go.AddComponent<TntBox>().sprites = Build.sprites("tnt box", 16);
 		GameObject handle = spriteChild(go.transform, "tnt handle");
 		handle.tag = "tnt box";
 		handle.transform.localPosition = new Vector3(0, 2.3f, 0);
@@ -72,7 +72,7 @@ public static partial class GameScene {
 		BoxCollider2D box = go.AddComponent<BoxCollider2D>();
 		box.size = new Vector2(1.25f, 1.25f);
 		box.isTrigger = true;
-		Spinner s = add<Spinner>(go);
+		Spinner s = go.AddComponent<Spinner>();
 		s.spinningSprites = Build.sprites("spinner", 8);
 		s.dockPoint = Build.child(go.transform, "dock point").transform;
 		spriteChild(go.transform, "sprite", "spinner 0");
@@ -84,7 +84,7 @@ public static partial class GameScene {
 	static GameObject cloudPlatform() {
 		GameObject go = solidTile("cloud_platform", 1.25f, 0.4f);
 		go.GetComponent<BoxCollider2D>().offset = new Vector2(0, 0.425f);
-		add<CloudPlatform>(go).top = Build.child(go.transform, "top").transform;
+		go.AddComponent<CloudPlatform>().top = Build.child(go.transform, "top").transform;
 		spriteChild(go.transform, "sprite", "cloud platform");
 		return go;
 	}
@@ -92,7 +92,7 @@ public static partial class GameScene {
 	// A trap door, solid from below; the character opens it from above through its trigger.
 	static GameObject flapDoor() {
 		GameObject go = solidTile("flap_door", 1.25f, 0.4f);
-		add<FlapDoor>(go).sprites = Build.sprites("flap door", 10);
+		go.AddComponent<FlapDoor>().sprites = Build.sprites("flap door", 10);
 		GameObject door = trigger("flap door trigger");
 		door.transform.SetParent(go.transform, false);
 		door.tag = "flap door";
@@ -124,7 +124,7 @@ public static partial class GameScene {
 		}
 		top.isTrigger = true;
 		go.AddComponent<BoxCollider2D>().size = new Vector2(1.25f, 1.25f);
-		ConveyorBelt belt = add<ConveyorBelt>(go);
+		ConveyorBelt belt = go.AddComponent<ConveyorBelt>();
 		belt.sprites = Build.sprites(name.Replace('_', ' '), 32);
 		belt.startPoint = belt.leftPoint = probe(go, "start point", -0.625f, 0.625f);
 		belt.endPoint = belt.rightPoint = probe(go, "end point", 0.625f, 0.625f);
@@ -135,7 +135,7 @@ public static partial class GameScene {
 	static GameObject exitOnConveyor() {
 		GameObject go = exit();
 		go.name = "exit_on_conveyor";
-		add<StaticObjectOnConveyorBelt>(go);
+		go.AddComponent<StaticObjectOnConveyorBelt>();
 		return go;
 	}
 
@@ -144,15 +144,15 @@ public static partial class GameScene {
 	static GameObject breakableBlock(string name) {
 		GameObject go = solidTile(name, 1.25f, 1.25f);
 		go.tag = "breakable";
-		add<BreakableBlock>(go).sprites = Build.sprites("breakable block", 4);
+		go.AddComponent<BreakableBlock>().sprites = Build.sprites("breakable block", 4);
 		spriteChild(go.transform, "sprite", "breakable block 0");
-		if(name.EndsWith("star")) add<AlignCharacterOnGrid>(go);
+		if(name.EndsWith("star")) go.AddComponent<AlignCharacterOnGrid>();
 		return go;
 	}
 
 	static GameObject movingParticle(string name, int frames) {
 		GameObject go = particle(name, frames);
-		add<MovingObject>(go);
+		go.AddComponent<MovingObject>();
 		return go;
 	}
 
@@ -160,12 +160,12 @@ public static partial class GameScene {
 	// breakable blocks' five debris and eight dust pieces.
 	static void mechanicParticles(Particles p) {
 		GameObject chip = spritePrefab("chip");
-		add<AnimatedParticle>(chip).lifetime = 60;
+		chip.AddComponent<AnimatedParticle>().lifetime = 60;
 		p.chipPrefs = new[] { chip };
 		p.genericPuffPrefs = new[] { particle("puff", 6) };
 		GameObject sign = spritePrefab("warning sign");
-		add<WarningSign>(sign);
-		add<ScreenOrientateObject>(sign);
+		sign.AddComponent<WarningSign>();
+		sign.AddComponent<ScreenOrientateObject>();
 		p.warningSignPrefs = new[] { sign };
 		p.explosionPrefs = new[] { particle("explosion", 12) };
 		p.breakableDebrisPrefs = Enumerable.Range(0, 5).Select(i => movingParticle("breakable debris " + i, 6)).ToArray();
@@ -196,14 +196,14 @@ public static partial class GameScene {
 			front.pressureSwitchList[0].moveOffset = new Vector3(-10, 0, 0);
 		}
 		else if(name == "blow up tower") {
-			add<BlowUpTower>(level);
+			level.AddComponent<BlowUpTower>();
 			Polyhedron[] tower = Enumerable.Range(1, 3).Select(i => block(level.transform, "cube (" + i + ")", new Vector3(20, 10 * (i - 1), 0))).ToArray();
 			front.linkedPolyhedronToTntBox = tower[0];
 			// Only faces with a layout get their sign.
 			tower[0].transform.Find("front").GetComponent<Face>().hasWarningSign = true;
 		}
 		else if(name == "cannon travelling") {
-			CubeWithSpinner lift = add<CubeWithSpinner>(front.transform.parent.gameObject);
+			CubeWithSpinner lift = front.transform.parent.gameObject.AddComponent<CubeWithSpinner>();
 			lift.minHeight = 0;
 			lift.maxHeight = 10;
 		}

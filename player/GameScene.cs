@@ -40,7 +40,7 @@ public static partial class GameScene {
 
 		GameObject settings = new GameObject("GlobalSettings");
 		EngineHost.registerPrefab(settings);
-		GlobalSettings gs = add<GlobalSettings>(settings);
+		GlobalSettings gs = settings.AddComponent<GlobalSettings>();
 		gs.level_data = new[] { "levelOrder", "AR_levelOrder" }
 			.SelectMany(f => (string[])typeof(GlobalSettings).GetField(f, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gs))
 			.Select(n => new GlobalSettings.LEVEL_DATA { level_pref = level(n), name = n, levelIcon = Build.sprite(n + " icon"), levelIconGrey = Build.sprite(n + " icon grey") })
@@ -58,30 +58,13 @@ public static partial class GameScene {
 		enemyClone = enemyClonePrefab();
 		bossClone = clone("boss clone", typeof(BossCloneObject));
 		shardTrail = Build.child(assets, "shard trail");
-		add<ShardTrail>(shardTrail).sprites = Build.sprites("shard trail", 3);
+		shardTrail.AddComponent<ShardTrail>().sprites = Build.sprites("shard trail", 3);
 		camera2D = Build.child<Camera>(assets, "camera 2d");
 		camera2D.orthographic = true;
 		particles = particlesPrefab();
 		framePref = Build.image(assets, "popup frame").gameObject;
 
 		EngineHost.registerScene("game", buildGame);
-	}
-
-	// Adds a component with its serialized fields as the engine's serializer leaves them: no
-	// null arrays, lists, strings or serializable classes.
-	static T add<T>(GameObject go) where T : Component {
-		T c = go.AddComponent<T>();
-		for(Type t = typeof(T); t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType) {
-			foreach(FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-				if(f.IsNotSerialized || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.GetValue(c) != null) continue;
-				Type ft = f.FieldType;
-				if(ft.IsArray) f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-				else if(ft == typeof(string)) f.SetValue(c, "");
-				else if(ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(ft));
-				else if(ft.IsClass && !typeof(UnityEngine.Object).IsAssignableFrom(ft) && ft.IsSerializable) f.SetValue(c, Activator.CreateInstance(ft));
-			}
-		}
-		return c;
 	}
 
 	static GameObject spriteChild(Transform parent, string name, string sprite = null) {
@@ -106,7 +89,7 @@ public static partial class GameScene {
 
 	static GameObject level(string name) {
 		GameObject go = Build.child(assets, name);
-		LevelController level = add<LevelController>(go);
+		LevelController level = go.AddComponent<LevelController>();
 		level.music = SoundManager.MUSIC.MAIN_1;
 		// The tutorial looks up more cubes by name on the first two levels: they stand apart
 		// from "cube", each 20 further along x.
@@ -120,12 +103,12 @@ public static partial class GameScene {
 
 	public static GameObject polyhedron(Transform level, string name) {
 		GameObject cube = Build.child(level, name);
-		add<Polyhedron>(cube);
+		cube.AddComponent<Polyhedron>();
 		foreach(var f in FACES) {
 			GameObject faceGo = Build.child(cube.transform, f.name);
 			faceGo.transform.localPosition = f.normal * 5;
 			faceGo.transform.localRotation = Quaternion.LookRotation(-f.normal, f.up);
-			Face face = add<Face>(faceGo);
+			Face face = faceGo.AddComponent<Face>();
 			face.quad = quad(faceGo.transform, "quad", 1f);
 			face.quad.transform.localScale = new Vector3(10, 10, 10);
 		}
@@ -135,7 +118,7 @@ public static partial class GameScene {
 	// The gate the character appears from: GateStart shows frame 50 when it lets the character go.
 	static GameObject characterStart() {
 		GameObject go = Build.child(assets, "character_start");
-		add<GateStart>(go).startSprites = Build.sprites("gate start", 60);
+		go.AddComponent<GateStart>().startSprites = Build.sprites("gate start", 60);
 		spriteChild(go.transform, "sprite", "gate start 0");
 		return go;
 	}
@@ -159,9 +142,9 @@ public static partial class GameScene {
 		c1.radius = c2.radius = 0.45f;
 		c1.offset = new Vector2(0, -0.15f);
 		c2.offset = new Vector2(0, 0.15f);
-		add<MovingObject>(go);
-		add<PlayerControls>(go);
-		Character ch = add<Character>(go);
+		go.AddComponent<MovingObject>();
+		go.AddComponent<PlayerControls>();
+		Character ch = go.AddComponent<Character>();
 		GameObject sprite = spriteChild(go.transform, "sprite", "thief idle 0");
 		ch.sr = sprite.GetComponent<SpriteRenderer>();
 		ch.body = body;
@@ -212,8 +195,8 @@ public static partial class GameScene {
 		go.tag = "gem";
 		CircleCollider2D col = go.AddComponent<CircleCollider2D>();
 		col.isTrigger = true;
-		add<MovingObject>(go);
-		Collectible c = add<Collectible>(go);
+		go.AddComponent<MovingObject>();
+		Collectible c = go.AddComponent<Collectible>();
 		string look = star ? "star" : "shard";
 		c.spriteObject = spriteChild(go.transform, "sprite", look + " 0");
 		c.glowObject = spriteChild(go.transform, "glow", look + " glow 0");
@@ -222,7 +205,7 @@ public static partial class GameScene {
 		c.collectSprites = Build.sprites(look + " collect", 5);
 		c.glowCollectSprites = Build.sprites(look + " glow collect", 5);
 		c.greySprite = Build.sprite(look + " grey");
-		if(star) add<Star>(go);
+		if(star) go.AddComponent<Star>();
 		return go;
 	}
 
@@ -234,8 +217,8 @@ public static partial class GameScene {
 		box.size = new Vector2(2.5f, 2.5f);
 		box.isTrigger = true;
 		box.enabled = false;
-		add<MovingObject>(go);
-		Exit e = add<Exit>(go);
+		go.AddComponent<MovingObject>();
+		Exit e = go.AddComponent<Exit>();
 		e.inactiveSprite = Build.sprite("exit inactive");
 		e.impactSprites = Build.sprites("exit impact", 6);
 		e.activatedSprites = Build.sprites("exit activated", 6);
@@ -258,14 +241,14 @@ public static partial class GameScene {
 
 	static GameObject clone(string name, Type kind) {
 		GameObject go = Build.child(assets, name);
-		add<CloneObject>(go).spriteObj = spriteChild(go.transform, "sprite", name);
+		go.AddComponent<CloneObject>().spriteObj = spriteChild(go.transform, "sprite", name);
 		if(kind != null) go.AddComponent(kind);
 		return go;
 	}
 
 	static GameObject particle(string name, int frames, bool ui = false) {
 		GameObject go = ui ? Build.image(assets, name).gameObject : spritePrefab(name);
-		AnimatedParticle p = add<AnimatedParticle>(go);
+		AnimatedParticle p = go.AddComponent<AnimatedParticle>();
 		p.sprites = Build.sprites(name, frames);
 		p.destroyOnEnd = true;
 		return go;
@@ -274,7 +257,7 @@ public static partial class GameScene {
 	// The particle pools that the plain path uses: gate sparks, shard trail segments and their
 	// impact on the counter, landing puffs, the thief's death fling and face-plant impact.
 	static Particles particlesPrefab() {
-		Particles p = add<Particles>(Build.child(assets, "particles"));
+		Particles p = Build.child(assets, "particles").AddComponent<Particles>();
 		p.gatePrefs = new[] { particle("gate particle", 6) };
 		p.gatePrefs[0].GetComponent<AnimatedParticle>().velocity = 0.05f;
 		p.shardTrailPrefs = new[] { Build.image(assets, "shard trail segment").gameObject };
@@ -283,7 +266,7 @@ public static partial class GameScene {
 		p.genericImpactPrefs = new[] { particle("impact", 5) };
 		GameObject death = spritePrefab("thief death");
 		death.layer = LayerMask.NameToLayer("rendering_character");
-		add<FallingParticle>(death);
+		death.AddComponent<FallingParticle>();
 		p.thiefDeathPrefs = new[] { death };
 		mechanicParticles(p);
 		enemyParticles(p);
@@ -293,7 +276,7 @@ public static partial class GameScene {
 	static SimpleButton button(Transform parent, string name, float x = 0, float y = 0) {
 		Image image = Build.image(parent, name);
 		image.transform.localPosition = new Vector3(x, y, 0);
-		SimpleButton b = add<SimpleButton>(image.gameObject);
+		SimpleButton b = image.gameObject.AddComponent<SimpleButton>();
 		b.upSprite = image.sprite;
 		b.downSprite = Build.sprite(name + " down");
 		return b;
@@ -311,7 +294,7 @@ public static partial class GameScene {
 		overlay.SetActive(false);
 		GameObject go = Build.child(parent, name);
 		go.AddComponent<RectTransform>();
-		PopupWindow w = add<PopupWindow>(go);
+		PopupWindow w = go.AddComponent<PopupWindow>();
 		w.pauseMenuEffect = pauseEffect;
 		w.overlay = overlay;
 		w.center = Build.image(go.transform, "center").gameObject;
@@ -325,23 +308,23 @@ public static partial class GameScene {
 
 	static void buildGame() {
 		// First in the scene, so its Awake (which instantiates the level) runs before the others.
-		GameController gc = add<GameController>(new GameObject("game controller"));
+		GameController gc = new GameObject("game controller").AddComponent<GameController>();
 
 		GameObject camera = new GameObject("main camera");
 		camera.tag = "MainCamera";
 		camera.transform.position = new Vector3(0, 0, -25);
 		camera.AddComponent<Camera>();
-		add<CameraController>(camera);
-		add<UnityARVideo>(camera);
-		add<UnityARCameraNearFar>(camera);
+		camera.AddComponent<CameraController>();
+		camera.AddComponent<UnityARVideo>();
+		camera.AddComponent<UnityARCameraNearFar>();
 		gc.cameraForGafAnims = new GameObject("gaf camera").AddComponent<Camera>();
 		gc.cameraForGafAnims.orthographic = true;
 		gc.theLight = new GameObject("light").AddComponent<Light>();
-		gc.unityARCameraManager = add<UnityARCameraManager>(new GameObject("ar camera manager"));
+		gc.unityARCameraManager = new GameObject("ar camera manager").AddComponent<UnityARCameraManager>();
 
 		// The scrolling cubes behind the level, on a canvas of their own.
 		Transform back = Build.child<Canvas>(null, "background canvas").transform;
-		gc.background = add<Background>(Build.child(back, "background"));
+		gc.background = Build.child(back, "background").AddComponent<Background>();
 		gc.background.smallCubesSprites = Build.sprites("small cube", 10);
 		gc.background.bigCubesSprites = Build.sprites("big cube", 10);
 		gc.background.smallCube_pref = Build.image(gc.background.transform, "cube small").gameObject;
@@ -352,7 +335,7 @@ public static partial class GameScene {
 		gc.canvas = Build.child<Canvas>(null, "canvas");
 		Transform ui = gc.canvas.transform;
 
-		ShardCounter counter = add<ShardCounter>(Build.image(ui, "shard counter").gameObject);
+		ShardCounter counter = Build.image(ui, "shard counter").gameObject.AddComponent<ShardCounter>();
 		counter.transform.localPosition = new Vector3(-240, 480, 0);
 		counter.sprites = Build.sprites("shard counter", 43);
 		counter.completedSprites = Build.sprites("shard counter completed", 8);
@@ -364,15 +347,15 @@ public static partial class GameScene {
 		foreach(GameObject w in counter.whiteTop) w.SetActive(false);
 		gc.UI_shardCounter = counter;
 
-		gc.UI_star = add<StarUI>(Build.image(ui, "star ui").gameObject);
+		gc.UI_star = Build.image(ui, "star ui").gameObject.AddComponent<StarUI>();
 		gc.UI_star.transform.localPosition = new Vector3(240, 480, 0);
 		gc.UI_star.gameObject.SetActive(false);
 
-		gc.levelName = add<TextComponent>(Build.child(ui, "level name"));
+		gc.levelName = Build.child(ui, "level name").AddComponent<TextComponent>();
 		gc.levelName.font = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789".Select(c => Build.sprite(c.ToString())).ToArray();
-		add<TextArcadeEffect>(gc.levelName.gameObject);
+		gc.levelName.gameObject.AddComponent<TextArcadeEffect>();
 
-		gc.ingameButtons = add<InGameButtons>(Build.child(ui, "ingame buttons"));
+		gc.ingameButtons = Build.child(ui, "ingame buttons").AddComponent<InGameButtons>();
 		GameObject slide = Build.child(gc.ingameButtons.transform, "slide buttons");
 		slide.AddComponent<RectTransform>();
 		gc.ingameButtons.slideButtons = slide;
@@ -384,26 +367,26 @@ public static partial class GameScene {
 		gc.arSettingsButton = button(ui, "AR settings button", 260, 480);
 		gc.arSettingsButton.gameObject.SetActive(false);
 		gc.arPositioningMenu = Build.child(ui, "ar positioning menu");
-		ARPositioningMenu arMenu = add<ARPositioningMenu>(gc.arPositioningMenu);
+		ARPositioningMenu arMenu = gc.arPositioningMenu.AddComponent<ARPositioningMenu>();
 		arMenu.tap = Build.image(gc.arPositioningMenu.transform, "tap").gameObject;
 		arMenu.tapAnimSprites = Build.sprites("tap", 2);
 		gc.arPositioningMenu.SetActive(false);
 
 		gc.menu = Build.child(ui, "menu");
 		PopupWindow pause = popup(gc.menu.transform, "pause menu", true);
-		gc.pauseMenu = add<PauseMenu>(pause.gameObject);
+		gc.pauseMenu = pause.gameObject.AddComponent<PauseMenu>();
 		gc.pauseMenu.continueButton = button(pause.transform, "continue button", 0, 90);
 		gc.pauseMenu.restartButton = button(pause.transform, "restart button", 0, 30);
 		gc.pauseMenu.levelSelectButton = button(pause.transform, "level select button", 0, -30);
 		gc.pauseMenu.exitButton = button(pause.transform, "exit button", 0, -90);
 		PopupWindow complete = popup(gc.menu.transform, "level complete popup", false);
-		gc.levelCompletePopup = add<LevelCompletePopup>(complete.gameObject);
+		gc.levelCompletePopup = complete.gameObject.AddComponent<LevelCompletePopup>();
 		gc.levelCompletePopup.restartButton = button(complete.transform, "complete restart button", -90, -90);
 		gc.levelCompletePopup.continueButton = button(complete.transform, "complete continue button", 90, -90);
 		gc.levelCompletePopup.star = Build.image(complete.transform, "complete star").gameObject;
 		gc.levelCompletePopup.starSprites = Build.sprites("complete star", 6);
 
-		gc.tutorial = add<Tutorial>(Build.child(ui, "tutorial"));
+		gc.tutorial = Build.child(ui, "tutorial").AddComponent<Tutorial>();
 		gc.tutorial.walkingAnim = clip(gc.tutorial.transform, "walking tutorial", 160);
 		gc.tutorial.jumpingAnim = clip(gc.tutorial.transform, "jumping tutorial", 100);
 		gc.tutorial.exitAnim = clip(gc.tutorial.transform, "exit tutorial", 60);
@@ -416,7 +399,7 @@ public static partial class GameScene {
 		container.SetActive(false);
 		GameObject editorBack = Build.image(ui, "editor background").gameObject;
 		editorBack.SetActive(false);
-		gc.editor = add<EditorController>(Build.child(ui, "editor"));
+		gc.editor = Build.child(ui, "editor").AddComponent<EditorController>();
 		gc.editor.collisionMask = LayerMask.GetMask("cube");
 		gc.editor.container = container;
 		gc.editor.background = editorBack;
@@ -427,7 +410,7 @@ public static partial class GameScene {
 
 		// Last on the canvas: the fade and logo transition over everything.
 		Image fade = Build.image(ui, "transition");
-		gc.transition = add<TransitionController>(fade.gameObject);
+		gc.transition = fade.gameObject.AddComponent<TransitionController>();
 		gc.transition.anim = clip(fade.transform, "logo", 100);
 		gc.transition.uiElements = new[] { counter.GetComponent<Image>() };
 		gc.transition.loadingAnim = Build.image(fade.transform, "loading").gameObject;
