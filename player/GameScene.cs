@@ -47,7 +47,7 @@ public static partial class GameScene {
 			.ToArray();
 
 		tilePrefs = new[] { characterStart(), character(), collectible("shard_gem", false), collectible("shard_gem_offset", false), collectible("star", true), exit(), smallMine() }
-			.Concat(mechanicTiles()).Concat(enemyTiles()).ToArray();
+			.Concat(mechanicTiles()).Concat(enemyTiles()).Concat(boss1Tiles()).ToArray();
 		// Every tile has an editor sprite of its name; the exit's is two tiles wide and high.
 		editorSprites = new[] { WALL }.Concat(tilePrefs.Select(t => t.name)).Select(n => n == "exit" ? Sprite.Create(n, 32, 32) : Build.sprite(n)).ToArray();
 		indentPrefs = Enum.GetNames(typeof(Face.INDENT_TYPE)).Select((n, i) => quad(assets, i == 0 ? "quarter quad" : n.ToLower(), i == 0 ? 1f : 0.5f)).ToArray();
@@ -98,6 +98,10 @@ public static partial class GameScene {
 		for(int i = 0; i < cubes.Length; i++) polyhedron(go.transform, cubes[i]).transform.localPosition = new Vector3(20 * i, 0, 0);
 		mechanicLevel(go, name);
 		if(name == "rotating tower") rotatingTower(go);
+		chessBoardLevel(go, name);
+		slidePuzzleLevel(go, name);
+		boss1Level(go, name);
+		boss2Level(go, name);
 		return go;
 	}
 
@@ -270,6 +274,8 @@ public static partial class GameScene {
 		p.thiefDeathPrefs = new[] { death };
 		mechanicParticles(p);
 		enemyParticles(p);
+		boss1Particles(p);
+		boss2Particles(p);
 		return p;
 	}
 
