@@ -319,14 +319,6 @@ public class LevelTests : IDisposable {
 		return boss;
 	}
 
-	static GameObject drillTarget() {
-		GameObject go = prefab("drill target", typeof(CircleCollider2D), typeof(DrillTarget));
-		go.GetComponent<CircleCollider2D>().isTrigger = true;
-		go.GetComponent<DrillTarget>().inactiveSprite = Build.sprite("drill target");
-		go.GetComponent<DrillTarget>().activeSprite = Build.sprite("drill target active");
-		return go;
-	}
-
 	// Bits that hit the character kill it: the thief's pierced falls, one for each direction.
 	static void piercedThief() {
 		particles().thiefPiercedPrefs = Enumerable.Range(0, 4).Select(i => prefab("thief pierced " + i, typeof(FallingParticle))).ToArray();
@@ -334,55 +326,44 @@ public class LevelTests : IDisposable {
 
 	[Fact]
 	public void bossOneShootsTheCharacterThenTheLuredTargetAndLooksForTheCharacterAtTheExit () {
-		Transform lv = level("boss 1");
-		Boss1Level boss1 = lv.gameObject.AddComponent<Boss1Level>();
-		Boss3D boss = boss3D(lv, new Vector3(5, 5, -20));
-		boss1.boss3D = lv.GetComponent<LevelController>().boss3D = boss;
-		boss1.topCubeToLookAt = lv.Find("cube").gameObject;
-		foreach(string n in new[] { "cube (4)", "cube (5)", "cube (11)", "cube (13)" }) {
-			block(lv, n, 30, 0, 0).moveOffset = new Vector3(0, 10, 0);
-		}
-		Face front = face(lv, "cube", "front");
-		place(front, "character_start", 1, 6);
-		place(front, "exit", 5, 6);
-		place(front, drillTarget(), 3, 3);
-		Particles p = particles();
-		DrillBit3D bit = prefab("drill bit 3d", typeof(DrillBit3D)).GetComponent<DrillBit3D>();
-		bit.bottomPoint = Build.child(bit.transform, "bottom").transform;
-		bit.bottomPoint.localPosition = new Vector3(0, 0, -1);
-		bit.collider2DObject = Build.child(bit.transform, "drill bit 2d");
-		p.drillBit3DPrefs = new[] { bit.gameObject };
-		p.drillBitDebris3DPrefs = pool("drill debris", 4);
-		p.drillWallDecalPrefs = pool("drill wall decal");
-		piercedThief();
+		level("boss 1");
 		play();
+		void moveTo(Vector3 p) { run(FormattableString.Invariant($"move character {p.x} {p.y}")); }
 
-		// the intro: the boss comes down to its place and gives the controls back
+		// the intro: the boss comes down to its place and gives the controls back; its first bit
+		// goes for the character
 		run("frames 230");
-		Transform boss3d = named("boss 3d").transform;
-		Assert.True((boss3d.position - new Vector3(5, 5, -20)).magnitude < 0.5f);
+		Assert.True((named("boss 3d").transform.position - new Vector3(0, 3, -15)).magnitude < 0.5f);
 		Assert.False(character.GetComponent<PlayerControls>().disableControls);
-		// its first bit goes for the character
 		run("frames 110");
 		Assert.True(character.deadTimer > 0);
 		Assert.Equal(1, PlayerPrefs.GetInt("pierced"));
 
-		// after the restart, the character stands on the target: the next bit is thrown at it
-		run("frames 200");
-		Assert.Equal(0, character.deadTimer);
-		run("contact character \"drill target\" Stay", "frames 1", "contact character \"drill target\" Stay", "frames 100");
-		Assert.True(named("drill target").GetComponent<DrillTarget>().activated);
-		Assert.True(TestGame.saw("sound: drill target activate"));
-		Assert.Equal(0, character.deadTimer);
+		// after the restart, the character stands on the front face's target and steps away: the
+		// next bit is thrown at the target, and the cubes rise beside the cube
+		for(int i = 0; i < 300 && (character.deadTimer > 0 || !character.sr.enabled); i++) run("frames 1");
+		DrillTarget target = named("drill_target").GetComponent<DrillTarget>();
+		moveTo(target.transform.position);
+		run("contact character drill_target Stay", "frames 1", "contact character drill_target Stay", "frames 1");
+		moveTo(target.transform.position - new Vector3(2.5f, 0, 0));
 		run("frames 100");
-		near(new Vector3(30, 10, 0), current.getPolyhedron("cube (4)").transform.position);
+		Assert.True(target.activated);
+		Assert.True(TestGame.saw("sound: drill target activate"));
+		run("frames 160");
+		Assert.Equal(0, character.deadTimer);
+		near(new Vector3(10, 0, 0), current.getPolyhedron("cube (4)").transform.position);
 
-		// through the exit, the boss comes to look for the character there
-		boss3d = named("boss 3d").transform;
+		// the risen cube's front carries on from the cube's; six shards, and through the exit the
+		// boss comes to look for the character there
+		moveTo(current.getPolyhedron("cube").getFace("front").face2d.transform.TransformPoint(new Vector3(5.2f, -3.125f, 0)));
+		run("frames 2");
+		Assert.Same(current.getPolyhedron("cube (4)").getFace("front"), GameController.instance.characterMovingObject.currentFace);
+		for(int i = 0; i < 6; i++) run("contact character shard_gem", "frames 40");
+		Transform boss = named("boss 3d").transform;
 		Vector3 lookout = current.exit.getPosition3D() + new Vector3(0, 0, -8);
-		float far = (boss3d.position - lookout).magnitude;
-		run("press Q", "contact character exit", "frames 200");
-		Assert.True((boss3d.position - lookout).magnitude < far / 2);
+		float far = (boss.position - lookout).magnitude;
+		run("contact character exit", "frames 200");
+		Assert.True((boss.position - lookout).magnitude < far / 2);
 		run("frames 300");
 		Assert.Equal("level_select", EngineHost.activeScene);
 		Assert.Equal(2, GlobalSettings.getInstance().getLevelUnlocked(13));
