@@ -214,82 +214,77 @@ public class LevelTests : IDisposable {
 
 	// Job 44
 
-	static GameObject button() {
-		GameObject go = prefab("button", typeof(BoxCollider2D), typeof(Button));
-		go.tag = "button switch";
-		Button b = go.GetComponent<Button>();
-		b.position1Srite = Build.sprite("button up");
-		b.position2Srite = Build.sprite("button down");
-		b.sprites = Build.sprites("button press", 4);
-		return go;
-	}
-
-	static GameObject spinner() {
-		GameObject go = prefab("spinner", typeof(BoxCollider2D), typeof(Spinner));
-		Spinner s = go.GetComponent<Spinner>();
-		s.spinningSprites = Build.sprites("spinner", 8);
-		s.dockPoint = Build.child(go.transform, "dock point").transform;
-		return go;
-	}
-
-	// Three blocks: the player's cube, one behind it along z and one beside that along x; a
-	// button on each side face of the player's cube.
-	static readonly string[] SIDES = { "left", "right", "front", "back" };
-
+	// The player's slide puzzle: "cube" at the origin, "cube (2)" behind it and "cube (3)" beside
+	// that, the fourth cell of the square empty.
 	static void slidePuzzle() {
-		Transform lv = level("slide puzzle");
-		lv.gameObject.AddComponent<SlidePuzzleLevel>();
-		block(lv, "cube (2)", 0, 0, 10);
-		block(lv, "cube (3)", 10, 0, 10);
-		place(face(lv, "cube", "front"), "character_start", 1, 6);
-		foreach(string side in SIDES) place(face(lv, "cube", side), button(), 5, 6);
+		level("slide puzzle");
 		play();
-		run("frames 3");
+		run("frames 100");
 	}
 
-	static Button button(string side) {
-		return face("cube", side).button;
+	static Button button(string cube, string side) { return face(cube, side).button; }
+
+	// The character taken by the physics engine to a point of a face, in the face's units.
+	static void moveOnFace(Face f, float x, float y) {
+		Vector3 p = f.face2d.transform.TransformPoint(new Vector3(x, y, 0));
+		run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames 2");
+	}
+
+	static Face characterFace { get { return GameController.instance.characterMovingObject.currentFace; } }
+
+	// Docks the character in the tower's spinner and spins until the platform stops and lets it go.
+	static void spinPlatform() {
+		moveOnFace(face("cube", "front"), 0.625f, -0.625f);
+		for(int i = 0; i < 200 && character.spinnerDockedIn != null; i++) run("press UpArrow");
 	}
 
 	[Fact]
-	public void slidePuzzleButtonPushesItsCubeAndTheDropTowerRisesUnderItsBlockingRows () {
-		// the front button would push the cube into the one behind it: nothing moves; the left
-		// one pushes it along x, after which only the right one can push it back
+	public void slidePuzzleButtonsSlideCubesIntoTheGapAndTheDropTowerRisesAsItsButtonsClearItsRows () {
+		// the left button of "cube" slides it into the empty cell: the front of "cube (3)" is crushed
+		// and the front of "cube (2)", crushed till then, comes round the corner from the left of
+		// "cube"; the buttons up are those that can push next
 		slidePuzzle();
-		Transform cube = current.getPolyhedron("cube").transform;
-		EngineHost.contact(character.gameObject, button("front").gameObject, "Enter");
-		run("frames 40");
-		near(Vector3.zero, cube.position);
-		EngineHost.contact(character.gameObject, button("left").gameObject, "Enter");
-		run("frames 40");
-		near(new Vector3(10, 0, 0), cube.position);
+		Button[] buttons = { button("cube", "left"), button("cube", "right"), button("cube (2)", "back"), button("cube (2)", "front") };
+		Assert.True(face("cube (2)", "front").isCrushed);
+		moveOnFace(face("cube", "front"), -5.2f, -3.1f);
+		Assert.Same(face("cube", "left"), characterFace);
+		run("contact character \"2d cube: left/button\"", "frames 40");
+		near(new Vector3(10, 0, 0), current.getPolyhedron("cube").transform.position);
 		Assert.True(TestGame.saw("sound: button"));
-		Assert.Equal(new[] { false, true, false, false }, SIDES.Select(side => button(side).position1));
+		Assert.Equal(new[] { false, true, true, false }, buttons.Select(b => b.position1));
+		Assert.True(face("cube (3)", "front").isCrushed);
+		moveOnFace(face("cube", "left"), -5.2f, -3.1f);
+		Assert.Same(face("cube (2)", "front"), characterFace);
+
+		// the second push opens the left of "cube (3)", where the exit stands
+		moveOnFace(face("cube (2)", "front"), -5.2f, -3.1f);
+		moveOnFace(face("cube (2)", "left"), -5.2f, -3.1f);
+		run("contact character \"2d cube (2): back/button\"", "frames 40");
+		near(new Vector3(0, 0, 0), current.getPolyhedron("cube (2)").transform.position);
+		moveOnFace(face("cube (2)", "back"), -5.2f, -3.1f);
+		Assert.Same(face("cube (3)", "left"), characterFace);
+		Assert.Same(characterFace, current.exit.GetComponent<MovingObject>().currentFace);
 		noException();
 
-		// the drop tower: the player's cube is the platform, its spinner lifts it up to the
-		// blocking rows, and the button moves them out of the way one after the other
-		Transform lv = level("tube2");
-		DropTowerLevel tower = lv.gameObject.AddComponent<DropTowerLevel>();
-		tower.movingCubes = new[] { lv.Find("cube").GetComponent<Polyhedron>() };
-		tower.blockingCubeRow1 = new[] { block(lv, "row 1", 0, 5.3f, 0) };
-		tower.blockingCubeRow2 = new[] { block(lv, "row 2", 0, 5.6f, 0) };
-		place(face(lv, "cube", "front"), "character_start", 1, 6);
-		place(face(lv, "cube", "front"), spinner(), 3, 6);
-		place(face(lv, "cube", "front"), button(), 6, 6);
-		particles().chipPrefs = pool("chip");
+		// the drop tower: the spinner raises the platform under row 1, where it meets ledge 1; its
+		// button moves row 1 aside, ledge 2's moves row 2, and the platform rises to 30, to ledge 3
+		level("tube2");
 		play();
 		run("frames 100");
-		Transform platform = current.getPolyhedron("cube").transform;
-		Vector3 dock = named("spinner").GetComponent<Spinner>().dockPoint.position;
-		run(FormattableString.Invariant($"move character {dock.x} {dock.y}"), "frames 2");
-		run("press UpArrow", "press UpArrow", "press UpArrow", "frames 30");
-		Assert.Equal(0.3f, platform.position.y, 3);
-
-		run("contact character button", "frames 30");
-		Assert.Equal(5f, current.getPolyhedron("row 1").transform.position.x, 3);
-		run("press UpArrow", "press UpArrow", "press UpArrow", "frames 60");
-		Assert.Equal(0.6f, platform.position.y, 3);
+		DropTowerLevel tower = current.GetComponent<DropTowerLevel>();
+		Transform platform = tower.movingCubes[0].transform;
+		for(int row = 1; row <= 3; row++) {
+			spinPlatform();
+			Assert.Equal(10f * row, platform.position.y, 3);
+			moveOnFace(face("cube", "front"), -2.7f, -0.6f);
+			Assert.Same(face("ledge " + row, "front"), characterFace);
+			if(row < 3) {
+				run("contact character \"2d ledge " + row + ": front/button\"", "frames 40");
+				moveOnFace(face("ledge " + row, "front"), 2.7f, -0.6f);
+			}
+		}
+		Assert.Equal(new[] { 5f, 5f }, new[] { tower.blockingCubeRow1[0], tower.blockingCubeRow2[0] }.Select(p => p.transform.position.x));
+		Assert.Same(characterFace, current.exit.GetComponent<MovingObject>().currentFace);
 		noException();
 	}
 
@@ -304,9 +299,10 @@ public class LevelTests : IDisposable {
 		Assert.Equal(new[] { c, b }, SlidePuzzleLevel.findOthersOnSameLine(c, -Vector3.right));
 		Assert.Equal(new[] { c }, SlidePuzzleLevel.findOthersOnSameLine(c, Vector3.up));
 
-		// front and back: another block in the line; right: the pushed cube would share no row or
-		// column with another; left keeps every block in line with another
-		Assert.Equal(new[] { true, false, false, false }, SIDES.Select(side => current.GetComponent<SlidePuzzleLevel>().buttonCanPushCube(button(side))));
+		// the back and front of "cube (2)" would push it along its line with "cube"; the right of
+		// "cube" would leave it in no row or column with another; the left keeps every block in one
+		SlidePuzzleLevel puzzle = current.GetComponent<SlidePuzzleLevel>();
+		Assert.Equal(new[] { true, false, false, false }, new[] { button("cube", "left"), button("cube", "right"), button("cube (2)", "back"), button("cube (2)", "front") }.Select(puzzle.buttonCanPushCube));
 		noException();
 	}
 
