@@ -38,8 +38,9 @@ public class FireBullet : MonoBehaviour
 		if (explosionTimer > 0)
 		{
 			// explosionTimer is one-based, so frame index explosionTimer - 1 walks the explosion
-			// frames from the first.
-			sr.sprite = explosionSprites[explosionTimer - 1];
+			// frames from the first; a step after the last one (a frame may run two before the
+			// bullet is gone at its end) shows the last frame again.
+			sr.sprite = explosionSprites[Mathf.Clamp(explosionTimer - 1, 0, explosionSprites.Length - 1)];
 			sr.sortingOrder = 5;
 			++explosionTimer;
 			// After the last explosion frame is shown the counter is one past the array length,

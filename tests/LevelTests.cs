@@ -127,88 +127,60 @@ public class LevelTests : IDisposable {
 
 	// Job 43
 
-	// A board of small cubes in rows along x from the origin, the rolling enemy on top of the
-	// cube at enemyX, the character on the top of the cube at characterX, z.
-	static ChessBoardLevel chessBoard(int columns, int rows, float enemyX, float enemyZ, float characterX, float characterZ) {
-		Transform lv = level("chess board");
-		lv.Find("cube").gameObject.SetActive(false);
-		ChessBoardLevel board = lv.gameObject.AddComponent<ChessBoardLevel>();
-		board.w = columns + 2;
-		board.h = rows + 2;
-		for(int i = 0; i < columns * rows; i++) {
-			smallCube(lv, "small cube (" + i + ")", 5 * (i % columns), 0, 5 * (i / columns));
-		}
-		Polyhedron enemy = smallCube(lv, "enemy cube", enemyX, 5, enemyZ);
-		enemy.gameObject.AddComponent<RollingCubeEnemy>();
-		foreach(Face f in enemy.GetComponentsInChildren<Face>()) f.allowHidden = false;
-		board.enemyCubes = new[] { enemy };
-		int under = (int)(characterX / 5 + characterZ / 5 * columns);
-		place(face(lv, "small cube (" + under + ")", "top"), "character_start", 1, 2);
-		Particles p = particles();
-		p.chipPrefs = pool("chip");
-		p.genericPuffPrefs = pool("puff");
-		return board;
-	}
-
-	// A cannon that the rolling cube turns: it fires a bullet along its aim after each roll.
-	static GameObject cannon() {
-		GameObject bullet = prefab("fire bullet", typeof(MovingObject), typeof(FireBullet));
-		bullet.GetComponent<FireBullet>().sprites = Build.sprites("fire bullet", 4);
-		bullet.GetComponent<FireBullet>().explosionSprites = Build.sprites("fire explosion", 4);
-		GameObject go = prefab("chess cannon", typeof(Cannon), typeof(CannonCustomRotation));
-		Cannon c = go.GetComponent<Cannon>();
-		c.shootSprites = Build.sprites("cannon shoot", 20);
-		c.bulletPos = Build.child(go.transform, "bullet pos").transform;
-		c.bullet_pref = bullet;
-		return go;
-	}
-
 	[Fact]
-	public void chessBoardCubeRollsOntoTheCharacterAndItsCannonAimsAtTheBoard () {
-		ChessBoardLevel board = chessBoard(3, 1, 10, 0, 0, 0);
-		place(board.enemyCubes[0].transform.Find("back").GetComponent<Face>(), cannon(), 1, 1);
+	public void chessBoardCubeRollsOntoTheCharacterItsCannonsFireAndTheExitEndsTheLevel () {
+		level("chess board");
 		play();
 		run("frames 30");
-		Transform enemy = current.getPolyhedron("enemy cube").transform;
-		// the cannon on the cube's back face turns to the board's back face below it
-		Assert.Equal(90f, named("chess cannon").transform.localEulerAngles.z, 3);
+		// the cannons on the rolling cube's front and back turn to the faces below them
+		Assert.Equal(new[] { 90f, 90f }, EngineHost.findInScene<CannonCustomRotation>().Select(c => Mathf.Round(c.transform.localEulerAngles.z)));
 
-		run("frames 170");
-		near(new Vector3(5, 5, 0), enemy.position);
-		run("frames 20");
-		Assert.True(TestGame.saw("sound: fire cannon"));
-		Assert.NotEmpty(EngineHost.findInScene<FireBullet>());
-
-		run("frames 120");
-		near(new Vector3(0, 5, 0), enemy.position);
+		// from the back right corner it rolls down the right column, over the front edge and
+		// along the board's front side onto the character's square, firing on its way
+		run("frames 1070");
+		near(new Vector3(0, 0, -5), current.getPolyhedron("rolling cube").transform.position);
 		Assert.True(character.hasBeenCrushed);
+		Assert.True(TestGame.saw("sound: fire cannon") && TestGame.saw("sound: fire hit"));
+
+		// the level starts again; six shards open the exit, which leads back to level select
+		run("frames 240");
+		Assert.Equal(2, TestGame.printed.Count(l => l == "scene: game"));
+		for(int i = 0; i < 6; i++) run("contact character shard_gem", "frames 40");
+		run("contact character exit", "frames 250");
+		Assert.Equal("level_select", EngineHost.activeScene);
+		Assert.Equal(2, GlobalSettings.getInstance().getLevelUnlocked(11));
 		noException();
 	}
 
 	[Fact]
-	public void chessBoardFillCountsStepsRoundTheBoardAndTheCubeTakesTheLowestNeighbour () {
-		// two rows of three cubes: cells (1..3, 1..2) on top, the ring of side faces round them
-		chessBoard(3, 2, 10, 5, 0, 5);
+	public void chessBoardFillCountsStepsRoundTheBoardAndEachCubeTakesTheLowestNeighbour () {
+		// chess board 2: cells (1..5, 1..5) on top, the ring of side faces round them; the
+		// rolling cubes stand on (5, 5) and (1, 3), the character on (3, 0), the front of the
+		// first row's middle cube
+		level("chess board 2");
 		play();
 		run("frames 2");
 		ChessBoardLevel board = current.GetComponent<ChessBoardLevel>();
-		RollingCubeEnemy enemy = board.enemyCubes[0].GetComponent<RollingCubeEnemy>();
+		RollingCubeEnemy first = board.enemyCubes[0].GetComponent<RollingCubeEnemy>(), second = board.enemyCubes[1].GetComponent<RollingCubeEnemy>();
 
-		// from the front of the first cube: up its side and over the top; corners have no face
-		board.floodFill(1, 0);
-		var cells = new[] { (1, 0), (2, 0), (1, 1), (0, 1), (1, 2), (2, 3), (4, 2), (0, 0), (4, 3) };
-		Assert.Equal(new[] { 0, 1, 1, 2, 2, 4, 5, 1000, 1000 }, cells.Select(c => board.getPathValue(c.Item1, c.Item2)));
+		// from the character's square: up its side and over the top; the squares under the
+		// cubes count, the corners have no face
+		board.floodFill(3, 0);
+		var cells = new[] { (3, 0), (2, 0), (3, 1), (0, 1), (1, 3), (5, 5), (6, 5), (0, 0), (6, 6) };
+		Assert.Equal(new[] { 0, 1, 1, 4, 5, 7, 8, 1000, 1000 }, cells.Select(c => board.getPathValue(c.Item1, c.Item2)));
 
-		// the cube on (3, 2) goes left, straight for the character on (1, 2)
-		Assert.True(enemy.findNextStep());
-		Assert.Equal(RollingCubeEnemy.DIRECTION.LEFT, enemy.direction);
-		// with the character dead it heads for (1, 1): down and left tie, down comes first
+		// the character on (5, 3): the first cube goes down, the second right along its row
+		GameController.instance.characterMovingObject.currentFace = face("small cube (14)", "top");
+		Assert.True(first.findNextStep() && second.findNextStep());
+		Assert.Equal(new[] { RollingCubeEnemy.DIRECTION.DOWN, RollingCubeEnemy.DIRECTION.RIGHT }, new[] { first.direction, second.direction });
+		// with the character dead the cubes head for (1, 1): the first one's down and left tie,
+		// down comes first
 		character.die();
-		Assert.True(enemy.findNextStep());
-		Assert.Equal(RollingCubeEnemy.DIRECTION.DOWN, enemy.direction);
-		// a character off the board, on the rolling cube itself, gives no step
+		Assert.True(first.findNextStep());
+		Assert.Equal(RollingCubeEnemy.DIRECTION.DOWN, first.direction);
+		// a character off the board, on a rolling cube, gives no step
 		GameController.instance.characterMovingObject.currentFace = board.enemyCubes[0].faces[0];
-		Assert.False(enemy.findNextStep());
+		Assert.False(first.findNextStep());
 		noException();
 	}
 
