@@ -144,8 +144,8 @@ public static partial class GameScene {
 	static GameObject breakableBlock(string name) {
 		GameObject go = solidTile(name, 1.25f, 1.25f);
 		go.tag = "breakable";
+		go.AddComponent<SpriteRenderer>().sprite = Build.sprite("breakable block 0");
 		go.AddComponent<BreakableBlock>().sprites = Build.sprites("breakable block", 4);
-		spriteChild(go.transform, "sprite", "breakable block 0");
 		if(name.EndsWith("star")) go.AddComponent<AlignCharacterOnGrid>();
 		return go;
 	}

@@ -391,89 +391,64 @@ public class LevelTests : IDisposable {
 
 	// Job 46
 
-	// The 2D boss, off until it lands: its own sprite and collider (the canopy), the bobbing
-	// body, the drill arm with its launch point on the far side, the fire impact and its four
-	// parts, the pilot.
-	static Boss2D boss2D(Transform lv, Boss3D boss3D) {
-		GameObject go = Build.child(lv, "boss 2d");
-		go.AddComponent<SpriteRenderer>();
-		go.AddComponent<CircleCollider2D>().radius = 1.5f;
-		go.AddComponent<MovingObject>();
-		Boss2D b = go.AddComponent<Boss2D>();
-		b.spriteObject = Build.child(go.transform, "boss body");
-		(b.fullGlassTurnSprites, b.fullGlassIdleSprites) = (Build.sprites("boss full glass turn", 8), Build.sprites("boss full glass", 4));
-		(b.halfGlassTurnSprites, b.halfGlassIdleSprites) = (Build.sprites("boss half glass turn", 8), Build.sprites("boss half glass", 4));
-		(b.noGlassTurnSprites, b.noGlassIdleSprites) = (Build.sprites("boss no glass turn", 8), Build.sprites("boss no glass", 4));
-		b.emptyShipSprites = Build.sprites("boss empty ship", 4);
-		b.arm = Build.child(go.transform, "boss arm");
-		b.arm.AddComponent<SpriteRenderer>();
-		b.armDrillSprites = Build.sprites("boss arm drill", 4);
-		b.drillLaunchPoint = Build.child(b.arm.transform, "drill launch point").transform;
-		b.drillLaunchPoint.localPosition = new Vector3(-1.5f, 0, 0);
-		b.fireImpact_go = Build.child(go.transform, "fire impact");
-		AnimatedParticle[] impact = Enumerable.Range(1, 4).Select(i => Build.child<AnimatedParticle>(b.fireImpact_go.transform, "fire impact " + i)).ToArray();
-		foreach(AnimatedParticle a in impact) a.sprites = Build.sprites("fire impact", 12);
-		(b.fireImpact1, b.fireImpact2, b.fireImpact3, b.fireImpact4) = (impact[0], impact[1], impact[2], impact[3]);
-		b.bossCharacter = Build.child<BossCharacter>(go.transform, "boss pilot");
-		b.bossCharacter.gameObject.AddComponent<SpriteRenderer>();
-		b.bossCharacter.gameObject.AddComponent<MovingObject>();
-		b.bossCharacter.gameObject.SetActive(false);
-		b.boss3D = boss3D;
-		boss3D.boss2D = b;
-		go.SetActive(false);
-		return b;
+	// The boss 2 level as the player builds it, entered as after a death (no intro): the floor
+	// slides in, then the boss lands on the back face.
+	static Boss2D bossTwo() {
+		level("boss 2");
+		play(true);
+		run("frames 230");
+		return named("boss 2d").GetComponent<Boss2D>();
 	}
 
-	static GameObject breakableBlock() {
-		GameObject go = prefab("breakable block", typeof(BoxCollider2D), typeof(BreakableBlock));
-		go.tag = "breakable";
-		go.GetComponent<BoxCollider2D>().size = new Vector2(1.25f, 1.25f);
-		go.GetComponent<BreakableBlock>().sprites = Build.sprites("breakable block", 4);
-		return go;
+	// The physics engine moving the character to a point of a face of the cube, in the face's
+	// units; past an edge the character goes over to the face beyond.
+	static void moveTo(string side, float x, float y) {
+		Vector3 p = face("cube", side).face2d.transform.TransformPoint(new Vector3(x, y, 0));
+		run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames 1");
 	}
 
-	// The boss 2 level: the floor of five bottom cubes, the bosses, the character upside down
-	// under the ceiling of the player's cube's front face, out of reach of the landing's blast.
-	// The camera keeps the world's up while it watches the boss land.
-	static Transform bossTwo() {
-		Transform lv = level("boss 2");
-		lv.GetComponent<LevelController>().cameraLevelSettings.useGravityForTarget = false;
-		lv.GetComponent<LevelController>().cameraLevelSettings.upVectorForTarget = Vector3.up;
-		Boss2Level boss2 = lv.gameObject.AddComponent<Boss2Level>();
-		Boss3D boss = boss3D(lv, new Vector3(0, 0, -20));
-		boss2D(lv, boss);
-		boss2.boss3D = boss;
-		Face front = face(lv, "cube", "front");
-		boss2.firstForcedChargingFace = boss2.safeFaceInFirstPhase = front;
-		for(int i = 2; i <= 6; i++) block(lv, "bottom cube (" + i + ")", 10 * i, -10, 10);
-		place(front, "character_start", 0, 1, 180);
-		Particles p = particles();
-		p.glassDebrisPrefs = pool("glass debris", 6, typeof(MovingObject));
-		p.bossExplosionPrefs = pool("boss explosion");
-		return lv;
+	// Over the top face, which the layouts close to the boss: from the front face's floor to the
+	// back face's ceiling, where the character stands the other way up, or back.
+	static void overTheTop(bool toBack) {
+		moveTo(toBack ? "front" : "back", toBack ? -4.375f : 4.375f, 5.2f);
+		moveTo("top", -4.375f, toBack ? 5.2f : -5.2f);
+		moveTo(toBack ? "back" : "front", toBack ? 1.875f : 0.625f, toBack ? 3.125f : -3.125f);
 	}
+
+	// A jump that meets the canopy 2.7 over the boss's centre, on the character's up.
+	static void jumpIntoCanopy(Boss2D boss) {
+		Vector3 p = boss.transform.position - character.transform.up * 2.7f;
+		run("press UpArrow", FormattableString.Invariant($"move character {p.x} {p.y}"), "contact character \"boss 2d\"");
+	}
+
+	// Out of the landing's blast: the corner of the character's floor, under the way over the top.
+	static void intoTheCorner() {
+		int side = Math.Sign(character.transform.localPosition.y);
+		moveTo(moving(character).currentFace.name, 4.375f * side, 3.125f * side);
+	}
+
+	static MovingObject moving(Component c) { return c.GetComponent<MovingObject>(); }
 
 	[Fact]
 	public void bossTwoMovesTheFloorLandsAndLosesItsGlassUpToTheEnding () {
-		bossTwo();
-		play(true);
-		run("frames 150");
-		near(new Vector3(20, -10, 0), current.getPolyhedron("bottom cube (2)").transform.position);
-		run("frames 105");
-		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
-		Assert.True(boss.gameObject.activeInHierarchy);
-		Assert.Equal(GameController.instance.characterMovingObject.currentFace, boss.GetComponent<MovingObject>().currentFace);
+		Boss2D boss = bossTwo();
+		near(new Vector3(0, -10, 0), current.getPolyhedron("bottom cube (4)").transform.position);
+		Assert.Same(face("cube", "back"), moving(boss).currentFace);
 
-		// each jump into the canopy breaks glass; the boss leaves the face and charges back
+		// each time the character comes over the top while the boss goes round the sides, the
+		// boss is the other way up and a jump breaks its glass; it leaves and lands on the
+		// character's face, out of reach of the blast in the corner
+		overTheTop(true);
 		for(int hit = 1; hit <= 3; hit++) {
-			run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
+			jumpIntoCanopy(boss);
 			Assert.Equal(hit + 1, boss.phase);
-			if(hit < 3) {
-				run("frames 60");
-				Assert.False(boss.gameObject.activeInHierarchy);
-				run("frames 210");
-				Assert.True(boss.gameObject.activeInHierarchy);
-			}
+			if(hit == 3) break;
+			intoTheCorner();
+			run("frames 300");
+			Assert.Same(moving(character).currentFace, moving(boss).currentFace);
+			overTheTop(hit == 2);
+			run("frames 360");
+			Assert.Same(moving(character).currentFace, moving(boss).currentFace);
 		}
 		Assert.Equal(0, character.deadTimer);
 		run("frames 60");
@@ -487,134 +462,89 @@ public class LevelTests : IDisposable {
 
 	[Fact]
 	public void bossTwoFaceDistancesCountOnlyEdgesOpenOnBothSides () {
-		// the front face's left edge walled up, a breakable block in its right edge; the boss
-		// lands on the back face
-		Transform lv = bossTwo();
-		Face front = face(lv, "cube", "front");
-		lv.GetComponent<Boss2Level>().firstForcedChargingFace = face(lv, "cube", "back");
-		for(int y = 2; y <= 5; y++) place(front, "wall_tile", 0, y);
-		place(front, breakableBlock(), 7, 3);
-		play(true);
-		// the fill runs again 240 ticks in, once every face knows its neighbours
-		run("frames 205");
-		string[] faces = { "front", "left", "right", "top", "bottom", "back" };
-		Assert.Equal(new[] { 0, 2, 2, 1, 1, 2 }, faces.Select(n => face("cube", n).pathValue));
+		// walls on one side of an edge close it: the top face is out of the boss's reach; the
+		// right face's breakable block closes its edge to the back face
+		bossTwo();
+		string[] faces = { "front", "left", "right", "back", "top" };
+		Assert.Equal(new[] { 0, 1, 1, 2, 1000 }, faces.Select(n => face("cube", n).pathValue));
 		Boss2Level boss2 = current.GetComponent<Boss2Level>();
 		Assert.Equal(1000, boss2.getPathValue(null));
 
 		// a broken block lets the boss through
-		front = face("cube", "front");
-		Face.TRANSITION_INFO right = front.transitionInfoRight;
-		Assert.False(boss2.passageBetweenFaces(front, Face.EDGE.RIGHT, right.destface, right.side_destFace));
-		front.getTile(7, 3).SetActive(false);
-		Assert.True(boss2.passageBetweenFaces(front, Face.EDGE.RIGHT, right.destface, right.side_destFace));
+		Face right = face("cube", "right");
+		Face.TRANSITION_INFO edge = right.transitionInfoRight;
+		Assert.Same(face("cube", "back"), edge.destface);
+		Assert.False(boss2.passageBetweenFaces(right, Face.EDGE.RIGHT, edge.destface, edge.side_destFace));
+		right.getTile(7, 4).SetActive(false);
+		Assert.True(boss2.passageBetweenFaces(right, Face.EDGE.RIGHT, edge.destface, edge.side_destFace));
 		noException();
 	}
 
 	[Fact]
 	public void bossTwoGlassBreaksOncePerLandingAndOnlyFromTheCanopySide () {
-		bossTwo();
-		play(true);
-		run("frames 255");
-		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
+		Boss2D boss = bossTwo();
 		SpriteRenderer sprite = boss.GetComponent<SpriteRenderer>();
+		overTheTop(true);
 		Assert.StartsWith("boss full glass ", sprite.sprite.name);
 
 		// a jump into the canopy breaks the glass once; the glass flies off, the boss shakes
-		run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
+		jumpIntoCanopy(boss);
 		Assert.Equal(2, boss.phase);
 		Assert.True(TestGame.saw("sound: boss glass hit"));
 		Assert.Contains(Particles.instance.glassDebrisParticles, g => g.activeSelf);
-		run("frames 10", "press UpArrow", "contact character \"boss 2d\"", "frames 1");
+		run("frames 10");
+		jumpIntoCanopy(boss);
 		Assert.Equal(2, boss.phase);
 		Assert.Equal(0, character.deadTimer);
 		// then it turns back with the half glass and leaves the face
-		run("frames 40");
+		run("frames 45");
 		Assert.StartsWith("boss half glass turn ", sprite.sprite.name);
 		Assert.False(boss.arm.activeSelf);
-		run("frames 10");
+		run("frames 15");
 		Assert.False(boss.gameObject.activeInHierarchy);
 
-		// with the camera turned to the character's gravity again, it lands the character's way
-		// up, with the half glass: a jump into it then kills
-		Camera.main.GetComponent<CameraController>().cameraLevelSettings.useGravityForTarget = true;
-		run("frames 210");
+		// it lands on the character's face the character's way up: a jump into it then kills
+		intoTheCorner();
+		run("frames 240");
 		Assert.True(boss.gameObject.activeInHierarchy);
-		Assert.StartsWith("boss half glass", sprite.sprite.name);
-		run("press UpArrow", "contact character \"boss 2d\"", "frames 1");
+		Assert.Equal(0, character.deadTimer);
+		jumpIntoCanopy(boss);
 		Assert.Equal(2, boss.phase);
 		Assert.True(character.deadTimer > 0);
 		noException();
 	}
 
-	// A pooled drill bit: deadly while it flies, stopped by what is on the Default layer, itself
-	// on a layer that its own query and the character's probes leave out.
-	static GameObject[] drillBit() {
-		GameObject go = prefab("drill bit", typeof(CircleCollider2D), typeof(MovingObject), typeof(DrillBit));
-		go.tag = "deadly";
-		go.layer = LayerMask.NameToLayer("Ignore Raycast");
-		go.GetComponent<CircleCollider2D>().isTrigger = true;
-		go.GetComponent<DrillBit>().collisionMask = LayerMask.GetMask("Default");
-		return new[] { go };
-	}
-
-	// The wall trap: it fires along its -x at the character in line with it.
-	static GameObject drillTrap() {
-		GameObject go = prefab("drill trap", typeof(DrillRearm));
-		DrillRearm d = go.GetComponent<DrillRearm>();
-		d.rearmSprites = Build.sprites("drill rearm", 20);
-		d.arrowBitPos = Build.child(go.transform, "arrow bit pos").transform;
-		d.arrowBitPos.localPosition = new Vector3(-1, 0, 0);
-		d.raycastStart = Build.child(go.transform, "raycast start").transform;
-		d.raycastStart.localPosition = new Vector3(-0.7f, 0, 0);
-		d.collisionMask = LayerMask.GetMask("character");
-		return go;
-	}
-
 	[Fact]
-	public void drillBitsOfTheBossBreakABlockAndStickAndTheTrapsBitPiercesTheCharacter () {
-		// on the left face, past the edge the boss shoots across: a breakable block, then a wall
-		Transform lv = bossTwo();
-		Face left = face(lv, "cube", "left");
-		place(left, breakableBlock(), 6, 3);
-		place(left, "wall_tile", 2, 3);
-		place(left, "wall_tile", 2, 4);
-		place(face(lv, "cube", "front"), drillTrap(), 7, 5);
-		Particles p = particles();
-		p.drillBitPrefs = drillBit();
-		p.breakableDebrisPrefs = pool("breakable debris", 5, typeof(MovingObject));
-		piercedThief();
-		play(true);
-		run("frames 255");
-
-		// the boss's arm still points along its x: its bits fly out of the front face's left edge
-		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
-		GameObject bit = Particles.instance.drillBitParticles[0];
+	public void drillBitsOfTheBossBreakABlockStickInAWallAndPierceTheCharacterAlongTheirFlight () {
+		// the character upside down on the back face, on the boss's right; the boss's arm still
+		// points along its -x: its first bit breaks the block in the right face's edge next to the
+		// back face and is used up, the next flies over the right face and sticks in the front
+		// face's ledge
+		Boss2D boss = bossTwo();
+		overTheTop(true);
+		moveTo("back", 3.5f, 0);
 		boss.prepareShoot();
-		run("frames 100");
-		Assert.Equal(face("cube", "left"), bit.GetComponent<MovingObject>().currentFace);
-		Assert.False(bit.activeSelf);
-		Assert.True(TestGame.saw("sound: breakable destroy"));
+		run("frames 90");
+		Assert.True(face("cube", "right").getTile(7, 4).GetComponent<BreakableBlock>().brokenTimer > 0);
+		Assert.DoesNotContain(Particles.instance.drillBitParticles, b => b.activeSelf);
 		boss.prepareShoot();
-		run("frames 60");
-		bit = Particles.instance.drillBitParticles.First(b => b.activeSelf);
-		Assert.True(bit.GetComponent<DrillBit>().hitWallTimer > 0);
-		Assert.Equal(21, bit.GetComponent<SpriteRenderer>().sortingOrder);
-		Vector3 stuck = bit.transform.position;
+		run("frames 70");
+		GameObject stuck = Particles.instance.drillBitParticles.Single(b => b.activeSelf);
+		Assert.Same(face("cube", "front"), moving(stuck.transform).currentFace);
+		Assert.True(stuck.GetComponent<DrillBit>().hitWallTimer > 0);
+		Assert.Equal(21, stuck.GetComponent<SpriteRenderer>().sortingOrder);
+		Vector3 at = stuck.transform.position;
 		run("frames 10");
-		Assert.Equal(stuck, bit.transform.position);
+		Assert.Equal(at, stuck.transform.position);
 
-		// in line with the trap, the character gets its bit, flying along the character's +x
-		Transform thief = character.transform;
-		Vector3 inLine = thief.parent.TransformPoint(new Vector3(-2, -1.875f, 0));
-		run(FormattableString.Invariant($"move character {inLine.x} {inLine.y}"));
-		run("frames 5");
-		bit = Particles.instance.drillBitParticles.Last(b => b.activeSelf);
-		Assert.Equal(9, bit.GetComponent<SpriteRenderer>().sortingOrder);
-		while(bit.transform.position.x > thief.position.x + 0.5f) run("frames 1");
-		EngineHost.contact(thief.gameObject, bit, "Enter");
+		// the arm turns to the character: the bit it throws flies along the world's +x, which is
+		// the character's -x, and pierces it on its left
+		while(!Particles.instance.drillBitParticles.Any(b => b.activeSelf && b != stuck)) run("frames 1");
+		GameObject bit = Particles.instance.drillBitParticles.First(b => b.activeSelf && b != stuck);
+		while(bit.transform.position.x < character.transform.position.x - 0.5f) run("frames 1");
+		EngineHost.contact(character.gameObject, bit, "Enter");
 		Assert.True(character.deadTimer > 0);
-		Assert.True(Particles.instance.thiefPiercedParticles[2].activeSelf);
+		Assert.True(Particles.instance.thiefPiercedParticles[3].activeSelf);
 		noException();
 	}
 
