@@ -32,7 +32,10 @@ public static partial class GameScene {
 
 	// A cube of side 5: the faces of the cube of side 10 at half the distance and size.
 	static Polyhedron smallCube(Transform level, string name, Vector3 position) {
-		Polyhedron cube = block(level, name, position);
+		return halfSize(block(level, name, position));
+	}
+
+	static Polyhedron halfSize(Polyhedron cube) {
 		foreach(Face f in cube.GetComponentsInChildren<Face>()) {
 			f.transform.localPosition /= 2;
 			f.quad.transform.localScale /= 2;

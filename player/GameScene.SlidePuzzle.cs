@@ -3,15 +3,6 @@ using UnityEngine;
 
 public static partial class GameScene {
 
-	// A cube of side 5: faces and quads at half the size.
-	static Polyhedron halfSize(Polyhedron cube) {
-		foreach(Face f in cube.GetComponentsInChildren<Face>()) {
-			f.transform.localPosition /= 2;
-			f.quad.transform.localScale /= 2;
-		}
-		return cube;
-	}
-
 	// "slide puzzle": three cubes in three cells of a square of four, "cube" at the front left;
 	// a button slides its cube into the empty cell (SlidePuzzleLevel). Faces pressed together are
 	// crushed rather than hidden, as a slide parts them again.
@@ -28,9 +19,9 @@ public static partial class GameScene {
 		else if(name == "tube2") {
 			DropTowerLevel tower = level.AddComponent<DropTowerLevel>();
 			tower.movingCubes = new[] { halfSize(level.transform.Find("cube").GetComponent<Polyhedron>()) };
-			tower.blockingCubeRow1 = new[] { halfSize(block(level.transform, "row 1", new Vector3(0, 15, 0))) };
-			tower.blockingCubeRow2 = new[] { halfSize(block(level.transform, "row 2", new Vector3(0, 25, 0))) };
-			for(int i = 1; i <= 3; i++) halfSize(block(level.transform, "ledge " + i, new Vector3(-5, 10 * i, 0)));
+			tower.blockingCubeRow1 = new[] { smallCube(level.transform, "row 1", new Vector3(0, 15, 0)) };
+			tower.blockingCubeRow2 = new[] { smallCube(level.transform, "row 2", new Vector3(0, 25, 0)) };
+			for(int i = 1; i <= 3; i++) smallCube(level.transform, "ledge " + i, new Vector3(-5, 10 * i, 0));
 		}
 	}
 }

@@ -1,7 +1,6 @@
-// Jobs 43 to 47, the levels whose prefab holds several polyhedrons and a level component. Those
-// prefabs are not part of this code: each test builds, on the player's plain level, the objects
-// that the level's scripts look up, loads the game scene through the player's builders and runs
-// frames.
+// Jobs 43 to 47, the levels whose prefab holds several polyhedrons and a level component: each
+// test plays the level as the player builds it, loading the game scene through the player's
+// builders and running frames.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -17,31 +16,11 @@ public class LevelTests : IDisposable {
 		GlobalSettings.hasExitedLastLevel = true;
 	}
 
-	// A tile that a layout would place: Face.createObject once the faces have started. A tile
-	// that the player does not register comes with its prefab.
-	public class Place : MonoBehaviour {
-		public Face face;
-		public string type;
-		public GameObject prefab;
-		public int x, y;
-		public float rotation;
-
-		void Start () {
-			if(prefab != null && GameController.instance.getPrefab(type) == null) {
-				GameController.instance.tilePrefs = GameController.instance.tilePrefs.Append(prefab).ToArray();
-			}
-			face.createObject(type, x, y, 16, 16, rotation);
-			gameObject.SetActive(false);
-		}
-	}
-
-	// The player's plain prefab of the level, the current level from now on.
-	static Transform level(string name) {
+	// A new run of the player, with the level as the current level.
+	static void level(string name) {
 		TestGame.start();
 		GlobalSettings settings = GlobalSettings.getInstance();
-		int n = Array.FindIndex(settings.level_data, d => d.name == name);
-		settings.setCurrentLevel(n);
-		return settings.level_data[n].level_pref.transform;
+		settings.setCurrentLevel(Array.FindIndex(settings.level_data, d => d.name == name));
 	}
 
 	// Loads the game scene, entering the level as level select does or, with restart, as the
@@ -51,63 +30,7 @@ public class LevelTests : IDisposable {
 		EngineHost.loadScene("game");
 	}
 
-	// A cube of side 5, as the board's small cubes are.
-	static Polyhedron smallCube(Transform level, string name, float x, float y, float z) {
-		GameObject cube = GameScene.polyhedron(level, name);
-		cube.transform.localPosition = new Vector3(x, y, z);
-		foreach(Face f in cube.GetComponentsInChildren<Face>()) {
-			f.transform.localPosition /= 2;
-			f.quad.transform.localScale /= 2;
-		}
-		return cube.GetComponent<Polyhedron>();
-	}
-
-	// A polyhedron that only moves: the scripts look it up by name.
-	static Polyhedron block(Transform level, string name, float x, float y, float z) {
-		Polyhedron p = Build.child<Polyhedron>(level, name);
-		p.transform.localPosition = new Vector3(x, y, z);
-		return p;
-	}
-
-	static Face face(Transform level, string cube, string name) {
-		return level.Find(cube).Find(name).GetComponent<Face>();
-	}
-
-	static Face face(string cube, string name) { return face(current.transform, cube, name); }
-
-	// tile: the name of a tile that the player registers, or a prefab of the test's own.
-	static void place(Face face, object tile, int x, int y, float rotation = 0) {
-		Place p = Build.child<Place>(face.transform.parent.parent, "place");
-		p.face = face;
-		p.prefab = tile as GameObject;
-		p.type = p.prefab != null ? p.prefab.name : (string)tile;
-		p.x = x;
-		p.y = y;
-		p.rotation = rotation;
-	}
-
-	// A prefab that the player does not register, under its asset root: a sprite and the
-	// components.
-	static GameObject prefab(string name, params Type[] components) {
-		GameObject go = Build.child(((GameObject)Resources.Load("game prefabs")).transform, name);
-		go.AddComponent<SpriteRenderer>().sprite = Build.sprite(name);
-		foreach(Type t in components) go.AddComponent(t);
-		return go;
-	}
-
-	// A particle pool's prefabs: animated sprites.
-	static GameObject[] pool(string name, int count = 1, params Type[] components) {
-		return Enumerable.Range(0, count).Select(i => {
-			GameObject go = prefab(name + " " + i, components.Append(typeof(AnimatedParticle)).ToArray());
-			go.GetComponent<AnimatedParticle>().sprites = Build.sprites(name, 4);
-			go.GetComponent<AnimatedParticle>().destroyOnEnd = true;
-			return go;
-		}).ToArray();
-	}
-
-	static Particles particles() {
-		return ((GameObject)Resources.Load("game prefabs")).transform.Find("particles").GetComponent<Particles>();
-	}
+	static Face face(string cube, string name) { return current.transform.Find(cube).Find(name).GetComponent<Face>(); }
 
 	static GameObject named(string name) { return EngineHost.find(name); }
 
@@ -279,18 +202,6 @@ public class LevelTests : IDisposable {
 	}
 
 	// Job 45
-
-	static Boss3D boss3D(Transform lv, Vector3 position) {
-		Boss3D boss = Build.child<Boss3D>(lv, "boss 3d");
-		boss.transform.localPosition = position;
-		boss.drillLaunchPoint = Build.child(boss.transform, "drill launch point").transform;
-		return boss;
-	}
-
-	// Bits that hit the character kill it: the thief's pierced falls, one for each direction.
-	static void piercedThief() {
-		particles().thiefPiercedPrefs = Enumerable.Range(0, 4).Select(i => prefab("thief pierced " + i, typeof(FallingParticle))).ToArray();
-	}
 
 	[Fact]
 	public void bossOneShootsTheCharacterThenTheLuredTargetAndLooksForTheCharacterAtTheExit () {
