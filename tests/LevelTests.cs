@@ -40,6 +40,18 @@ public class LevelTests : IDisposable {
 
 	static void run(params string[] commands) { TestGame.run(commands); }
 
+	static Face characterFace { get { return GameController.instance.characterMovingObject.currentFace; } }
+
+	// The physics engine moving the character to a point.
+	static void moveCharacter(Vector3 p) { run(FormattableString.Invariant($"move character {p.x} {p.y}")); }
+
+	// The character moved to a point of a face, in the face's units, then frames run; past an edge
+	// the character goes over to the face beyond.
+	static void moveOnFace(Face f, float x, float y, int frames = 2) {
+		moveCharacter(f.face2d.transform.TransformPoint(new Vector3(x, y, 0)));
+		run("frames " + frames);
+	}
+
 	static void noException() {
 		Assert.Equal("", string.Join("\n", TestGame.printed.Where(l => l.StartsWith("exception:"))));
 	}
@@ -118,14 +130,6 @@ public class LevelTests : IDisposable {
 	}
 
 	static Button button(string cube, string side) { return face(cube, side).button; }
-
-	// The character taken by the physics engine to a point of a face, in the face's units.
-	static void moveOnFace(Face f, float x, float y) {
-		Vector3 p = f.face2d.transform.TransformPoint(new Vector3(x, y, 0));
-		run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames 2");
-	}
-
-	static Face characterFace { get { return GameController.instance.characterMovingObject.currentFace; } }
 
 	// Docks the character in the tower's spinner and spins until the platform stops and lets it go.
 	static void spinPlatform() {
@@ -207,7 +211,6 @@ public class LevelTests : IDisposable {
 	public void bossOneShootsTheCharacterThenTheLuredTargetAndLooksForTheCharacterAtTheExit () {
 		level("boss 1");
 		play();
-		void moveTo(Vector3 p) { run(FormattableString.Invariant($"move character {p.x} {p.y}")); }
 
 		// the intro: the boss comes down to its place and gives the controls back; its first bit
 		// goes for the character
@@ -222,9 +225,9 @@ public class LevelTests : IDisposable {
 		// next bit is thrown at the target, and the cubes rise beside the cube
 		for(int i = 0; i < 300 && (character.deadTimer > 0 || !character.sr.enabled); i++) run("frames 1");
 		DrillTarget target = named("drill_target").GetComponent<DrillTarget>();
-		moveTo(target.transform.position);
+		moveCharacter(target.transform.position);
 		run("contact character drill_target Stay", "frames 1", "contact character drill_target Stay", "frames 1");
-		moveTo(target.transform.position - new Vector3(2.5f, 0, 0));
+		moveCharacter(target.transform.position - new Vector3(2.5f, 0, 0));
 		run("frames 100");
 		Assert.True(target.activated);
 		Assert.True(TestGame.saw("sound: drill target activate"));
@@ -234,9 +237,8 @@ public class LevelTests : IDisposable {
 
 		// the risen cube's front carries on from the cube's; six shards, and through the exit the
 		// boss comes to look for the character there
-		moveTo(current.getPolyhedron("cube").getFace("front").face2d.transform.TransformPoint(new Vector3(5.2f, -3.125f, 0)));
-		run("frames 2");
-		Assert.Same(current.getPolyhedron("cube (4)").getFace("front"), GameController.instance.characterMovingObject.currentFace);
+		moveOnFace(face("cube", "front"), 5.2f, -3.125f);
+		Assert.Same(face("cube (4)", "front"), characterFace);
 		for(int i = 0; i < 6; i++) run("contact character shard_gem", "frames 40");
 		Transform boss = named("boss 3d").transform;
 		Vector3 lookout = current.exit.getPosition3D() + new Vector3(0, 0, -8);
@@ -260,12 +262,8 @@ public class LevelTests : IDisposable {
 		return named("boss 2d").GetComponent<Boss2D>();
 	}
 
-	// The physics engine moving the character to a point of a face of the cube, in the face's
-	// units; past an edge the character goes over to the face beyond.
-	static void moveTo(string side, float x, float y) {
-		Vector3 p = face("cube", side).face2d.transform.TransformPoint(new Vector3(x, y, 0));
-		run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames 1");
-	}
+	// The character moved to a point of a face of the cube, then one frame.
+	static void moveTo(string side, float x, float y) { moveOnFace(face("cube", side), x, y, 1); }
 
 	// Over the top face, which the layouts close to the boss: from the front face's floor to the
 	// back face's ceiling, where the character stands the other way up, or back.
@@ -277,14 +275,15 @@ public class LevelTests : IDisposable {
 
 	// A jump that meets the canopy 2.7 over the boss's centre, on the character's up.
 	static void jumpIntoCanopy(Boss2D boss) {
-		Vector3 p = boss.transform.position - character.transform.up * 2.7f;
-		run("press UpArrow", FormattableString.Invariant($"move character {p.x} {p.y}"), "contact character \"boss 2d\"");
+		run("press UpArrow");
+		moveCharacter(boss.transform.position - character.transform.up * 2.7f);
+		run("contact character \"boss 2d\"");
 	}
 
 	// Out of the landing's blast: the corner of the character's floor, under the way over the top.
 	static void intoTheCorner() {
 		int side = Math.Sign(character.transform.localPosition.y);
-		moveTo(moving(character).currentFace.name, 4.375f * side, 3.125f * side);
+		moveOnFace(characterFace, 4.375f * side, 3.125f * side, 1);
 	}
 
 	static MovingObject moving(Component c) { return c.GetComponent<MovingObject>(); }
@@ -305,10 +304,10 @@ public class LevelTests : IDisposable {
 			if(hit == 3) break;
 			intoTheCorner();
 			run("frames 300");
-			Assert.Same(moving(character).currentFace, moving(boss).currentFace);
+			Assert.Same(characterFace, moving(boss).currentFace);
 			overTheTop(hit == 2);
 			run("frames 360");
-			Assert.Same(moving(character).currentFace, moving(boss).currentFace);
+			Assert.Same(characterFace, moving(boss).currentFace);
 		}
 		Assert.Equal(0, character.deadTimer);
 		run("frames 60");
