@@ -5,6 +5,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Advertisements;
 
 public static class Player {
 
@@ -101,8 +102,13 @@ public static class Player {
 		case "show":
 			show(w.Length > 1 ? w[1] : null);
 			break;
+		case "ad":
+			// The ad network: an ad ready for a placement and how its show ends, or the close of one held open.
+			if(w[1] == "close") Advertisement.close();
+			else Advertisement.makeReady(w[1], Enum.Parse<ShowResult>(w[2]), w.Length > 3 && w[3] == "open");
+			break;
 		default:
-			Console.WriteLine("unknown command: " + w[0] + " (frames N, keydown K, keyup K, press K, mousedown X Y, mouseup X Y, mousemove X Y, scroll D, tap NAME, move NAME X Y [Z], contact A B [Enter|Stay|Exit], show [NAME], quit)");
+			Console.WriteLine("unknown command: " + w[0] + " (frames N, keydown K, keyup K, press K, mousedown X Y, mouseup X Y, mousemove X Y, scroll D, tap NAME, move NAME X Y [Z], contact A B [Enter|Stay|Exit], show [NAME], ad PLACEMENT Finished|Skipped|Failed [open], ad close, quit)");
 			break;
 		}
 	}

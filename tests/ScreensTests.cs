@@ -3,7 +3,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -116,21 +115,25 @@ public class ScreensTests {
 	}
 
 	[Fact]
-	public void nextLevelIsUnlockedByAWatchedVideoWhichThePlayerNeverHas () {
+	public void nextLevelIsUnlockedByAVideoWatchedToItsEndOnly () {
 		TestGame.start();
 		TestGame.run(TO_LEVEL_SELECT.Concat(new[] { "tap \"right button\"", "frames 60", "tap \"select button\"", "frames 10" }).ToArray());
 		Assert.Equal("watch ad greyed", look("select button"));
 		Assert.True(find("unlock unavailable popup").activeSelf);
 
-		Advertisement.makeReadyForTest("rewardedVideo", ShowResult.Finished);
-		TestGame.run("tap \"close button\"", "frames 2", "press Escape", "frames 150");
-		TestGame.run(TO_LEVEL_SELECT.Skip(1).Concat(new[] { "tap \"right button\"", "frames 60" }).ToArray());
-		Assert.Equal("watch ad", look("select button"));
-
-		TestGame.run("tap \"select button\"", "frames 60");
-		Assert.True(TestGame.saw("ad: rewardedVideo") && TestGame.saw("sound: level reveal"));
-		Assert.Equal(1, GlobalSettings.getInstance().getLevelUnlocked(1));
-		Assert.Equal("GRAVITY SWITCH", label());
+		// The ad network has a video ready: skipped, it leaves the level locked; watched, it unlocks it.
+		TestGame.run("tap \"close button\"", "frames 2");
+		foreach(string end in new[] { "Skipped", "Finished" }) {
+			TestGame.run("ad rewardedVideo " + end, "press Escape", "frames 150");
+			TestGame.run(TO_LEVEL_SELECT.Skip(1).Concat(new[] { "tap \"right button\"", "frames 60" }).ToArray());
+			Assert.Equal("watch ad", look("select button"));
+			TestGame.run("tap \"select button\"", "frames 60");
+			Assert.Equal(end == "Finished" ? 1 : 0, GlobalSettings.getInstance().getLevelUnlocked(1));
+		}
+		Assert.Equal(2, count("ad: rewardedVideo"));
+		Assert.True(TestGame.saw("sound: level reveal"));
+		TestGame.run("tap \"select button\"", "frames 110");
+		Assert.Equal("gravity switch", GameController.instance.level.name);
 	}
 
 	[Fact]
@@ -225,8 +228,7 @@ public class ScreensTests {
 	[Fact]
 	public void everyFifthDeathShowsAnInterstitialAndTheReloadWaitsForIt () {
 		TestGame.start();
-		Advertisement.makeReadyForTest("video", ShowResult.Finished, true);
-		TestGame.run(TO_GAME);
+		TestGame.run(TO_GAME.Prepend("ad video Finished open").ToArray());
 		// Four games have ended before this one.
 		for(int i = 0; i < 4; i++) AdsManager.instance.EndOfGame();
 		Assert.False(TestGame.saw("ad: video"));
@@ -235,8 +237,7 @@ public class ScreensTests {
 		TestGame.run("contact character small_mine", "frames 200");
 		Assert.True(TestGame.saw("ad: video"));
 		Assert.Equal(1, count("scene: game"));
-		Advertisement.closeForTest();
-		TestGame.run("frames 10");
+		TestGame.run("ad close", "frames 10");
 		Assert.Equal(2, count("scene: game"));
 	}
 

@@ -44,7 +44,7 @@ public static class TestGame {
 		if(!keepProgress && File.Exists(PlayerPrefs.path)) File.Delete(PlayerPrefs.path);
 		printed.Clear();
 		// The ads and the store answer as on the player unless a test's own call changes them.
-		UnityEngine.Advertisements.Advertisement.resetForTest();
+		UnityEngine.Advertisements.Advertisement.reset();
 		PlatformServices.Store.setPaidForTest(false);
 		EngineHost.output = printed.Add;
 		Player.start();

@@ -1,5 +1,5 @@
-// Stand-in for the Unity Ads plug-in: not initialised and no ad ever ready, unless a test's own
-// call (makeReadyForTest) makes one ready and decides how it ends. The player never calls it.
+// Stand-in for the Unity Ads plug-in: not initialised and no ad ever ready, until the host (the
+// player's `ad` command, or a test) says the ad network has one (makeReady) and how it ends.
 using System;
 using System.Collections.Generic;
 
@@ -29,8 +29,8 @@ namespace UnityEngine.Advertisements
 			return initialized && placementId != null && ready.ContainsKey(placementId);
 		}
 
-		// A ready ad is shown once ("ad: <placement>") and ends as the test said, at once or, if
-		// the test holds it open, when the test closes it; otherwise the show fails at once.
+		// A ready ad is shown once ("ad: <placement>") and ends as the host said, at once or, if
+		// the host holds it open, when the host closes it; otherwise the show fails at once.
 		public static void Show(string placementId, ShowOptions showOptions) {
 			ShowResult result = ShowResult.Failed;
 			bool held = false;
@@ -49,20 +49,20 @@ namespace UnityEngine.Advertisements
 			else end();
 		}
 
-		// Test side only.
-		public static void makeReadyForTest(string placementId, ShowResult outcome, bool holdOpen = false) {
+		// Host side.
+		public static void makeReady(string placementId, ShowResult outcome, bool holdOpen = false) {
 			initialized = true;
 			ready[placementId] = outcome;
 			heldOpen = holdOpen;
 		}
 
-		public static void closeForTest() {
+		public static void close() {
 			Action end = closeShown;
 			closeShown = null;
 			if (end != null) end();
 		}
 
-		public static void resetForTest() {
+		public static void reset() {
 			initialized = false;
 			ready.Clear();
 			heldOpen = false;
