@@ -100,6 +100,7 @@ public static partial class GameScene {
 		if(name == "rotating tower") rotatingTower(go);
 		chessBoardLevel(go, name);
 		slidePuzzleLevel(go, name);
+		cannonLevel(go, name);
 		boss1Level(go, name);
 		boss2Level(go, name);
 		return go;
