@@ -106,6 +106,7 @@ public class EnemyTests {
 		Assert.True(TestGame.saw("sound: cannon enter") && TestGame.saw("sound: cannon"));
 		Assert.True(character.hasBeenLaunchedByCannon);
 		Assert.False(character.sr.enabled);
+		Assert.Equal(new Vector3(0, 17, -41), character.launchedCharacter3D.GetComponent<Rigidbody>().velocity);
 
 		GameObject wall = face("back").transform.Find("quarter quad(Clone)").gameObject;
 		EngineHost.contact(character.launchedCharacter3D, wall, "Enter");
@@ -114,6 +115,13 @@ public class EnemyTests {
 		Assert.True(character.sr.enabled);
 		Assert.False(character.hasBeenLaunchedByCannon);
 		Assert.True(TestGame.saw("sound: face plant"));
+
+		// The cannon of "cannon_new" shoots flatter and shorter.
+		play("cannon_new", 100);
+		moveNear("launch_cannon", 0, 1.2f);
+		TestGame.run("frames 185");
+		Assert.True(character.hasBeenLaunchedByCannon);
+		Assert.Equal(new Vector3(0, 10, -38), character.launchedCharacter3D.GetComponent<Rigidbody>().velocity);
 		noException();
 	}
 

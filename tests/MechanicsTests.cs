@@ -50,7 +50,7 @@ public class MechanicsTests {
 	}
 
 	[Fact]
-	public void buttonOnTheCrusherLevelPushesTheCubeItIsOnOnce () {
+	public void buttonOnTheCrusherLevelPushesTheCubeItIsOnOnceAndOnTheCannonLevelSlidesTheSmallCubes () {
 		play("crusher and breakable");
 		Transform cube = GameController.instance.level.getPolyhedron("cube").transform;
 		GameObject button = find("button");
@@ -63,6 +63,20 @@ public class MechanicsTests {
 
 		TestGame.run("contact character button", "frames 30");
 		Assert.Equal(new Vector3(0, 0, 10), cube.localPosition);
+
+		// On "cannon_new" the live button, on "small cube (16)", slides the three small cubes 15 to
+		// the right and re-arms the one on "small cube (17)", which started pressed and slides them
+		// back.
+		play("cannon_new");
+		string[] cubes = { "small cube (16)", "small cube (9)", "small cube (17)" };
+		Button first = face(cubes[0], "front").button, second = face(cubes[2], "front").button;
+		Assert.False(second.position1);
+		TestGame.run("contact character \"2d small cube (16): front/button\"", "frames 40");
+		Assert.Equal(new[] { 20f, 25f, 30f }, cubes.Select(c => GameController.instance.level.getPolyhedron(c).transform.position.x));
+		Assert.Equal(new[] { false, true }, new[] { first.position1, second.position1 });
+		TestGame.run("contact character \"2d small cube (17): front/button\"", "frames 40");
+		Assert.Equal(new[] { 5f, 10f, 15f }, cubes.Select(c => GameController.instance.level.getPolyhedron(c).transform.position.x));
+		Assert.Equal(new[] { true, false }, new[] { first.position1, second.position1 });
 	}
 
 	[Fact]
@@ -188,6 +202,11 @@ public class MechanicsTests {
 
 		TestGame.run("contact character conveyor_belt Exit", "frames 2");
 		Assert.Null(character.conveyorBelt);
+
+		// The belts of "conveyor 2" run 1.6 times faster.
+		play("conveyor 2");
+		TestGame.run("contact character conveyor_belt Stay", "frames 2");
+		Assert.Equal(4.7f * 1.6f, character.body.velocity.x, 3);
 	}
 
 	[Fact]
