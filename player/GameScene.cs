@@ -91,12 +91,13 @@ public static partial class GameScene {
 		GameObject go = Build.child(assets, name);
 		LevelController level = go.AddComponent<LevelController>();
 		level.music = SoundManager.MUSIC.MAIN_1;
-		// The tutorial looks up more cubes by name on the first two levels: they stand apart
-		// from "cube", each 20 further along x.
+		// The tutorial looks up more cubes by name on the intro level: they stand apart from
+		// "cube", each 20 further along x.
 		string[] cubes = name == "intro level" ? new[] { "cube", "cube (4)", "cube (6)", "cube (7)", "cube (8)", "cube (9)", "cube (10)", "cube (12)" }
-			: name == "gravity switch" ? new[] { "cube", "small cube (11)" } : new[] { "cube" };
+			: new[] { "cube" };
 		for(int i = 0; i < cubes.Length; i++) polyhedron(go.transform, cubes[i]).transform.localPosition = new Vector3(20 * i, 0, 0);
 		mechanicLevel(go, name);
+		gravitySwitchLevel(go, name);
 		if(name == "rotating tower") rotatingTower(go);
 		chessBoardLevel(go, name);
 		slidePuzzleLevel(go, name);

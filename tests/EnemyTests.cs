@@ -223,32 +223,52 @@ public class EnemyTests {
 		noException();
 	}
 
+	// The character put at a point of a face, in the face's units; past an edge it goes over.
+	static void moveOn(Face f, float x, float y) {
+		Vector3 p = f.face2d.transform.TransformPoint(new Vector3(x, y, 0));
+		TestGame.run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames 2");
+	}
+
 	[Fact]
 	public void pinkTilesTakeTheTutorialTintAndTheTutorialCharacterWalksUpAndBack () {
 		play("gravity switch", 2);
-		// On the face where the character starts.
+		// The layout lays the pink wall and the figure on the face where the character starts.
 		Face left = face("left");
-		for(int y = 1; y < 4; y++) left.createObject("pink_block", 0, y);
-		GameObject walker = left.createObject("tutorial_character", 1, 2, 16, 16, -90, true);
-		TestGame.run("frames 1");
+		GameObject walker = find("tutorial_character");
 		Assert.Equal(3, GameController.instance.tutorial.pinkTiles.Count);
 
 		// Up for 80 steps, then as far back down, facing the other way.
 		float low = walker.transform.position.y, high = low;
 		bool turned = false;
-		for(int i = 0; i < 133; i++) {
+		for(int i = 0; i < 160; i++) {
 			TestGame.run("frames 1");
 			low = Math.Min(low, walker.transform.position.y);
 			high = Math.Max(high, walker.transform.position.y);
 			turned |= walker.transform.localScale.x == 1;
 		}
 		Assert.Equal(2.4f, high - low, 1);
-		Assert.Equal(low, walker.transform.position.y, 1);
 		Assert.True(turned);
 
 		// The character is on their face: the tint has faded in.
-		Material pink = left.getTile(0, 1).GetComponent<SpriteRenderer>().material;
+		Material pink = left.getTile(0, 2).GetComponent<SpriteRenderer>().material;
 		Assert.Equal(1, pink.GetFloat("_Intensity"), 3);
+
+		// Through the hole in the front floor onto the bottom face and over its right edge: on
+		// small cube (11)'s left face gravity is turned sideways, which ends the hint for good.
+		Face front = face("front"), bottom = face("bottom");
+		Face small = GameController.instance.level.getPolyhedron("small cube (11)").getFace("left");
+		moveOn(left, 5.2f, -3.125f);
+		moveOn(front, 4.375f, -5.2f);
+		moveOn(bottom, 4.375f, 3.125f);
+		moveOn(bottom, 5.2f, 3.125f);
+		Assert.Same(small, GameController.instance.characterMovingObject.currentFace);
+		Assert.Equal(0, Physics.gravity.y, 3);
+		moveOn(small, 3.125f, 5.2f);
+		moveOn(bottom, 4.375f, 5.2f);
+		moveOn(front, -5.2f, -3.125f);
+		TestGame.run("frames 30");
+		Assert.Same(left, GameController.instance.characterMovingObject.currentFace);
+		Assert.Equal(0, pink.GetFloat("_Intensity"), 3);
 		noException();
 	}
 

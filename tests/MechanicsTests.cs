@@ -284,6 +284,20 @@ public class MechanicsTests {
 		Assert.False(block.activeSelf);
 	}
 
+	// Only on "gravity switch", and once all its blocks are broken: the first, when it is gone,
+	// leaves the name to the second.
+	[Fact]
+	public void breakingEveryBlockOnGravitySwitchReportsTheAchievementOnce () {
+		play("gravity switch");
+		string line = "achievement: " + Achievements.achievements[(int)Achievements.ACHIEVEMENTS.break_all_breakables];
+		for(int i = 0; i < 4; i++) headHit("breakable_block", new Vector3(0, -1.8f, 0));
+		TestGame.run("frames 50");
+		Assert.False(TestGame.sawStart("achievement:"));
+		for(int i = 0; i < 4; i++) headHit("breakable_block", new Vector3(0, -1.8f, 0));
+		TestGame.run("frames 50");
+		Assert.Equal(new[] { line }, TestGame.printed.Where(l => l.StartsWith("achievement:")));
+	}
+
 	[Fact]
 	public void starBlockHoldsJumpsWhileItShakesAndFreesTheStarOnItsFourthHit () {
 		play("crusher and breakable");
