@@ -91,11 +91,11 @@ public static partial class GameScene {
 		GameObject go = Build.child(assets, name);
 		LevelController level = go.AddComponent<LevelController>();
 		level.music = SoundManager.MUSIC.MAIN_1;
-		// The tutorial looks up more cubes by name on the first two levels: they stand apart
-		// from "cube", each 20 further along x.
-		string[] cubes = name == "intro level" ? new[] { "cube", "cube (4)", "cube (6)", "cube (7)", "cube (8)", "cube (9)", "cube (10)", "cube (12)" }
-			: name == "gravity switch" ? new[] { "cube", "small cube (11)" } : new[] { "cube" };
+		// The tutorial looks up more cubes by name on "gravity switch": it stands apart from
+		// "cube", 20 further along x.
+		string[] cubes = name == "gravity switch" ? new[] { "cube", "small cube (11)" } : new[] { "cube" };
 		for(int i = 0; i < cubes.Length; i++) polyhedron(go.transform, cubes[i]).transform.localPosition = new Vector3(20 * i, 0, 0);
+		introLevel(go, name);
 		mechanicLevel(go, name);
 		if(name == "rotating tower") rotatingTower(go);
 		chessBoardLevel(go, name);
@@ -288,9 +288,10 @@ public static partial class GameScene {
 		return b;
 	}
 
-	static GAFMovieClip clip(Transform parent, string name, uint frames) {
+	static GAFMovieClip clip(Transform parent, string name, uint frames, bool loop = false) {
 		GAFMovieClip c = Build.child<GAFMovieClip>(parent, name);
 		c.totalFrames = frames;
+		c.loop = loop;
 		return c;
 	}
 
@@ -393,9 +394,9 @@ public static partial class GameScene {
 		gc.levelCompletePopup.starSprites = Build.sprites("complete star", 6);
 
 		gc.tutorial = Build.child(ui, "tutorial").AddComponent<Tutorial>();
-		gc.tutorial.walkingAnim = clip(gc.tutorial.transform, "walking tutorial", 160);
-		gc.tutorial.jumpingAnim = clip(gc.tutorial.transform, "jumping tutorial", 100);
-		gc.tutorial.exitAnim = clip(gc.tutorial.transform, "exit tutorial", 60);
+		gc.tutorial.walkingAnim = clip(gc.tutorial.transform, "walking tutorial", 160, true);
+		gc.tutorial.jumpingAnim = clip(gc.tutorial.transform, "jumping tutorial", 100, true);
+		gc.tutorial.exitAnim = clip(gc.tutorial.transform, "exit tutorial", 60, true);
 		gc.tutorial.gravitySwitchGo = Build.image(gc.tutorial.transform, "gravity switch tutorial").gameObject;
 		gc.tutorial.gravitySwitchSprites = Build.sprites("gravity switch tutorial", 8);
 

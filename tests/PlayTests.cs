@@ -45,13 +45,6 @@ public class PlayTests : IDisposable {
 
 	static IEnumerable<Collectible> shards() { return EngineHost.findInScene<Collectible>().Where(c => c.GetComponent<Star>() == null); }
 
-	// The tutorial's cubes stand apart in the plain prefab: the character is put on one of their
-	// faces as walking over an edge would.
-	static void putOn(Face f) {
-		GameController.instance.characterMovingObject.switchFace(f);
-		character.transform.localPosition = new Vector3(0, 0, 0.3f);
-	}
-
 	// A click on a face's tile where the camera shows it.
 	static void click(Face f, int x, int y) {
 		Vector3 p = Camera.main.WorldToScreenPoint(f.transform.TransformPoint(new Vector3(x * 1.25f - 4.375f, 4.375f - y * 1.25f, 0)));
@@ -265,19 +258,28 @@ public class PlayTests : IDisposable {
 		Assert.True(t.walkingAnim.gameObject.activeSelf);
 		TestGame.run("keydown RightArrow", "frames 140", "keyup RightArrow");
 		Assert.True(t.hasSeenWalkingTutorial);
+		// The hint plays on round its loop to frame 153, where it hides.
+		TestGame.run("frames 160");
+		Assert.False(t.walkingAnim.gameObject.activeSelf);
 
-		putOn(face("back", "cube (4)"));
-		TestGame.run("frames 1");
+		// Round the cube from the front to the back of "cube (4)" beside it, up its stairs to the
+		// back of "cube (12)" above, over its top and on to the row of tops beyond.
+		Face back4 = face("back", "cube (4)"), back12 = face("back", "cube (12)"), top12 = face("top", "cube (12)");
+		foreach(Face f in new[] { face("front"), face("right"), face("back") }) { moveTo(f, 5.2f, -3.125f); TestGame.run("frames 2"); }
+		Assert.Same(back4, GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.jumpingAnim.gameObject.activeSelf);
-		putOn(face("front", "cube (12)"));
-		TestGame.run("frames 1");
+		moveTo(back4, 4.375f, 5.2f);
+		TestGame.run("press UpArrow");
+		Assert.Same(back12, GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.hasSeenJumpingTutorial);
-		putOn(face("top", "cube (6)"));
-		TestGame.run("frames 1");
+		moveTo(back12, -4.375f, 5.2f);
+		TestGame.run("frames 2");
+		moveTo(top12, -5.2f, 3.125f);
+		TestGame.run("frames 2");
+		Assert.Same(face("top", "cube (6)"), GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.exitAnim.gameObject.activeSelf);
 
-		TestGame.run("frames 90");
-		Assert.False(t.walkingAnim.gameObject.activeSelf);
+		TestGame.run("frames 100");
 		Assert.False(t.jumpingAnim.gameObject.activeSelf);
 	}
 
@@ -318,11 +320,15 @@ public class PlayTests : IDisposable {
 		Assert.Equal((face("right"), Face.EDGE.LEFT), (face("front").transitionInfoRight.destface, face("front").transitionInfoRight.side_destFace));
 		Assert.Equal((face("top"), Face.EDGE.RIGHT), (face("right").transitionInfoTop.destface, face("right").transitionInfoTop.side_destFace));
 		Assert.Equal((face("top"), Face.EDGE.TOP), (face("back").transitionInfoTop.destface, face("back").transitionInfoTop.side_destFace));
-		foreach(Face f in GameController.instance.level.getPolyhedron("cube").faces) {
+		// Where the tutorial's cubes stand beside "cube", the faces pressed together are hidden and
+		// a face goes on into the other cube's face in its plane, or into the face that rises from
+		// its edge.
+		Assert.Equal((face("front", "cube (4)"), Face.EDGE.RIGHT), (face("front").transitionInfoLeft.destface, face("front").transitionInfoLeft.side_destFace));
+		Assert.Same(face("right", "cube (12)"), face("top").transitionInfoLeft.destface);
+		foreach(Face f in GameController.instance.level.faces) {
 			foreach(Face.EDGE edge in new[] { Face.EDGE.LEFT, Face.EDGE.TOP, Face.EDGE.RIGHT, Face.EDGE.BOTTOM }) {
 				Face.TRANSITION_INFO t = f.getTransitionInfoForFace(f.getAdjacentFace(edge));
 				Assert.Equal(edge, t.side_srcFace);
-				Assert.Same(f.transform.parent, t.destface.transform.parent);
 				Assert.Same(f, t.destface.getAdjacentFace(t.side_destFace));
 				near(f.transform.TransformPoint(t.v1_srcFace), t.destface.transform.TransformPoint(t.v1_destFace));
 				near(f.transform.TransformPoint(t.v2_srcFace), t.destface.transform.TransformPoint(t.v2_destFace));
@@ -331,8 +337,6 @@ public class PlayTests : IDisposable {
 				Assert.Equal(Face.EDGE.NONE, t.destface.isInside(mid));
 			}
 		}
-		// The tutorial's cubes stand 20 apart: none of their faces is a neighbour.
-		Assert.Null(face("front").getTransitionInfoForFace(face("front", "cube (4)")).destface);
 	}
 
 	[Fact]
@@ -367,20 +371,19 @@ public class PlayTests : IDisposable {
 	public void facesThatMeetAreHiddenOrBothCrushedWhenEitherMustShow () {
 		TestGame.start();
 		Transform prefab = ((GameObject)Resources.Load("GlobalSettings")).GetComponent<GlobalSettings>().level_data[0].level_pref.transform;
-		prefab.Find("cube (4)").localPosition = new Vector3(10, 0, 0);
-		prefab.Find("cube (6)").localPosition = new Vector3(0, 10, 0);
-		prefab.Find("cube (6)/bottom").GetComponent<Face>().allowHidden = false;
+		prefab.Find("cube (12)/bottom").GetComponent<Face>().allowHidden = false;
 		GlobalSettings.hasExitedLastLevel = true;
 		EngineHost.loadScene("game");
 		TestGame.run("frames 2");
 
 		List<Face> faces = GameController.instance.level.faces;
-		Face right = face("right"), left4 = face("left", "cube (4)"), top = face("top"), bottom6 = face("bottom", "cube (6)");
-		Assert.False(right.gameObject.activeSelf || left4.gameObject.activeSelf);
-		Assert.DoesNotContain(right, faces);
-		Assert.DoesNotContain(left4, faces);
-		Assert.Equal(new[] { top, bottom6 }, faces.Where(f => f.isCrushed));
-		Assert.Equal(8 * 6 - 2, faces.Count);
+		Face left = face("left"), right4 = face("right", "cube (4)"), top4 = face("top", "cube (4)"), bottom12 = face("bottom", "cube (12)");
+		Assert.False(left.gameObject.activeSelf || right4.gameObject.activeSelf);
+		Assert.DoesNotContain(left, faces);
+		Assert.DoesNotContain(right4, faces);
+		Assert.Equal(new[] { top4, bottom12 }, faces.Where(f => f.isCrushed));
+		// Beside "cube (4)" and "cube (12)" and along the row of tops, six pairs are hidden.
+		Assert.Equal(8 * 6 - 2 * 6, faces.Count);
 	}
 
 	[Fact]

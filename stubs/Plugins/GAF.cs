@@ -1,6 +1,7 @@
 // Stand-in for the GAF plug-in (converted Flash animations): nothing is drawn. A clip plays on
 // its own from frame 1, moves on one frame per fixed step (so not while Time.timeScale is 0 or
-// while its object is inactive), and stops at its last frame. The host sets totalFrames.
+// while its object is inactive), and stops at its last frame, or goes on from frame 1 where the
+// host sets loop. The host sets totalFrames and loop.
 using UnityEngine;
 
 namespace GAF.Core
@@ -11,6 +12,7 @@ namespace GAF.Core
 
 	public class GAFMovieClip : MonoBehaviour {
 		public uint totalFrames = 1;
+		public bool loop;
 		public GAFClipSettings settings { get; set; } = new GAFClipSettings();
 		// Frames count from 1.
 		public uint currentFrameNumber { get; private set; } = 1;
@@ -50,7 +52,10 @@ namespace GAF.Core
 			if (currentFrameNumber < totalFrames) {
 				currentFrameNumber++;
 			}
-			if (currentFrameNumber >= totalFrames) {
+			else if (loop) {
+				currentFrameNumber = 1;
+			}
+			if (currentFrameNumber >= totalFrames && !loop) {
 				playing = false;
 			}
 		}
