@@ -231,12 +231,6 @@ public class EnemyTests {
 		noException();
 	}
 
-	// The character put at a point of a face, in the face's units; past an edge it goes over.
-	static void moveOn(Face f, float x, float y) {
-		Vector3 p = f.face2d.transform.TransformPoint(new Vector3(x, y, 0));
-		TestGame.run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames 2");
-	}
-
 	[Fact]
 	public void pinkTilesTakeTheTutorialTintAndTheTutorialCharacterWalksUpAndBack () {
 		play("gravity switch", 2);
@@ -265,15 +259,15 @@ public class EnemyTests {
 		// small cube (11)'s left face gravity is turned sideways, which ends the hint for good.
 		Face front = face("front"), bottom = face("bottom");
 		Face small = GameController.instance.level.getPolyhedron("small cube (11)").getFace("left");
-		moveOn(left, 5.2f, -3.125f);
-		moveOn(front, 4.375f, -5.2f);
-		moveOn(bottom, 4.375f, 3.125f);
-		moveOn(bottom, 5.2f, 3.125f);
+		TestGame.moveOnFace(left, 5.2f, -3.125f);
+		TestGame.moveOnFace(front, 4.375f, -5.2f);
+		TestGame.moveOnFace(bottom, 4.375f, 3.125f);
+		TestGame.moveOnFace(bottom, 5.2f, 3.125f);
 		Assert.Same(small, GameController.instance.characterMovingObject.currentFace);
 		Assert.Equal(0, Physics.gravity.y, 3);
-		moveOn(small, 3.125f, 5.2f);
-		moveOn(bottom, 4.375f, 5.2f);
-		moveOn(front, -5.2f, -3.125f);
+		TestGame.moveOnFace(small, 3.125f, 5.2f);
+		TestGame.moveOnFace(bottom, 4.375f, 5.2f);
+		TestGame.moveOnFace(front, -5.2f, -3.125f);
 		TestGame.run("frames 30");
 		Assert.Same(left, GameController.instance.characterMovingObject.currentFace);
 		Assert.Equal(0, pink.GetFloat("_Intensity"), 3);

@@ -45,12 +45,7 @@ public class LevelTests : IDisposable {
 	// The physics engine moving the character to a point.
 	static void moveCharacter(Vector3 p) { run(FormattableString.Invariant($"move character {p.x} {p.y}")); }
 
-	// The character moved to a point of a face, in the face's units, then frames run; past an edge
-	// the character goes over to the face beyond.
-	static void moveOnFace(Face f, float x, float y, int frames = 2) {
-		moveCharacter(f.face2d.transform.TransformPoint(new Vector3(x, y, 0)));
-		run("frames " + frames);
-	}
+	static void moveOnFace(Face f, float x, float y, int frames = 2) { TestGame.moveOnFace(f, x, y, frames); }
 
 	static void noException() {
 		Assert.Equal("", string.Join("\n", TestGame.printed.Where(l => l.StartsWith("exception:"))));

@@ -56,4 +56,11 @@ public static class TestGame {
 
 	public static bool saw(string line) { return printed.Contains(line); }
 	public static bool sawStart(string prefix) { return printed.Any(l => l.StartsWith(prefix)); }
+
+	// The character moved to a point of a face, in the face's units, then frames run; past an edge
+	// the character goes over to the face beyond.
+	public static void moveOnFace(Face f, float x, float y, int frames = 2) {
+		Vector3 p = f.face2d.transform.TransformPoint(new Vector3(x, y, 0));
+		run(FormattableString.Invariant($"move character {p.x} {p.y}"), "frames " + frames);
+	}
 }
