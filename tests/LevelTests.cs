@@ -283,9 +283,22 @@ public class LevelTests : IDisposable {
 
 	static MovingObject moving(Component c) { return c.GetComponent<MovingObject>(); }
 
+	// Whether the warning signs of the back, left, right and top faces show their sprite.
+	static bool[] warningSignsShown() {
+		return new[] { "back", "left", "right", "top" }.Select(side => face("cube", side).warningSign.GetComponent<SpriteRenderer>().enabled).ToArray();
+	}
+
 	[Fact]
 	public void bossTwoMovesTheFloorLandsAndLosesItsGlassUpToTheEnding () {
-		Boss2D boss = bossTwo();
+		// while the floor slides in, every face but the safe front, where the character stands,
+		// shows its warning sign; the signs go when the boss charges
+		level("boss 2");
+		play(true);
+		run("frames 100");
+		Assert.Equal(new[] { true, true, true, true }, warningSignsShown());
+		run("frames 130");
+		Assert.Equal(new[] { false, false, false, false }, warningSignsShown());
+		Boss2D boss = named("boss 2d").GetComponent<Boss2D>();
 		near(new Vector3(0, -10, 0), current.getPolyhedron("bottom cube (4)").transform.position);
 		Assert.Same(face("cube", "back"), moving(boss).currentFace);
 
