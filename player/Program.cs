@@ -17,8 +17,8 @@ public static class Player {
 		PlayerPrefs.reload();
 		Menus.register();
 		GameScene.register();
-		// as the project's script execution order: Boss2Level starts after the faces have made
-		// their warning signs
+		// The project's script execution order: Boss2Level starts after the faces have made
+		// their warning signs.
 		EngineHost.executionOrder[typeof(Boss2Level)] = 1;
 		EngineHost.loadScene(FIRST_SCENE);
 	}
