@@ -68,7 +68,7 @@ public class Blade : MonoBehaviour
 		{
 			xT = 0; 
 		}
-		else if(yT < 0)
+		if(yT < 0)
 		{
 			yT = 0;
 		}
@@ -76,7 +76,7 @@ public class Blade : MonoBehaviour
 		{
 			xT = this.gameObject.GetComponent<MovingObject>().currentFace.W-1;
 		}
-		else if(yT > this.gameObject.GetComponent<MovingObject>().currentFace.W-1)
+		if(yT > this.gameObject.GetComponent<MovingObject>().currentFace.W-1)
 		{
 			yT = this.gameObject.GetComponent<MovingObject>().currentFace.W-1;
 		}

@@ -696,7 +696,8 @@ public class Boss2D : MonoBehaviour
         if (bit == null)
         {
             // When the pool is full, the bit with the highest index among those that have hit a
-            // wall is freed so it can be reused. The loop assumes the pool holds 12 entries.
+            // wall is freed so it can be reused. The loop assumes the pool holds 12 entries. With
+            // none stuck there is no shot.
             for (int i = 11; i >= 0; i--)
             {
                 if (Particles.getSharedInstance().drillBitParticles[i].GetComponent<DrillBit>().hitWallTimer > 0)
@@ -707,6 +708,10 @@ public class Boss2D : MonoBehaviour
             }
             
             bit = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().drillBitParticles, 0, drillLaunchPoint.position, null);
+            if (bit == null)
+            {
+                return;
+            }
         }
         bit.transform.rotation = arm.transform.rotation;
         bit.transform.parent = transform.parent;

@@ -106,7 +106,7 @@ public class Cannon : MonoBehaviour
 				factor *= 2;
 
 			// The bullet moves along one of the four axes chosen from the cannon's z angle,
-			// allowing ±1 degree; any other angle fires toward -x.
+			// allowing ±1 degree; at any other angle it moves along the cannon's own -x.
 			if ( transform.eulerAngles.z >= 89 && transform.eulerAngles.z < 91 )
 				bulletVelocity = new Vector3( 0, -factor, 0 );
 			else
@@ -116,7 +116,7 @@ public class Cannon : MonoBehaviour
 			if ( transform.eulerAngles.z >= 269 && transform.eulerAngles.z < 271 )
 				bulletVelocity = new Vector3( 0, factor, 0 );
 			else
-				bulletVelocity = new Vector3( -factor, 0, 0 );
+				bulletVelocity = transform.rotation * new Vector3( -factor, 0, 0 );
 
 			bullet.GetComponent<MovingObject>().velocity = bulletVelocity;
 

@@ -21,7 +21,7 @@ public class CloudPlatform : MonoBehaviour
 	void FixedUpdate ()
 	{
 		// Does nothing while the hero is dead, so the collider keeps its last state.
-		if (GameController.instance.character.deadTimer > 0) {
+		if (GameController.instance.character != null && GameController.instance.character.deadTimer > 0) {
 			return;
 		}
 

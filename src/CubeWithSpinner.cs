@@ -26,7 +26,7 @@ public class CubeWithSpinner : MonoBehaviour
 	void Start ()
 	{
 		xLast = transform.localPosition.x;
-		yLast = transform.localPosition.y;
+		yLast = transform.position.y;
 
 	}
 
@@ -38,8 +38,7 @@ public class CubeWithSpinner : MonoBehaviour
 		isTouchingOtherCube = false;
 
 		if (minHeight < 1000f) {
-			// Clamps world y, but yLast is stored as local y, so the comparison assumes the parent
-			// has no vertical offset.
+			// Clamps world y; yLast is world y too.
 			if (transform.position.y < minHeight) {
 				transform.position = new Vector3 (transform.position.x, minHeight, transform.position.z);
 				// The shake and recalculation fire only on the tick the cube reaches a limit, not
@@ -89,7 +88,7 @@ public class CubeWithSpinner : MonoBehaviour
 		isTouchingOtherCubeLast = isTouchingOtherCube;
 
 		xLast = transform.localPosition.x;
-		yLast = transform.localPosition.y;
+		yLast = transform.position.y;
 		if (recalculateTimer > 0) {
 			recalculateTimer++;
 			if (recalculateTimer == 80) {

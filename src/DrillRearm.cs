@@ -132,7 +132,7 @@ public class DrillRearm : MonoBehaviour
     void launchDrillBit()
     {
         // If the pool is empty, the highest-index bit already stuck in a wall is hidden to free a
-        // slot; only the first 12 entries are searched.
+        // slot; only the first 12 entries are searched. With none stuck there is no shot.
         GameObject drillBit = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().drillBitParticles, 0, arrowBitPos.position, null);
         if (drillBit == null)
         {
@@ -145,8 +145,12 @@ public class DrillRearm : MonoBehaviour
                 }
             }
             drillBit = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().drillBitParticles, 0, arrowBitPos.position, null);
+            if (drillBit == null)
+            {
+                return;
+            }
         }
-        drillBit.transform.localRotation = transform.localRotation;
+        drillBit.transform.rotation = transform.rotation;
         drillBit.transform.parent = transform.parent;
         drillBit.GetComponent<MovingObject>().currentFace = face;
         // The new bit is drawn at sorting order 9, under the walls (16).

@@ -69,6 +69,8 @@ public class EditorController : MonoBehaviour
                 xI += 15;
             }
 
+            imgWidth_last = width;
+
             // check for stamps
             if (i < GameController.instance.editorSprites.Length - 1 &&
                 !GameController.instance.editorSprites[i].name.Contains("stamp") &&
@@ -85,12 +87,9 @@ public class EditorController : MonoBehaviour
                 }
                 xI = 0;
                 // Cleared so the first tile of the new row is not pushed right by the previous
-                // row's last width; overwritten just below, so it only matters if that order
-                // changes.
+                // row's last width.
                 imgWidth_last = 0;
             }
-
-            imgWidth_last = width;
 
             // Added last so clicks report this object's name, which is the sprite name used as the
             // tile name.
@@ -214,11 +213,11 @@ public class EditorController : MonoBehaviour
             moveObject(selectedTileX, selectedTileY, DIRECTION.DOWN);
         }
 
-        // In indent mode Z/X/C act on the selected quarter's indent instead of the selected tile;
-        // they use selectedFace without a null check.
+        // In indent mode Z/X/C act on the selected quarter's indent instead of the selected tile,
+        // once a face is picked.
         if (Input.GetKeyDown(KeyCode.Z)) {
             if (indentMode) {
-                selectedFace.rotateQuarterIndent(selectedQuarter, 90);
+                if (selectedFace != null) selectedFace.rotateQuarterIndent(selectedQuarter, 90);
                 showIndentedFaces(true);
             }
             else
@@ -227,7 +226,7 @@ public class EditorController : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.X)) {
             if (indentMode) {
-                selectedFace.rotateQuarterIndent(selectedQuarter, -90);
+                if (selectedFace != null) selectedFace.rotateQuarterIndent(selectedQuarter, -90);
                 showIndentedFaces(true);
             }
             else
@@ -236,7 +235,7 @@ public class EditorController : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.C)) {
             if (indentMode) {
-                selectedFace.flipQuarterIndent(selectedQuarter);
+                if (selectedFace != null) selectedFace.flipQuarterIndent(selectedQuarter);
                 showIndentedFaces(true);
             }
             else
@@ -311,6 +310,8 @@ public class EditorController : MonoBehaviour
 
                     if (grabMode) {
                         selectedObject = selectedFace.getTile(selectedTileX, selectedTileY);
+                        // An empty cell has nothing to grab.
+                        if (selectedObject == null) return;
                         selectedRotation = selectedObject.transform.eulerAngles.z;
                         // Flip is detected by an x scale of exactly -1, matching how flipObjectX
                         // negates it.
@@ -491,7 +492,7 @@ public class EditorController : MonoBehaviour
                 selectedObject.transform.localPosition -= new Vector3(5f / 8f, 0, 0);
                 // The new name is built from selectedName, not the object's own name, so it
                 // assumes selectedName holds the unsuffixed name.
-                selectedObject.name = selectedName.Substring(0, selectedName.Length - 2);
+                selectedObject.name = selectedName;
             }
             else if(isPositionedHalfTile(selectedObject.name) == 3) {
                 selectedObject.transform.localPosition -= new Vector3(5f / 8f, 0, 0);
@@ -514,7 +515,7 @@ public class EditorController : MonoBehaviour
         if (selectedFace != null && selectedObject != null) {
             if (isPositionedHalfTile(selectedObject.name) == 2) {
                 selectedObject.transform.localPosition -= new Vector3(0, 5f / 8f, 0);
-                selectedObject.name = selectedName.Substring(0, selectedName.Length - 2);
+                selectedObject.name = selectedName;
             }
             else if (isPositionedHalfTile(selectedObject.name) == 3) {
                 selectedObject.transform.localPosition -= new Vector3(0, 5f / 8f, 0);
@@ -658,7 +659,7 @@ public class EditorController : MonoBehaviour
 
     // returns true if tile was deleted
     bool deleteObject() {
-        if (selectedTileX != -1 && selectedFace.getTile(selectedTileX, selectedTileY) != null) {
+        if (selectedFace != null && selectedTileX != -1 && selectedFace.getTile(selectedTileX, selectedTileY) != null) {
             GameObject tile = selectedFace.getTile(selectedTileX, selectedTileY);
 
             if (isCharacterTile(tile.name))

@@ -70,9 +70,6 @@ public class LevelCompletePopup : MonoBehaviour
             Vector3 newPos = startPosition + new Vector3(Mathf.Cos(starShakeTimer / 1.5f) * amplitudeShake,
                 Mathf.Sin(starShakeTimer / 1.5f) * amplitudeShake, 0);
             GetComponent<RectTransform>().localPosition = newPos;
-            // Each offset is added to the previous shaken position, not to the position stored in
-            // Awake.
-            startPosition = newPos;
             starShakeTimer++;
             // Starting from 7.5, the amplitude reaches zero after about 45 steps of 0.17, which
             // ends the shake.

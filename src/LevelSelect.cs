@@ -946,9 +946,9 @@ public class LevelSelect : MonoBehaviour {
 				levelShakeTimer = 0;
 				level.GetComponent<RectTransform>().localPosition = new Vector3(0, 0, 0);
 
-				levelButtons[selectedLevel].setClickable(true);
+				levelButtons[levelToShake].setClickable(true);
 
-				levelButtons[selectedLevel].enabled = true;
+				levelButtons[levelToShake].enabled = true;
 			}
 		}
 

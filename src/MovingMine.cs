@@ -17,10 +17,12 @@ public class MovingMine : MonoBehaviour {
 
 	// Use this for initialization 
 	void Start () {
+		// Along the mine's own axes, where its probes are, so a turned mine heads for its left or
+		// top probe too.
 		if (horizontalMove)
-			gameObject.GetComponent<MovingObject>().velocity = new Vector3(-0.08f, 0, 0);
+			gameObject.GetComponent<MovingObject>().velocity = transform.TransformVector(new Vector3(-0.08f, 0, 0));
 		else
-			gameObject.GetComponent<MovingObject>().velocity = new Vector3(0, 0.08f, 0);
+			gameObject.GetComponent<MovingObject>().velocity = transform.TransformVector(new Vector3(0, 0.08f, 0));
 	}
 	
 	void FixedUpdate () {
@@ -28,9 +30,10 @@ public class MovingMine : MonoBehaviour {
 		if (EditorController.editorMode)
 			return;
 		transform.position += gameObject.GetComponent<MovingObject>().velocity;
-		// The axis is taken from the larger velocity component, so a horizontal mine checks left
-		// and right, and a vertical one checks top and bottom.
-		if (Mathf.Abs(gameObject.GetComponent<MovingObject>().velocity.x) > Mathf.Abs(gameObject.GetComponent<MovingObject>().velocity.y))
+		// The axis is taken from the larger velocity component in the mine's own frame, so a
+		// horizontal mine checks left and right, and a vertical one checks top and bottom.
+		Vector3 ownVelocity = transform.InverseTransformVector(gameObject.GetComponent<MovingObject>().velocity);
+		if (Mathf.Abs(ownVelocity.x) > Mathf.Abs(ownVelocity.y))
 		{
 			if (wayOut)
 			{

@@ -103,8 +103,8 @@ public class MovingObject : MonoBehaviour {
 	
 	public void switchFace(Face newFace, bool keepRotation = false)
 	{
-		// With no face across the edge, bullets are destroyed and animated particles stay where
-		// they are; any other object carries on with a null face.
+		// With no face across the edge, bullets are destroyed and animated particles, like any
+		// other object, stay where they are.
 		if (newFace == null)
 		{
 			if (gameObject.GetComponent<FireBullet>() != null)
@@ -116,6 +116,7 @@ public class MovingObject : MonoBehaviour {
 			{
 				return;
 			}
+			return;
 		}
 		Rigidbody2D rb = null;
 		Vector3 gravity = Vector3.zero;

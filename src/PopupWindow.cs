@@ -212,13 +212,13 @@ public class PopupWindow : MonoBehaviour
 				// Standard popups close at once; only the pause style shrinks out.
 				closeTimer = 0;
 				gameObject.SetActive(false);
-				overlay.SetActive(false);
+				if(overlay != null) overlay.SetActive(false);
 			}else{
 				scale-=0.12f;
 				if(scale <= 0.2f){
 					closeTimer = 0;
 					gameObject.SetActive(false);
-					overlay.SetActive(false);
+					if(overlay != null) overlay.SetActive(false);
 				}else {
 					closeTimer++;
 				}
@@ -246,7 +246,7 @@ public class PopupWindow : MonoBehaviour
 		// dropped.
 		if(openTimer == 0 && closeTimer == 0){
 			gameObject.SetActive(true);
-			overlay.SetActive(true);
+			if(overlay != null) overlay.SetActive(true);
 			openTimer = 1;
 			setScale(START_SCALE);
 			

@@ -95,8 +95,11 @@ public class ShardCounter : MonoBehaviour
 	}
 	
 	public void collectShard (int value, bool playAnim=true) {
-		// Shards arriving during an animation are dropped and not counted.
-		if(animTimer>0) return;
+		// A shard arriving during an animation ends it at its last frame and is counted too.
+		if(animTimer>0){
+			displayImage.sprite = sprites[startFrame+6];
+			if(GameController.instance.level.gemsCollected >= 4) whiteTop[GameController.instance.level.gemsCollected-4].SetActive(true);
+		}
 		
 		// Computed before the count grows, so the animation starts from the previous count's
 		// frames.

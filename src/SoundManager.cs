@@ -155,11 +155,8 @@ public class SoundManager : MonoBehaviour {
         // Sources are reused round robin, so an eighth sound takes over the oldest of the seven.
         audioSources[indexSound].volume = v;
         audioSources[indexSound].clip = clip;
-        // loop is only ever set to true here, so a reused source keeps looping for later one-shot
-        // sounds.
-        if (loop) {
-            audioSources[indexSound].loop = true;
-        }
+        // A reused source takes the new sound's loop flag, so later one-shot sounds do not loop.
+        audioSources[indexSound].loop = loop;
         audioSources[indexSound].Play();
         lastSoundPlayed = clip;
         lastSoundTimer = 0;

@@ -96,7 +96,7 @@ public class Spinner : MonoBehaviour
 							}
 						} else if(orientation==EditorController.DIRECTION.RIGHT) {
 							if(transform.localEulerAngles.z>269) {
-								if(transform.eulerAngles.z<271) {
+								if(transform.localEulerAngles.z<271) {
 									docking = true;
 								}
 							}

@@ -123,7 +123,7 @@ public class TntBox : MonoBehaviour
 						}
 				} else if(orientation==EditorController.DIRECTION.RIGHT) {
 						if(transform.localEulerAngles.z>269) {
-								if(transform.eulerAngles.z<271) {
+								if(transform.localEulerAngles.z<271) {
 										pressing = true;
 								}
 						}

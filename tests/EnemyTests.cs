@@ -176,6 +176,16 @@ public class EnemyTests {
 
 		TestGame.run("contact character moving_mine", "frames 1");
 		Assert.True(character.deadTimer > 0);
+
+		// Turned half round, a mine heads right first, and turns short of that wall too.
+		play("spike course", 2);
+		GameObject turned = face("front").createObject("moving_mine", 5, 1, 16, 16, 180);
+		float high = turned.transform.position.x;
+		for(int i = 0; i < 20; i++) {
+			TestGame.run("frames 1");
+			high = Math.Max(high, turned.transform.position.x);
+		}
+		Assert.InRange(high, wall - 0.7f, wall - 0.55f);
 		noException();
 	}
 
@@ -322,7 +332,10 @@ public class EnemyTests {
 		TestGame.run("frames 10");
 		Assert.Equal(45, cannon.transform.eulerAngles.z, 1);
 		TestGame.run("frames 40");
-		Assert.True(find("fire bullet(Clone)").GetComponent<MovingObject>().velocity.x < -0.17f);
+		// The bullet flies the way the cannon aims, down and left at the character.
+		Vector3 velocity = find("fire bullet(Clone)").GetComponent<MovingObject>().velocity;
+		Assert.Equal(-0.127f, velocity.x, 3);
+		Assert.Equal(-0.127f, velocity.y, 3);
 		noException();
 	}
 }

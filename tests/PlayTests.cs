@@ -170,6 +170,11 @@ public class PlayTests : IDisposable {
 		Assert.Empty(LevelController.collectedShardKeys);
 		Assert.Equal(0, GameController.instance.level.gemsCollected);
 		Assert.Equal(6, shards().Count(c => c.spriteObject.GetComponent<SpriteRenderer>().sprite.name != "shard grey"));
+
+		// A shard that reaches the counter while the last one's animation runs counts too.
+		TestGame.run("contact character \"2d cube: front/shard_gem\"", "frames 5", "contact character \"2d cube: right/shard_gem\"", "frames 60");
+		Assert.Equal(2, GameController.instance.level.gemsCollected);
+		Assert.Equal("shard counter 14", GameController.instance.UI_shardCounter.GetComponent<Image>().sprite.name);
 	}
 
 	[Fact]
@@ -235,7 +240,18 @@ public class PlayTests : IDisposable {
 			TestGame.run("press X", "tap wall_tile");
 			click(front, 4, 3);
 			Assert.Equal(GameScene.WALL, front.getTile(4, 3).name);
-			TestGame.run("press Delete", "press L", "press E");
+			// A half-tile shift there and back, in x (H) and in y (J), gives the name back.
+			TestGame.run("press H");
+			Assert.Equal(GameScene.WALL + "_h", front.getTile(4, 3).name);
+			TestGame.run("press H", "press J", "press J");
+			Assert.Equal(GameScene.WALL, front.getTile(4, 3).name);
+			TestGame.run("press Delete");
+			// Grabbing an empty cell takes nothing; indent mode lets go of the face, so Delete and
+			// the indent keys wait for one.
+			TestGame.run("keydown G");
+			click(front, 2, 2);
+			TestGame.run("keyup G", "press I", "press Delete", "press Z", "press X", "press C", "press I");
+			TestGame.run("press L", "press E");
 			Assert.True(TestGame.saw("log: *** LEVEL SAVED ***"));
 
 			TestGame.run("press Escape", "tap \"restart button\"");
