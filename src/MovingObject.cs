@@ -103,18 +103,13 @@ public class MovingObject : MonoBehaviour {
 	
 	public void switchFace(Face newFace, bool keepRotation = false)
 	{
-		// With no face across the edge, bullets are destroyed and animated particles, like any
-		// other object, stay where they are.
+		// With no face across the edge, bullets are destroyed and any other object, animated
+		// particles too, stays where it is.
 		if (newFace == null)
 		{
 			if (gameObject.GetComponent<FireBullet>() != null)
 			{
 				gameObject.GetComponent<FireBullet>().destroyObject();
-				return;
-			}
-			if (gameObject.GetComponent<AnimatedParticle>() != null)
-			{
-				return;
 			}
 			return;
 		}
