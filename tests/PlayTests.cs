@@ -281,17 +281,15 @@ public class PlayTests : IDisposable {
 		// Round the cube from the front to the back of "cube (4)" beside it, up its stairs to the
 		// back of "cube (12)" above, over its top and on to the row of tops beyond.
 		Face back4 = face("back", "cube (4)"), back12 = face("back", "cube (12)"), top12 = face("top", "cube (12)");
-		foreach(Face f in new[] { face("front"), face("right"), face("back") }) { moveTo(f, 5.2f, -3.125f); TestGame.run("frames 2"); }
+		foreach(Face f in new[] { face("front"), face("right"), face("back") }) TestGame.moveOnFace(f, 5.2f, -3.125f);
 		Assert.Same(back4, GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.jumpingAnim.gameObject.activeSelf);
 		moveTo(back4, 4.375f, 5.2f);
 		TestGame.run("press UpArrow");
 		Assert.Same(back12, GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.hasSeenJumpingTutorial);
-		moveTo(back12, -4.375f, 5.2f);
-		TestGame.run("frames 2");
-		moveTo(top12, -5.2f, 3.125f);
-		TestGame.run("frames 2");
+		TestGame.moveOnFace(back12, -4.375f, 5.2f);
+		TestGame.moveOnFace(top12, -5.2f, 3.125f);
 		Assert.Same(face("top", "cube (6)"), GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.exitAnim.gameObject.activeSelf);
 
