@@ -28,12 +28,6 @@ public class PlayTests : IDisposable {
 
 	static Face face(string name, string cube = "cube") { return GameController.instance.level.getPolyhedron(cube).getFace(name); }
 
-	// The physics engine moving the character to a point of a face, in the face's units.
-	static void moveTo(Face f, float x, float y) {
-		Vector3 p = f.face2d.transform.TransformPoint(new Vector3(x, y, 0));
-		TestGame.run(FormattableString.Invariant($"move character {p.x} {p.y}"));
-	}
-
 	static void near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 0.02f, expected + " != " + actual); }
 
 	// Lets frames run until a scene has loaded (as many times as asked) and started.
@@ -129,8 +123,7 @@ public class PlayTests : IDisposable {
 		play();
 		Face front = face("front"), right = face("right"), top = face("top");
 		MovingObject mo = GameController.instance.characterMovingObject;
-		moveTo(front, 5.2f, -3.125f);
-		TestGame.run("frames 1");
+		TestGame.moveOnFace(front, 5.2f, -3.125f, 1);
 		Assert.Same(right, mo.currentFace);
 		Assert.Same(right.face2d.transform, character.transform.parent);
 		Assert.True(mo.cloneObjects.ContainsKey(front));
@@ -140,8 +133,7 @@ public class PlayTests : IDisposable {
 		Assert.False(wall.GetComponent<SpriteRenderer>().enabled);
 		near(new Vector2(0, -25), Physics2D.gravity);
 
-		moveTo(right, 0, 5.2f);
-		TestGame.run("frames 40");
+		TestGame.moveOnFace(right, 0, 5.2f, 40);
 		Assert.Same(top, mo.currentFace);
 		near(new Vector2(25, 0), Physics2D.gravity);
 		// The camera looks down on the top, its up turned against the new gravity.
@@ -284,7 +276,7 @@ public class PlayTests : IDisposable {
 		foreach(Face f in new[] { face("front"), face("right"), face("back") }) TestGame.moveOnFace(f, 5.2f, -3.125f);
 		Assert.Same(back4, GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.jumpingAnim.gameObject.activeSelf);
-		moveTo(back4, 4.375f, 5.2f);
+		TestGame.moveOnFace(back4, 4.375f, 5.2f, 0);
 		TestGame.run("press UpArrow");
 		Assert.Same(back12, GameController.instance.characterMovingObject.currentFace);
 		Assert.True(t.hasSeenJumpingTutorial);
