@@ -1,4 +1,4 @@
-// Boss 1 (job 45): the drill target tile, the pools of the flying boss's drill bits, and the level:
+// Boss 1: the drill target tile, the pools of the flying boss's drill bits, and the level:
 // the boss hovering in front of the cube, and the four cubes below that rise once every target
 // is hit.
 using System.Collections.Generic;

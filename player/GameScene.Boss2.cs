@@ -1,4 +1,4 @@
-// Boss 2 (job 46).
+// Boss 2.
 using System.Linq;
 using UnityEngine;
 

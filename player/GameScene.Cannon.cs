@@ -1,4 +1,4 @@
-// "cannon_new" (jobs 25 and 36): a row of cubes of side 5, "cube" and the three small cubes that
+// "cannon_new": a row of cubes of side 5, "cube" and the three small cubes that
 // Button moves, whose front, right and back faces with the left of "cube" make a ring to walk
 // round. What is on the faces (the start, shards, exit, the buttons and the launch cannon) comes
 // from the layouts.

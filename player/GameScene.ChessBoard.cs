@@ -1,4 +1,4 @@
-// The chess board levels (job 43): a board of small cubes whose top faces, with the ring of side
+// The chess board levels: a board of small cubes whose top faces, with the ring of side
 // faces round them, make the ChessBoardLevel's grid, and the rolling cubes that hunt the character
 // over it. What is on the faces (the floors, the start, shards, star and exit, the first rolling
 // cube's cannons) comes from the layouts.

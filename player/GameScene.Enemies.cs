@@ -1,4 +1,4 @@
-// Tile prefabs of the enemies and traps (jobs 33 to 42), with the clone and particle pools their
+// Tile prefabs of the enemies and traps, with the clone and particle pools their
 // scripts use.
 using System.Collections.Generic;
 using System.Linq;

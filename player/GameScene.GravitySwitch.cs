@@ -1,4 +1,4 @@
-// The gravity switch level (jobs 23 and 42): "small cube (11)", whose left face ends the tutorial's
+// The gravity switch level: "small cube (11)", whose left face ends the tutorial's
 // gravity hint, stands under the cube's right side. What is on the faces (the pink tiles and the
 // tutorial figure by the start, the hole in the front floor, the breakable blocks) comes from the
 // layouts.

@@ -1,4 +1,4 @@
-// Tile prefabs of the level mechanics (jobs 24 to 32): blocks, switches, platforms, belts; the
+// Tile prefabs of the level mechanics: blocks, switches, platforms, belts; the
 // polyhedrons and face settings of the levels that move blocks, and the particle pools they use.
 using System.Collections.Generic;
 using System.Linq;

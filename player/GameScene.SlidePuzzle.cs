@@ -1,4 +1,4 @@
-// The slide puzzle and the drop tower (job 44).
+// The slide puzzle and the drop tower.
 using UnityEngine;
 
 public static partial class GameScene {

@@ -1,4 +1,4 @@
-// The intro level's tutorial cubes (job 23), where the character walks onto them from "cube".
+// The intro level's tutorial cubes, where the character walks onto them from "cube".
 using UnityEngine;
 
 public static partial class GameScene {

@@ -1,4 +1,4 @@
-// The enemies and traps (jobs 33 to 42), each on a level whose layout places it, as typed into
+// The enemies and traps, each on a level whose layout places it, as typed into
 // the player; then the rules they rest on.
 using System;
 using UnityEngine;

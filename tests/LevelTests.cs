@@ -1,4 +1,4 @@
-// Jobs 43 to 47, the levels whose prefab holds several polyhedrons and a level component: each
+// The levels whose prefab holds several polyhedrons and a level component: each
 // test plays the level as the player builds it, loading the game scene through the player's
 // builders and running frames.
 using System;
@@ -55,7 +55,7 @@ public class LevelTests : IDisposable {
 		Assert.True((expected - actual).magnitude < 0.01f, expected + " expected, " + actual + " found");
 	}
 
-	// Job 43
+	// The chess board
 
 	[Fact]
 	public void chessBoardCubeRollsOntoTheCharacterItsCannonsFireAndTheExitEndsTheLevel () {
@@ -114,7 +114,7 @@ public class LevelTests : IDisposable {
 		noException();
 	}
 
-	// Job 44
+	// The slide puzzle and the drop tower
 
 	// The player's slide puzzle: "cube" at the origin, "cube (2)" behind it and "cube (3)" beside
 	// that, the fourth cell of the square empty.
@@ -200,7 +200,7 @@ public class LevelTests : IDisposable {
 		noException();
 	}
 
-	// Job 45
+	// Boss 1
 
 	[Fact]
 	public void bossOneShootsTheCharacterThenTheLuredTargetAndLooksForTheCharacterAtTheExit () {
@@ -246,7 +246,7 @@ public class LevelTests : IDisposable {
 		noException();
 	}
 
-	// Job 46
+	// Boss 2
 
 	// The boss 2 level as the player builds it, entered as after a death (no intro): the floor
 	// slides in, then the boss lands on the back face.
@@ -415,7 +415,7 @@ public class LevelTests : IDisposable {
 		noException();
 	}
 
-	// Job 47
+	// The AR levels
 
 	[Fact]
 	public void arModeStaysOffEvenWhenTheSavedChoiceSaysOn () {

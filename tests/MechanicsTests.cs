@@ -1,4 +1,4 @@
-// The level mechanics (jobs 24 to 32) on the levels whose layouts place them, as typed into the
+// The level mechanics on the levels whose layouts place them, as typed into the
 // player, and the rules they rest on.
 using System;
 using System.Linq;

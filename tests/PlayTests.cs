@@ -1,4 +1,4 @@
-// Playing a level and the editor (jobs 15 to 23), typed into the player, and the rules they rest on.
+// Playing a level and the editor, typed into the player, and the rules they rest on.
 using System;
 using System.Collections.Generic;
 using System.IO;

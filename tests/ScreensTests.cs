@@ -1,4 +1,4 @@
-// The screens, menus and services around the levels (jobs 1 to 14), typed into the player as a
+// The screens, menus and services around the levels, typed into the player as a
 // user would, then the rules they rest on.
 using System;
 using System.Linq;
