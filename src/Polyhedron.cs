@@ -56,13 +56,13 @@ public class Polyhedron : MonoBehaviour
 	{
 		this.faces.Clear();
 		for (int i = 0; i < base.gameObject.transform.childCount; i++) {
-			GameObject gameObject = base.gameObject.transform.GetChild(i).gameObject;
-			Face component = gameObject.GetComponent<Face>();
-			if (component == null)
+			GameObject child = base.gameObject.transform.GetChild(i).gameObject;
+			Face face = child.GetComponent<Face>();
+			if (face == null)
 			{
 				continue;
 			}
-			this.faces.Add(component);
+			this.faces.Add(face);
 		}
 	}
 
@@ -106,10 +106,10 @@ public class Polyhedron : MonoBehaviour
 			if (this.currentSpeed > this.MAX_SPEED) {
 				this.currentSpeed = this.MAX_SPEED;
 			}
-			Vector3 vector = moveOffset;
-			vector.Normalize();
-			vector *= this.currentSpeed;
-			base.transform.localPosition += vector;
+			Vector3 step = moveOffset;
+			step.Normalize();
+			step *= this.currentSpeed;
+			base.transform.localPosition += step;
 			// Snaps to the target once within one maximum step, so it cannot overshoot and
 			// oscillate. At 0.8 per step and 0.03 acceleration, top speed takes about 27 steps.
 			if ((this.startPos + this.moveOffset - base.transform.localPosition).magnitude < MAX_SPEED) {
@@ -120,12 +120,12 @@ public class Polyhedron : MonoBehaviour
 					this.phase = Polyhedron.PHASE.NONE;
 				}
 				this.timer = 0;
-				Vector3 vector2 = vector.normalized;
+				Vector3 shakeDir = step.normalized;
 				// The shake direction follows the motion with up to 0.4 per axis of random jitter,
 				// rescaled to length 1.5.
-				vector2 += new Vector3(UnityEngine.Random.Range(-0.4f, 0.4f), UnityEngine.Random.Range(-0.4f, 0.4f), UnityEngine.Random.Range(-0.4f, 0.4f));
-				vector2.Normalize();
-				this.shakeVector = vector2 * 1.5f;
+				shakeDir += new Vector3(UnityEngine.Random.Range(-0.4f, 0.4f), UnityEngine.Random.Range(-0.4f, 0.4f), UnityEngine.Random.Range(-0.4f, 0.4f));
+				shakeDir.Normalize();
+				this.shakeVector = shakeDir * 1.5f;
 				// Crushing is queued for the level rather than tested here, and adjacency is
 				// flagged for recalculation, since faces have just moved.
 				this.level.cubesToTestCrushing.Add(this);
@@ -155,10 +155,10 @@ public class Polyhedron : MonoBehaviour
 			if (this.currentSpeed > this.MAX_SPEED) {
 				this.currentSpeed = this.MAX_SPEED;
 			}
-			Vector3 vector3 = -moveOffset;
-			vector3.Normalize();
-			vector3 *= this.currentSpeed;
-			base.transform.localPosition += vector3;
+			Vector3 step = -moveOffset;
+			step.Normalize();
+			step *= this.currentSpeed;
+			base.transform.localPosition += step;
 			// Same snap-to-end rule as MOVE_OUT, measured against startPos.
 			if (Vector3.Distance(this.startPos, base.transform.localPosition) < MAX_SPEED) {
 				base.transform.localPosition = this.startPos;
@@ -285,9 +285,9 @@ public class Polyhedron : MonoBehaviour
 	public void createDebris(Face face) {
 		// Debris falls relative to the face the character stands on, at 1.2 times the 2D gravity;
 		// this changes Physics.gravity for the whole scene.
-		Physics.gravity = GameController.instance.characterMovingObject.currentFace.transform.localToWorldMatrix.MultiplyVector((Vector3)(Physics2D.gravity * 1.2f));
-		var digits = UnityEngine.Random.Range(2, 6);
-		for (var i = 0; i < digits; i++) {
+		Physics.gravity = GameController.instance.characterMovingObject.currentFace.transform.localToWorldMatrix.MultiplyVector(Physics2D.gravity * 1.2f);
+		var chipCount = UnityEngine.Random.Range(2, 6);
+		for (var i = 0; i < chipCount; i++) {
 			var xy = Vector3.zero;
 			// Each chip starts on a random edge of the face at 4.8 units from the centre and flies
 			// outward along that offset at 0.4 to 0.8 of it.
@@ -302,43 +302,42 @@ public class Polyhedron : MonoBehaviour
 				xy = new Vector3(UnityEngine.Random.Range(-5f, 5f), 4.8f, 0f);
 			}
 
-			GameObject gameObject = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().chipParticles, 0, xy, face.transform);
-			if (gameObject != null)
+			GameObject chip = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().chipParticles, 0, xy, face.transform);
+			if (chip != null)
 			{
-				gameObject.GetComponent<AnimatedParticle>().reset();
-				gameObject.GetComponent<Rigidbody>().transform.localScale = new Vector3(0.05f, 0.05f, 0.05f);
-				Vector3 vector = xy * UnityEngine.Random.Range(0.4f, 0.8f);
-				Vector3 velocity = face.transform.TransformVector(vector);
-				gameObject.GetComponent<Rigidbody>().velocity = velocity;
+				chip.GetComponent<AnimatedParticle>().reset();
+				chip.GetComponent<Rigidbody>().transform.localScale = new Vector3(0.05f, 0.05f, 0.05f);
+				Vector3 localVelocity = xy * UnityEngine.Random.Range(0.4f, 0.8f);
+				Vector3 velocity = face.transform.TransformVector(localVelocity);
+				chip.GetComponent<Rigidbody>().velocity = velocity;
 				// Detached after setup so chips keep world positions while the block goes on
 				// moving.
-				gameObject.transform.parent = null;
-				gameObject.transform.localEulerAngles = new Vector3(UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f));
-				gameObject.GetComponent<Rigidbody>().angularVelocity = new Vector3(UnityEngine.Random.Range(0f, 8f), UnityEngine.Random.Range(0f, 8f), UnityEngine.Random.Range(0f, 8f));
+				chip.transform.parent = null;
+				chip.transform.localEulerAngles = new Vector3(UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f), UnityEngine.Random.Range(0f, 360f));
+				chip.GetComponent<Rigidbody>().angularVelocity = new Vector3(UnityEngine.Random.Range(0f, 8f), UnityEngine.Random.Range(0f, 8f), UnityEngine.Random.Range(0f, 8f));
 			}
 		}
 	}
 	
 	public void createImpact(Face face) {
-		Physics.gravity = GameController.instance.characterMovingObject.currentFace.transform.localToWorldMatrix.MultiplyVector((Vector3)(Physics2D.gravity * 1.2f));
-		int num = 8;
-		for (var i = 0; i < num; i++) {
-			var xy = Vector3.zero;
+		Physics.gravity = GameController.instance.characterMovingObject.currentFace.transform.localToWorldMatrix.MultiplyVector(Physics2D.gravity * 1.2f);
+		int puffCount = 8;
+		for (var i = 0; i < puffCount; i++) {
 			// Eight puffs evenly spaced at 45 degrees, each jittered by up to 0.3 radians, placed
 			// at 0.92 of the face's W.
-			float angle = 2 * Mathf.PI / num * i + UnityEngine.Random.Range(-0.3f, 0.3f);
-			xy = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0) * (float)face.W * 0.92f;
+			float angle = 2 * Mathf.PI / puffCount * i + UnityEngine.Random.Range(-0.3f, 0.3f);
+			var xy = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0) * (float)face.W * 0.92f;
 
-			GameObject gameObject = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().genericPuffParticles, 0, xy, face.transform);
-			if (gameObject != null)
+			GameObject puff = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().genericPuffParticles, 0, xy, face.transform);
+			if (puff != null)
 			{
-				gameObject.GetComponent<AnimatedParticle>().reset();
-				Vector3 vector = gameObject.transform.localPosition;
-				vector.Normalize();
-				vector = face.transform.TransformVector(vector);
-				gameObject.GetComponent<AnimatedParticle>().direction = vector * GameController.instance.level.AR_SCALE;
-				gameObject.transform.localScale = new Vector3(1.7f, 1.7f, 1.7f);
-				gameObject.transform.parent = null;
+				puff.GetComponent<AnimatedParticle>().reset();
+				Vector3 dir = puff.transform.localPosition;
+				dir.Normalize();
+				dir = face.transform.TransformVector(dir);
+				puff.GetComponent<AnimatedParticle>().direction = dir * GameController.instance.level.AR_SCALE;
+				puff.transform.localScale = new Vector3(1.7f, 1.7f, 1.7f);
+				puff.transform.parent = null;
 			}
 		}
 		SoundManager.getInstance().playSound("shape impact", 0.9f, false, 8, false);
