@@ -45,7 +45,7 @@ public class PlayerControls : MonoBehaviour
 		}
 		if (Input.GetKeyDown(KeyCode.UpArrow)) {
 			this.useKeyboard = true;
-			this.allInputs = (this.allInputs | PlayerControls.DIRECTION.UP);
+			this.allInputs |= PlayerControls.DIRECTION.UP;
 			this.lastInputY = PlayerControls.DIRECTION.UP;
 			// useKeyboard was just set, so this block always runs: UP jumps and then clears both
 			// horizontal flags, leaving lastInputX as RIGHT.
@@ -53,40 +53,40 @@ public class PlayerControls : MonoBehaviour
 				if (!this.disableJump) {
 					base.gameObject.GetComponent<Character>().jump();
 				}
-				this.allInputs = (this.allInputs & ~PlayerControls.DIRECTION.RIGHT);
+				this.allInputs &= ~PlayerControls.DIRECTION.RIGHT;
 				this.lastInputX = PlayerControls.DIRECTION.LEFT;
-				this.allInputs = (this.allInputs & ~PlayerControls.DIRECTION.LEFT);
+				this.allInputs &= ~PlayerControls.DIRECTION.LEFT;
 				this.lastInputX = PlayerControls.DIRECTION.RIGHT;
 			}
 		}
 		if (Input.GetKeyDown(KeyCode.DownArrow)) {
-			this.allInputs = (this.allInputs | PlayerControls.DIRECTION.DOWN);
+			this.allInputs |= PlayerControls.DIRECTION.DOWN;
 			this.lastInputY = PlayerControls.DIRECTION.DOWN;
 		}
 		if (Input.GetKeyDown(KeyCode.RightArrow)) {
 			this.useKeyboard = true;
-			this.allInputs = (this.allInputs | PlayerControls.DIRECTION.RIGHT);
+			this.allInputs |= PlayerControls.DIRECTION.RIGHT;
 			this.lastInputX = PlayerControls.DIRECTION.RIGHT;
 		}
 		if (Input.GetKeyDown(KeyCode.LeftArrow)) {
 			this.useKeyboard = true;
-			this.allInputs = (this.allInputs | PlayerControls.DIRECTION.LEFT);
+			this.allInputs |= PlayerControls.DIRECTION.LEFT;
 			this.lastInputX = PlayerControls.DIRECTION.LEFT;
 		}
 		if (Input.GetKeyUp(KeyCode.UpArrow)) {
-			this.allInputs = (this.allInputs & ~PlayerControls.DIRECTION.UP);
+			this.allInputs &= ~PlayerControls.DIRECTION.UP;
 			this.lastInputY = PlayerControls.DIRECTION.DOWN;
 		}
 		if (Input.GetKeyUp(KeyCode.DownArrow)) {
-			this.allInputs = (this.allInputs & ~PlayerControls.DIRECTION.DOWN);
+			this.allInputs &= ~PlayerControls.DIRECTION.DOWN;
 			this.lastInputY = PlayerControls.DIRECTION.UP;
 		}
 		if (Input.GetKeyUp(KeyCode.RightArrow)) {
-			this.allInputs = (this.allInputs & ~PlayerControls.DIRECTION.RIGHT);
+			this.allInputs &= ~PlayerControls.DIRECTION.RIGHT;
 			this.lastInputX = PlayerControls.DIRECTION.LEFT;
 		}
 		if (Input.GetKeyUp(KeyCode.LeftArrow)) {
-			this.allInputs = (this.allInputs & ~PlayerControls.DIRECTION.LEFT);
+			this.allInputs &= ~PlayerControls.DIRECTION.LEFT;
 			this.lastInputX = PlayerControls.DIRECTION.RIGHT;
 		}
 		// Key releases above are still recorded while the character is disappearing, so arrow
@@ -134,22 +134,22 @@ public class PlayerControls : MonoBehaviour
 				this.swipingRight = false;
 			}
 			this.touchLastPos = this.getMouseScreen();
-			Vector2 vector = this.touchLastPos - this.touchStartPos;
-			float magnitude = vector.magnitude;
+			Vector2 swipe = this.touchLastPos - this.touchStartPos;
+			float swipeLength = swipe.magnitude;
 			// A finger held still keeps moving the origin along, so slow drift never adds up to a
 			// swipe.
-			if (magnitude < 1f) {
+			if (swipeLength < 1f) {
 				this.touchStartPos = this.getMouseScreen();
 			}
 			// A swipe is over 30 units in the 640x1136 space; a mostly vertical one only marks
 			// hasMoved, which suppresses the tap jump on release.
-			if (magnitude > 30f) {
-				if (Mathf.Abs(vector.x) > Mathf.Abs(vector.y)) {
-					if (vector.x > 0f) {
+			if (swipeLength > 30f) {
+				if (Mathf.Abs(swipe.x) > Mathf.Abs(swipe.y)) {
+					if (swipe.x > 0f) {
 						this.walkingRight = true;
 						this.walkingLeft = false;
 					}
-					if (vector.x < 0f) {
+					if (swipe.x < 0f) {
 						this.walkingLeft = true;
 						this.walkingRight = false;
 					}
@@ -167,7 +167,7 @@ public class PlayerControls : MonoBehaviour
 	private void FixedUpdate()
 	{
 		if (EditorController.editorMode) {
-			if ((this.allInputs & PlayerControls.DIRECTION.UP) != (PlayerControls.DIRECTION)0 || (this.allInputs & PlayerControls.DIRECTION.DOWN) != (PlayerControls.DIRECTION)0) {
+			if ((this.allInputs & PlayerControls.DIRECTION.UP) != 0 || (this.allInputs & PlayerControls.DIRECTION.DOWN) != 0) {
 				if (this.lastInputY == PlayerControls.DIRECTION.UP) {
 					base.gameObject.GetComponent<Character>().moveUpForEditor();
 				}
@@ -175,7 +175,7 @@ public class PlayerControls : MonoBehaviour
 					base.gameObject.GetComponent<Character>().moveDownForEditor();
 				}
 			}
-			if ((this.allInputs & PlayerControls.DIRECTION.RIGHT) != (PlayerControls.DIRECTION)0 || (this.allInputs & PlayerControls.DIRECTION.LEFT) != (PlayerControls.DIRECTION)0) {
+			if ((this.allInputs & PlayerControls.DIRECTION.RIGHT) != 0 || (this.allInputs & PlayerControls.DIRECTION.LEFT) != 0) {
 				if (this.lastInputX == PlayerControls.DIRECTION.RIGHT) {
 					base.gameObject.GetComponent<Character>().moveRightForEditor();
 				}
@@ -196,7 +196,7 @@ public class PlayerControls : MonoBehaviour
 			} else {
 				base.gameObject.GetComponent<Character>().slowDownSideway();
 			}
-		} else if ((this.allInputs & PlayerControls.DIRECTION.RIGHT) != (PlayerControls.DIRECTION)0 || (this.allInputs & PlayerControls.DIRECTION.LEFT) != (PlayerControls.DIRECTION)0) {
+		} else if ((this.allInputs & PlayerControls.DIRECTION.RIGHT) != 0 || (this.allInputs & PlayerControls.DIRECTION.LEFT) != 0) {
 			if (this.lastInputX == PlayerControls.DIRECTION.RIGHT) {
 				this.walkingRight = true;
 				this.walkingLeft = false;
