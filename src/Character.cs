@@ -304,12 +304,12 @@ public class Character : MonoBehaviour {
 
 		// jumping
 		if (jumpTimer > 0) {
-			Vector3 vel3 = (Vector3)body.velocity;
+			Vector3 vel3 = body.velocity;
 			vel3 = transform.InverseTransformVector (vel3);
 			Matrix4x4 localToWorld = transform.localToWorldMatrix;
 			Vector3 conveyorBeltVel3 = Vector3.zero;
 			if (conveyorBelt != null || conveyorBelt2 != null) {
-				conveyorBeltVel3 = (Vector3)getConveyorBeltVelocities ();
+				conveyorBeltVel3 = getConveyorBeltVelocities ();
 				conveyorBeltVel3 = transform.InverseTransformVector (conveyorBeltVel3);
 			}
 			if (jumpTimer <= 16) {
@@ -330,7 +330,7 @@ public class Character : MonoBehaviour {
 				body.velocity = vel3;
 
 
-				Vector3 vel3_2 = (Vector3)body.velocity;
+				Vector3 vel3_2 = body.velocity;
 				vel3_2 = transform.InverseTransformVector (vel3_2);
 				// The levitation counter is reset once the rise relative to the belt drops under
 				// 0.5.
@@ -350,11 +350,11 @@ public class Character : MonoBehaviour {
 		}
 		if (jumpTimer == 0) {
 			if (conveyorBelt != null || conveyorBelt2 != null) {
-				Vector3 vel3 = (Vector3)body.velocity;
+				Vector3 vel3 = body.velocity;
 				vel3 = transform.InverseTransformVector (vel3);
 				Matrix4x4 localToWorld = transform.localToWorldMatrix;
 
-				Vector3 beltVel3 = (Vector3)getConveyorBeltVelocities ();
+				Vector3 beltVel3 = getConveyorBeltVelocities ();
 				beltVel3 = transform.InverseTransformVector (beltVel3);
 				// On a belt when not jumping, the vertical speed is pulled toward 3.6 below the
 				// belt's speed. The remaining difference shrinks to 0.94 of itself each step.
@@ -427,7 +427,7 @@ public class Character : MonoBehaviour {
 			return;
 		}
 
-		Vector3 vel3 = (Vector3)body.velocity;
+		Vector3 vel3 = body.velocity;
 		vel3 = transform.InverseTransformVector (vel3);
 		ANIM_STATE nextAnim = currentAnim;
 
@@ -523,7 +523,7 @@ public class Character : MonoBehaviour {
 			// A landing puff needs more than 10 airborne steps and a downward local speed faster
 			// than 3.5.
 			if (notGroundedTimer > 10) {
-				Vector3 vel3 = (Vector3)body.velocity;
+				Vector3 vel3 = body.velocity;
 				vel3 = transform.InverseTransformVector (vel3);
 				if (vel3.y < -3.5f) {
 					spawnLandingPuff ();
@@ -534,16 +534,16 @@ public class Character : MonoBehaviour {
 		}
 
 
-		Collider2D lL = Physics2D.OverlapCircle (leftTop.position, 0.05f, collisionMask);
-		Collider2D lR = Physics2D.OverlapCircle (leftBottom.position, 0.05f, collisionMask);
-		Collider2D rL = Physics2D.OverlapCircle (rightTop.position, 0.05f, collisionMask);
-		Collider2D rR = Physics2D.OverlapCircle (rightBottom.position, 0.05f, collisionMask);
-		if (lL != null || lR != null) {
+		Collider2D hitLeftTop = Physics2D.OverlapCircle (leftTop.position, 0.05f, collisionMask);
+		Collider2D hitLeftBottom = Physics2D.OverlapCircle (leftBottom.position, 0.05f, collisionMask);
+		Collider2D hitRightTop = Physics2D.OverlapCircle (rightTop.position, 0.05f, collisionMask);
+		Collider2D hitRightBottom = Physics2D.OverlapCircle (rightBottom.position, 0.05f, collisionMask);
+		if (hitLeftTop != null || hitLeftBottom != null) {
 			collidingLeft = true;
 		} else {
 			collidingLeft = false;
 		}
-		if (rL != null || rR != null) {
+		if (hitRightTop != null || hitRightBottom != null) {
 			collidingRight = true;
 		} else {
 			collidingRight = false;
@@ -552,7 +552,7 @@ public class Character : MonoBehaviour {
 		// Caps downward speed in the local frame at maxFallingSpeed while the character is alive.
 		// Sideways speed is kept.
 		if (deadTimer == 0) {
-			Vector3 vel3 = (Vector3)body.velocity;
+			Vector3 vel3 = body.velocity;
 			vel3 = transform.InverseTransformVector (vel3);
 			if (vel3.y < -maxFallingSpeed) {
 				vel3 = transform.localToWorldMatrix.MultiplyVector(new Vector3(vel3.x, -maxFallingSpeed, 0));
@@ -688,11 +688,11 @@ public class Character : MonoBehaviour {
 		if (disappearTimer > 0) {
 			return;
 		}
-		Vector3 vel3 = (Vector3)body.velocity;
+		Vector3 vel3 = body.velocity;
 		vel3 = transform.InverseTransformVector (vel3);
 		Vector3 beltVel3 = Vector3.zero;
 		if (conveyorBelt != null || conveyorBelt2 != null) {
-			beltVel3 = (Vector3)getConveyorBeltVelocities ();
+			beltVel3 = getConveyorBeltVelocities ();
 			beltVel3 = transform.InverseTransformVector (beltVel3);
 		}
 
@@ -726,11 +726,11 @@ public class Character : MonoBehaviour {
 		if (disappearTimer > 0) {
 			return;
 		}
-		Vector3 vel3 = (Vector3)body.velocity;
+		Vector3 vel3 = body.velocity;
 		vel3 = transform.InverseTransformVector (vel3);
 		Vector3 beltVel3 = Vector3.zero;
 		if (conveyorBelt != null || conveyorBelt2 != null) {
-			beltVel3 = (Vector3)getConveyorBeltVelocities ();
+			beltVel3 = getConveyorBeltVelocities ();
 			beltVel3 = transform.InverseTransformVector (beltVel3);
 		}
 		Matrix4x4 localToWorld = transform.localToWorldMatrix;
@@ -776,7 +776,7 @@ public class Character : MonoBehaviour {
 		// A new jump is allowed on the ground or from step 14 of the current jump. Earlier presses
 		// are buffered. The swish sound plays in both cases.
 		if (jumpTimer == 0 || jumpTimer >= 14) {
-			Vector3 vel3 = (Vector3)body.velocity;
+			Vector3 vel3 = body.velocity;
 			vel3 = transform.InverseTransformVector (vel3);
 			vel3 = transform.localToWorldMatrix.MultiplyVector(new Vector3(vel3.x, 15.5f, 0));
 			body.velocity = vel3;
@@ -803,7 +803,7 @@ public class Character : MonoBehaviour {
 		if (deadTimer > 0) {
 			return;
 		}
-		Vector3 vel3 = (Vector3)body.velocity;
+		Vector3 vel3 = body.velocity;
 		vel3 = transform.InverseTransformVector (vel3);
 		Matrix4x4 localToWorld = transform.localToWorldMatrix;
 		if (keepX) {
@@ -815,11 +815,11 @@ public class Character : MonoBehaviour {
 		newVel.z = 0;
 
 		vel3 = localToWorld.MultiplyVector(newVel);
-		body.velocity = (Vector2)vel3;
+		body.velocity = vel3;
 	}
 
 	public Vector3 getRelativeVelocity () {
-		Vector3 vel3 = (Vector3)body.velocity;
+		Vector3 vel3 = body.velocity;
 		vel3 = transform.InverseTransformVector (vel3);
 		return vel3;
 	}
@@ -829,15 +829,15 @@ public class Character : MonoBehaviour {
 		if (deadTimer > 0) {
 			return;
 		}
-		Vector3 vel3 = (Vector3)body.velocity;
+		Vector3 vel3 = body.velocity;
 		vel3 = transform.InverseTransformVector (vel3);
 		Matrix4x4 localToWorld = transform.localToWorldMatrix;
 		// On a belt, sideways speed snaps to the belt's speed. Otherwise it is multiplied by
 		// speedReductionFactor each call (4.5 becomes about 3.47 with 0.77).
 		if (conveyorBelt != null || conveyorBelt2 != null) {
-			Vector3 temp = (Vector3)getConveyorBeltVelocities ();
-			temp = transform.InverseTransformVector (temp);
-			vel3 = localToWorld.MultiplyVector (new Vector3(temp.x, vel3.y, 0));
+			Vector3 beltVel3 = getConveyorBeltVelocities ();
+			beltVel3 = transform.InverseTransformVector (beltVel3);
+			vel3 = localToWorld.MultiplyVector (new Vector3(beltVel3.x, vel3.y, 0));
 		} else {
 			vel3 = localToWorld.MultiplyVector(new Vector3(vel3.x * speedReductionFactor, vel3.y, 0));
 		}
@@ -886,7 +886,7 @@ public class Character : MonoBehaviour {
 			jumpTimer = 0;
 			crushFace = _crushFace;
 
-			deathImpact = new GameObject () as GameObject;
+			deathImpact = new GameObject ();
 			SpriteRenderer impactRenderer = deathImpact.AddComponent<SpriteRenderer>();
 			impactRenderer.sortingOrder = 5;
 			deathImpact.transform.position = transform.position;
@@ -897,25 +897,25 @@ public class Character : MonoBehaviour {
 
 				// sliced -> add sliced particle
 				if (sliced) {
-					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefSlicedParticles, 1, new Vector3 (3.2f, 0, 0), null) as GameObject;
+					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefSlicedParticles, 1, new Vector3 (3.2f, 0, 0), null);
 					o.GetComponent<FallingParticle> ().fall (transform, GetComponent<MovingObject> ().currentFace, new Vector3 (-0.4f, -1, -0.7f), new Vector3 (-3.2f, 9, 10 - 20), true);
-					GameObject o2 = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefSlicedParticles, 0, new Vector3 (0f, 0, 0), null) as GameObject;
+					GameObject o2 = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefSlicedParticles, 0, new Vector3 (0f, 0, 0), null);
 					o2.GetComponent<FallingParticle> ().fall (transform, GetComponent<MovingObject> ().currentFace, new Vector3(0.4f, -1, -0.7f), new Vector3(0, 9, 10 - 22), true);
 
 				}
 				// charred -> add charred particle
 				else if (charred) {
-					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefCharredParticles, 0, new Vector3 (0f, 0, 0), null) as GameObject;
+					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefCharredParticles, 0, new Vector3 (0f, 0, 0), null);
 					o.GetComponent<FallingParticle> ().fall (transform, GetComponent<MovingObject> ().currentFace, new Vector3 (0, 0, -0.7f), new Vector3 (0, 9, 10 - 21.5f), true);
 				} 
 				else if (piercedDir >= 0) {
-					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefPiercedParticles, piercedDir, new Vector3 (0f, 0, 0), null) as GameObject;
+					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefPiercedParticles, piercedDir, new Vector3 (0f, 0, 0), null);
 					o.GetComponent<FallingParticle> ().fall (transform, GetComponent<MovingObject> ().currentFace, new Vector3 (0, 0, -0.7f), new Vector3 (0, 9, 10 - 21.5f), true);
 
 				}
 				// normal death
 				else {
-					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefDeathParticles, 0, new Vector3 (0f, 0, 0), null) as GameObject;
+					GameObject o = Particles.getSharedInstance ().addParticle (Particles.getSharedInstance ().thiefDeathParticles, 0, new Vector3 (0f, 0, 0), null);
 					o.GetComponent<FallingParticle> ().fall (transform, GetComponent<MovingObject> ().currentFace, new Vector3 (0, 0, -0.7f), new Vector3 (0, 9, 10 - 21.5f), true);
 				}
 
