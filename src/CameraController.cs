@@ -60,7 +60,7 @@ public class CameraController : MonoBehaviour
 		// difference applied. At that ratio FOV stays 60; at twice it the factor is 1.9 and FOV is
 		// about 31.6.
 		float ratio = (float)Screen.width / (float)Screen.height;
-		float baseRatio = 0.5633803f;
+		float baseRatio = 640f / 1136f;
 		float realFOVFactorBeforeLerp = ratio / baseRatio;
 		float realFOVFactor = 1f + (realFOVFactorBeforeLerp - 1f) * .9f;
 		Camera.main.fieldOfView = 60f / realFOVFactor;

@@ -55,7 +55,7 @@ public class ChessBoardLevel : MonoBehaviour
 						if (pol != enemyCubes [0]) {
 							// Faces match when they sit at the same point: the squared distance is
 							// under about 0.01, which is a 0.1 unit radius.
-							if ((p.faces [j].transform.position - GameController.instance.level.faces [i].transform.position).sqrMagnitude < 0.010000001f) {
+							if ((p.faces [j].transform.position - GameController.instance.level.faces [i].transform.position).sqrMagnitude < 0.1f * 0.1f) {
 								return GameController.instance.level.faces [i];
 							}
 						}

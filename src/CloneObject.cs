@@ -160,7 +160,7 @@ public class CloneObject : MonoBehaviour
 		}
 		
 		
-		//2. Look at the transition vector for the destination face
+		// Look at the transition vector for the destination face
 		
 		Vector3 v2 = transitionInfo.v2_destFace - transitionInfo.v1_destFace;
 		

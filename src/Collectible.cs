@@ -158,7 +158,7 @@ public class Collectible : MonoBehaviour
 			{
 			// Goes from 0 to 1 over one spin, so the cosine eases the glow between -0.35 and +0.35
 			// along screen up, and reverses on each spin.
-			float cosT=((float)rotateTimer/(float)(sprites.Length*3f));
+			float cosT=((float)rotateTimer/(sprites.Length*3f));
 			
 			if(goingUp)
 			{

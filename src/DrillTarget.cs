@@ -58,8 +58,7 @@ public class DrillTarget : MonoBehaviour
     {
         // Maps the target's world point into its parent's space, then out through the 3D face,
         // giving the matching point on the cube.
-        Vector3 position = new Vector3(transform.position.x, transform.position.y, transform.position.z);
-        Vector3 pointInFaceSpace = transform.parent.InverseTransformPoint(position);
+        Vector3 pointInFaceSpace = transform.parent.InverseTransformPoint(transform.position);
         Vector3 pointIn3dSpace = face.transform.TransformPoint(pointInFaceSpace);
         return pointIn3dSpace;
     }

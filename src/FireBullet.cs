@@ -87,7 +87,7 @@ public class FireBullet : MonoBehaviour
 		}
 		
 		float angle = 0;
-		// Eight flames spaced 0.7853982 rad (45 degrees) apart form a full ring around the
+		// Eight flames spaced a quarter of PI (45 degrees) apart form a full ring around the
 		// character.
 		for (int i = 0; i < 8; ++i)
 		{
@@ -110,7 +110,7 @@ public class FireBullet : MonoBehaviour
 				
 				// The angle advances only when a particle was obtained, so a missing particle
 				// leaves a gap at the end of the ring rather than inside it.
-				angle += 0.7853982f;
+				angle += Mathf.PI / 4;
 			}
 		}
 	}

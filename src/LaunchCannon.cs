@@ -160,9 +160,9 @@ public class LaunchCannon : MonoBehaviour {
 		   && GameController.instance.characterMovingObject.currentFace == face)
 		{
 			Vector3 diff = suckInPoint.position - GameController.instance.character.transform.position;
-			float distance = diff.sqrMagnitude;
+			float sqrDistance = diff.sqrMagnitude;
 			// Squared distance, so this is a radius of about 1.3 units.
-			if(distance < 1.6899998f)
+			if(sqrDistance < 1.3f * 1.3f)
 			{
 				if(isRightWayUp()) suckIn();
 			}

@@ -5,6 +5,6 @@ namespace Com.Google.Android.Gms.Common.Api
 	/// </summary>
 	public interface ResultCallback<R> where R : Result
 	{
-		void onResult (R arg_Result_1);
+		void onResult (R result);
 	}
 }
