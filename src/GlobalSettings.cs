@@ -52,8 +52,8 @@ public class GlobalSettings : MonoBehaviour {
 	{			
 		if(instance == null)
 		{			
-			UnityEngine.Object levelObj = Resources.Load("GlobalSettings");
-			GameObject go = (GameObject)Instantiate(levelObj);
+			UnityEngine.Object prefab = Resources.Load("GlobalSettings");
+			GameObject go = (GameObject)Instantiate(prefab);
 			instance = go.GetComponent<GlobalSettings>();
 		}
 		

@@ -25,9 +25,9 @@ public class InGameButtons : MonoBehaviour
 		float screenRatio = (float)Screen.height / (float) Screen.width;
 		// UI height is taken as 640 times the screen's height-to-width ratio, e.g. 1136 at 1.775,
 		// giving posIn -523 and posOut -613.
-		float deviceWidth = 640 * screenRatio;
+		float deviceHeight = 640 * screenRatio;
 		
-		posIn = -deviceWidth / 2 + 45;
+		posIn = -deviceHeight / 2 + 45;
 		posOut = posIn - 90;
 		slideButtons.GetComponent<RectTransform>().localPosition = new Vector3 (0, posOut, 0);
 	}

@@ -649,10 +649,10 @@ public class LevelSelect : MonoBehaviour {
 		if(Input.GetMouseButtonDown(0))
 		{
 			float RATIO = 1.0f * Screen.height / Screen.width;
-			float TOP_HEADER_POSITION = 640 * RATIO;
+			float CANVAS_HEIGHT = 640 * RATIO;
 			// Converts the tap from 1136-high reference space into the canvas space used by the
 			// headers. Scrolling starts only between the headers' inner edges.
-			float RATIO_DIVIDE = 1136 / TOP_HEADER_POSITION;
+			float RATIO_DIVIDE = 1136 / CANVAS_HEIGHT;
 			float y = (getMouseScreen().y - (1136 / 2)) / RATIO_DIVIDE;
 			if(y > bottomHeader.GetComponent<RectTransform>().localPosition.y + 164)
 			{
@@ -934,10 +934,10 @@ public class LevelSelect : MonoBehaviour {
 			// The amplitude falls by 1 per 1.5 ticks from 22, so the shake lasts about 34 ticks.
 			// The node is then recentred and made clickable.
 			float amp = 22 - levelShakeTimer/1.5f;
-			float yVal = Mathf.Cos(levelShakeTimer/1) * amp;
-			float xVal = Mathf.Sin(levelShakeTimer/1) * amp;
+			float xVal = Mathf.Cos(levelShakeTimer/1) * amp;
+			float yVal = Mathf.Sin(levelShakeTimer/1) * amp;
 
-			level.GetComponent<RectTransform>().localPosition = new Vector3(yVal, xVal, 0);
+			level.GetComponent<RectTransform>().localPosition = new Vector3(xVal, yVal, 0);
 
 			levelShakeTimer ++;
 
@@ -1062,7 +1062,7 @@ public class LevelSelect : MonoBehaviour {
 
 	Vector2 getMouseScreen()
 	{
-		Vector2 result = (Vector2)Input.mousePosition;
+		Vector2 result = Input.mousePosition;
 		// Maps the mouse into a fixed 640x1136 reference space so thresholds do not depend on the
 		// device resolution.
 		result.x *= (640f / Screen.width);

@@ -145,7 +145,7 @@ public class MovingObject : MonoBehaviour {
 		// move object to new face
 		Face.TRANSITION_INFO newTransition = currentFace.getTransitionInfoForFace(newFace);
 		float oldRotation = transform.localEulerAngles.z;
-		Vector3 connectionDirection = (Vector3)(newTransition.v1_destFace-newTransition.v2_destFace);
+		Vector3 connectionDirection = newTransition.v1_destFace-newTransition.v2_destFace;
 		// The shared edge's direction turned 90 degrees, used to nudge the object 0.01 onto the
 		// new face so the next check doesn't send it straight back.
 		Vector3 moveOut = new Vector3(connectionDirection.y, -connectionDirection.x, 0);

@@ -18,8 +18,8 @@ public class RalnozoIntro : MonoBehaviour {
 		float currentAspectRatio = (float) Screen.height / (float) Screen.width;
 		// With a 16:9 screen (ratio about 1.778) this gives about 1.0, so the orthographic size
 		// stays near 189; taller screens get a larger size.
-		float targetOrthoSize = TARGET_ASPECT_RATIO / currentAspectRatio;
-		Camera.main.orthographicSize = 189.0f/targetOrthoSize;
+		float ratioDivide = TARGET_ASPECT_RATIO / currentAspectRatio;
+		Camera.main.orthographicSize = 189.0f/ratioDivide;
 		
 		// Creates the sound manager here so it exists before the first timed sound plays.
 		SoundManager.getInstance();

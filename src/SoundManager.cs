@@ -43,8 +43,8 @@ public class SoundManager : MonoBehaviour {
     public static SoundManager getInstance() {
         if (instance == null) {
 			Object obj = Resources.Load("sound manager");
-            GameObject oob = (GameObject)Instantiate(obj);
-            instance = oob.GetComponent<SoundManager>();
+            GameObject go = (GameObject)Instantiate(obj);
+            instance = go.GetComponent<SoundManager>();
         }
 
         return instance;
