@@ -34,7 +34,7 @@ public class Ending : MonoBehaviour
 	    // e.g. 213 at a ratio of 2.0.
 	    float unprojectedScreenRatio = (float)Screen.height / (float)Screen.width;
 	    float deltaRatio = multiplier / unprojectedScreenRatio;
-		Camera.main.orthographicSize = (float) (189 / deltaRatio); 
+		Camera.main.orthographicSize = 189 / deltaRatio; 
 		
 		totalStars = GlobalSettings.getInstance().getTotalStarsCollected();
 		

@@ -199,12 +199,12 @@ public class Exit : MonoBehaviour {
             if (random == 0)
             {
                 float angle = Random.Range(0f, Mathf.PI * 2);
-                Vector3 direction = transform.localPosition + new Vector3(Mathf.Cos(angle) * 1.2f, Mathf.Sin(angle) * 1.2f, 0);
-                GameObject particle = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().gateParticles, 0, direction, gameObject.GetComponent<MovingObject>().currentFace.face2d.transform);
+                Vector3 spawnPos = transform.localPosition + new Vector3(Mathf.Cos(angle) * 1.2f, Mathf.Sin(angle) * 1.2f, 0);
+                GameObject particle = Particles.getSharedInstance().addParticle(Particles.getSharedInstance().gateParticles, 0, spawnPos, gameObject.GetComponent<MovingObject>().currentFace.face2d.transform);
                 if (particle != null)
                 {
                     particle.GetComponent<AnimatedParticle>().reset();
-                    particle.GetComponent<AnimatedParticle>().direction = direction - transform.localPosition;
+                    particle.GetComponent<AnimatedParticle>().direction = spawnPos - transform.localPosition;
                 }
             }
         }
@@ -323,12 +323,12 @@ public class Exit : MonoBehaviour {
     {
         // Turns the gate's screen position into GAF space: centred on the screen, scaled by 2.9
         // times height over 1136, offset by -32, -42, with z fixed at 10.
-        Vector3 worldPosition = Camera.main.WorldToScreenPoint(getPosition3D());
-        worldPosition -= new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        worldPosition /= 2.9f * (Screen.height / 1136f);
-        worldPosition += new Vector3(-32, -42, 0);
+        Vector3 gafPosition = Camera.main.WorldToScreenPoint(getPosition3D());
+        gafPosition -= new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        gafPosition /= 2.9f * (Screen.height / 1136f);
+        gafPosition += new Vector3(-32, -42, 0);
 
-        worldPosition = new Vector3(worldPosition.x, worldPosition.y, 10);
-        return worldPosition;
+        gafPosition = new Vector3(gafPosition.x, gafPosition.y, 10);
+        return gafPosition;
     }
 }

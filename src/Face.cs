@@ -940,12 +940,12 @@ public class Face : MonoBehaviour
 
             // The low 16 bits index editorTileNames, which holds an empty entry at 0 so that the
             // 1-based ids line up with the names.
-            UInt32 num = index & 0x0000ffff;
+            UInt32 tileId = index & 0x0000ffff;
             // The layer is row-major with width W, so cell i = 11 on a W = 8 face lands at x = 3,
             // y = 1.
             int x = i % W;
             int y = i / W;
-            Vector2 tileWidthHeight = GameController.getEditorTileDimensions(editorTileNames[(int)num]);
+            Vector2 tileWidthHeight = GameController.getEditorTileDimensions(editorTileNames[(int)tileId]);
             float rotation = 0;
             bool flippedX = false;
             // These flags are tested in turn and a later one overwrites rotation, so when two are
@@ -966,7 +966,7 @@ public class Face : MonoBehaviour
             {
                 flippedX = true;
             }
-            createObject(editorTileNames[(int)num], x, y, (int)tileWidthHeight.x, (int)tileWidthHeight.y, rotation, flippedX);
+            createObject(editorTileNames[(int)tileId], x, y, (int)tileWidthHeight.x, (int)tileWidthHeight.y, rotation, flippedX);
             
         }
     }
@@ -1062,32 +1062,32 @@ public class Face : MonoBehaviour
 					if (nameStr.Length >= 7 && nameStr.Substring (nameStr.Length - 7) == "(Clone)") {
 						nameStr = nameStr.Substring (0, nameStr.Length - 7);
 					}
-					UInt32 num = (UInt32)names[nameStr];
+					UInt32 cellValue = (UInt32)names[nameStr];
 
                     // eulerAngles.z is 0 to 360, so the -90 written on load comes back here as
                     // about 270. A one-degree band on each side absorbs float drift.
                     if (getTile(x, y).transform.eulerAngles.z >= 89f && getTile(x, y).transform.eulerAngles.z < 91f)
                     {
-                        num |= (UInt32)0x80000000;
+                        cellValue |= 0x80000000;
                     }
                     else if (getTile(x, y).transform.eulerAngles.z >= 179f && getTile(x, y).transform.eulerAngles.z < 181f)
                     {
-                        num |= (UInt32)0x40000000;
+                        cellValue |= 0x40000000;
                     }
                     else if (getTile(x, y).transform.eulerAngles.z >= 269f && getTile(x, y).transform.eulerAngles.z < 271f)
                     {
-                        num |= (UInt32)0x20000000;
+                        cellValue |= 0x20000000;
                     }
                     // Only an exact -1 x scale counts as flipped, which is the value createObject
                     // sets for flippedX.
                     if (getTile(x, y).transform.localScale.x == -1f)
                     {
-                        num |= (UInt32)0x10000000;
+                        cellValue |= 0x10000000;
                     }
 
                     // Ids are written 1-based with the flags added on, so saving and loading give
                     // back the same tile name. A tile whose name is not in names throws here.
-                    toBeSavedStr += (num + 1).ToString() + ",";
+                    toBeSavedStr += (cellValue + 1).ToString() + ",";
                 }
                 else
                 {
@@ -1777,13 +1777,13 @@ public class Face : MonoBehaviour
         {
             // indexOrder walks the corners as (-,-), (-,+), (+,+), (+,-), so i = 0 to 3 gives the
             // LEFT, TOP, RIGHT and BOTTOM edges.
-            int indexThis1 = indexOrder[i];
-            int indexThis2 = indexOrder[(i + 1) % 4];
-            Vector2 thisFaceV1 = new Vector2(logicVertices[indexThis1].x, logicVertices[indexThis1].y) * quadScale;
-            Vector2 thisFaceV2 = new Vector2(logicVertices[indexThis2].x, logicVertices[indexThis2].y) * quadScale;
+            int indexSrc1 = indexOrder[i];
+            int indexSrc2 = indexOrder[(i + 1) % 4];
+            Vector2 srcFaceV1 = new Vector2(logicVertices[indexSrc1].x, logicVertices[indexSrc1].y) * quadScale;
+            Vector2 srcFaceV2 = new Vector2(logicVertices[indexSrc2].x, logicVertices[indexSrc2].y) * quadScale;
 
-            Vector3 tmpV1 = (Vector3)srcFace.transform.TransformPoint(thisFaceV1);
-            Vector3 tmpV2 = (Vector3)srcFace.transform.TransformPoint(thisFaceV2);
+            Vector3 tmpV1 = srcFace.transform.TransformPoint(srcFaceV1);
+            Vector3 tmpV2 = srcFace.transform.TransformPoint(srcFaceV2);
             for (int j = 0; j < logicVertices.Length; j++)
             {
                 int index1 = indexOrder[j];
@@ -1791,8 +1791,8 @@ public class Face : MonoBehaviour
                 Vector3 v1 = new Vector2(logicVertices[index1].x, logicVertices[index1].y) * quadScale;
                 Vector3 v2 = new Vector2(logicVertices[index2].x, logicVertices[index2].y) * quadScale;
 
-                Vector3 tmpV3 = (Vector3)transform.TransformPoint(v1);
-                Vector3 tmpV4 = (Vector3)transform.TransformPoint(v2);
+                Vector3 tmpV3 = transform.TransformPoint(v1);
+                Vector3 tmpV4 = transform.TransformPoint(v2);
 
                 bool sameEnds = false;
                 bool crossed = false;
