@@ -23,8 +23,8 @@ public class AlignCharacterOnGrid : MonoBehaviour {
 		// Tiles are 1.25 units wide and positions are centred on the face, so half the quad scale
 		// is added first; row index counts from the top. Results are clamped into 0..W-1.
 		if (xT == -1 || yT == -1) {
-			xT = (int)((transform.localPosition.x+face.quadScale/2f)/1.25f);
-			yT = face.W-1-(int)((transform.localPosition.y+face.quadScale/2f)/1.25f);
+			xT = (int)((transform.localPosition.x+face.quadScale/2f)/Face.tileSizeInMeters);
+			yT = face.W-1-(int)((transform.localPosition.y+face.quadScale/2f)/Face.tileSizeInMeters);
 			if (xT < 0) {
 				xT = 0;
 			}
@@ -123,7 +123,7 @@ public class AlignCharacterOnGrid : MonoBehaviour {
 			// When there is no tile to the character's left and it overhangs by more than half a
 			// unit, it is pulled one tile width back toward this tile.
 			if (chVec.x > 0.5f) {
-				Vector3 direction = new Vector3(-1.25f, 0f, 0f);
+				Vector3 direction = new Vector3(-Face.tileSizeInMeters, 0f, 0f);
 				direction = GameController.instance.character.transform.TransformVector(direction);
 				// Only the world axis the rotated offset mostly lies on is corrected, since the
 				// character may stand on any side of the face.
@@ -141,7 +141,7 @@ public class AlignCharacterOnGrid : MonoBehaviour {
 		}
 		if (next == null || (next.GetComponent<BreakableBlock>() != null && !next.activeInHierarchy)) {
 			if (chVec.x < -0.5f) {
-				Vector3 direction = new Vector3(1.25f, 0f, 0f);
+				Vector3 direction = new Vector3(Face.tileSizeInMeters, 0f, 0f);
 				direction = GameController.instance.character.transform.TransformVector(direction);
 				if (Mathf.Abs(direction.x) > 0.1f) {
 					GameController.instance.character.alignTarget = new Vector3(transform.position.x + direction.x, GameController.instance.character.transform.position.y, GameController.instance.character.transform.position.z);

@@ -39,8 +39,8 @@ public class Blade : MonoBehaviour
 	{
 		// Maps local position to a tile index on a 1.25 grid, offset by half the face size; rows
 		// count from the top, hence H-1 minus.
-		int xT = (int)((this.transform.localPosition.x+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/1.25f);
-		int yT = this.gameObject.GetComponent<MovingObject>().currentFace.H-1 - (int)((this.transform.localPosition.y+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/1.25f);
+		int xT = (int)((this.transform.localPosition.x+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/Face.tileSizeInMeters);
+		int yT = this.gameObject.GetComponent<MovingObject>().currentFace.H-1 - (int)((this.transform.localPosition.y+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/Face.tileSizeInMeters);
 		
 		return this.gameObject.GetComponent<MovingObject>().currentFace.getTile(xT, yT);
 	}
@@ -58,8 +58,8 @@ public class Blade : MonoBehaviour
 		if (this.gameObject.GetComponent<MovingObject>().currentFace.isCrushed)	
 			return;
 
-		float xP = (this.transform.localPosition.x+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/1.25f;
-		float yP = this.gameObject.GetComponent<MovingObject>().currentFace.H-1 - (int)((this.transform.localPosition.y+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/1.25f);
+		float xP = (this.transform.localPosition.x+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/Face.tileSizeInMeters;
+		float yP = this.gameObject.GetComponent<MovingObject>().currentFace.H-1 - (int)((this.transform.localPosition.y+this.gameObject.GetComponent<MovingObject>().currentFace.quadScale/2)/Face.tileSizeInMeters);
 
 		int xT = (int)Mathf.Floor(xP);
 		int yT = (int)Mathf.Floor(yP);

@@ -179,7 +179,7 @@ public class Character : MonoBehaviour {
 			} else {
 				Vector3 delta = new Vector3 (alignTarget.x - transform.position.x, alignTarget.y - transform.position.y, 0) / 2.5f;
 				transform.position += delta;
-				if (delta.magnitude < ((1.0f/16.0f)*(1.25f))) {
+				if (delta.magnitude < ((1.0f/16.0f)*Face.tileSizeInMeters)) {
 					alignTimer = 0;
 				}
 				if (gameObject.GetComponent<MovingObject> ().currentFace != alignStartFace) {

@@ -574,7 +574,7 @@ public class EditorController : MonoBehaviour
                 selectedFace.setTile(tileX, tileY, null);
                 // One cell is 1.25 local units; grid Y grows downward, so local y moves opposite
                 // to tileY.
-                selectedObject.transform.localPosition += new Vector3(1.25f, 0, 0);
+                selectedObject.transform.localPosition += new Vector3(Face.tileSizeInMeters, 0, 0);
             }
 
             // down/right
@@ -589,7 +589,7 @@ public class EditorController : MonoBehaviour
                 }
                 selectedFace.setTile(selectedTileX, selectedTileY, selectedFace.getTile(tileX, tileY));
                 selectedFace.setTile(tileX, tileY, null);
-                selectedObject.transform.localPosition += new Vector3(0, -1.25f, 0);
+                selectedObject.transform.localPosition += new Vector3(0, -Face.tileSizeInMeters, 0);
             }
 
             // down/left
@@ -604,7 +604,7 @@ public class EditorController : MonoBehaviour
                 }
                 selectedFace.setTile(selectedTileX, selectedTileY, selectedFace.getTile(tileX, tileY));
                 selectedFace.setTile(tileX, tileY, null);
-                selectedObject.transform.localPosition += new Vector3(-1.25f, 0, 0);
+                selectedObject.transform.localPosition += new Vector3(-Face.tileSizeInMeters, 0, 0);
             }
 
             // up/left
@@ -619,7 +619,7 @@ public class EditorController : MonoBehaviour
                 }
                 selectedFace.setTile(selectedTileX, selectedTileY, selectedFace.getTile(tileX, tileY));
                 selectedFace.setTile(tileX, tileY, null);
-                selectedObject.transform.localPosition += new Vector3(0, 1.25f, 0);
+                selectedObject.transform.localPosition += new Vector3(0, Face.tileSizeInMeters, 0);
             }
         }
     }
@@ -722,8 +722,8 @@ public class EditorController : MonoBehaviour
 
             // Cells are 1.25 units; Y is flipped so row 0 is the top. Results are clamped to the
             // face size because hits on the edge can fall just outside.
-            selectedTileX = (int)(hitPoint.x / 1.25f);
-            selectedTileY = searchFace.GetComponent<Face>().W - 1 - (int)(hitPoint.y / 1.25f);
+            selectedTileX = (int)(hitPoint.x / Face.tileSizeInMeters);
+            selectedTileY = searchFace.GetComponent<Face>().W - 1 - (int)(hitPoint.y / Face.tileSizeInMeters);
 
             if (selectedTileX > searchFace.GetComponent<Face>().W - 1)
                 selectedTileX = searchFace.GetComponent<Face>().W - 1;

@@ -20,16 +20,16 @@ public class StaticObjectOnConveyorBelt : MonoBehaviour
 				// Start shifts the object 1.25 units in world space toward offsetDir, once.
 				EditorController.DIRECTION dir = offsetDir;
 				if(dir==EditorController.DIRECTION.UP) {
-					transform.position += new Vector3(0, 1.25f,0);
+					transform.position += new Vector3(0, Face.tileSizeInMeters,0);
 				}
 				if(dir==EditorController.DIRECTION.DOWN) {
-					transform.position += new Vector3(0, -1.25f,0);
+					transform.position += new Vector3(0, -Face.tileSizeInMeters,0);
 				}
 				if(dir==EditorController.DIRECTION.RIGHT) {
-					transform.position += new Vector3(1.25f, 0,0);
+					transform.position += new Vector3(Face.tileSizeInMeters, 0,0);
 				}
 				if(dir==EditorController.DIRECTION.LEFT) {
-					transform.position += new Vector3(-1.25f, 0,0);
+					transform.position += new Vector3(-Face.tileSizeInMeters, 0,0);
 				}
 		}
 		
