@@ -38,7 +38,7 @@ public class AdUnit : MonoBehaviour {
 	IEnumerator LoadImage(WWW www) {
 		yield return www;
 		if(www != null && www.error == null) {
-			image = (Texture2D)www.texture;
+			image = www.texture;
 		}
 	}
 }

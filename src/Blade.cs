@@ -139,11 +139,11 @@ public class Blade : MonoBehaviour
 					Vector3 dirToStart = tile.start.position-this.transform.position;
 					dirToStart.Normalize();
 					
-					Vector3 startToEndDir = tile.start.position-tile.end.position;
-					startToEndDir.Normalize();
+					Vector3 endToStartDir = tile.start.position-tile.end.position;
+					endToStartDir.Normalize();
 					// The same test at an end point flips direction so the blade travels back
 					// along the path.
-					if (Face.dotProd(dirToStart, startToEndDir) < 0.5f)
+					if (Face.dotProd(dirToStart, endToStartDir) < 0.5f)
 					{
 						this.reverse = !this.reverse;
 					}
@@ -154,9 +154,9 @@ public class Blade : MonoBehaviour
 					Vector3 dirToEnd = tile.end.position-this.transform.position;
 					dirToEnd.Normalize();
 					
-					Vector3 endToStartDir = tile.end.position-tile.start.position;
-					endToStartDir.Normalize();
-					if (Face.dotProd(dirToEnd, endToStartDir) < 0.5f)
+					Vector3 startToEndDir = tile.end.position-tile.start.position;
+					startToEndDir.Normalize();
+					if (Face.dotProd(dirToEnd, startToEndDir) < 0.5f)
 					{
 						this.reverse = !this.reverse;
 					}

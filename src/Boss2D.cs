@@ -142,11 +142,11 @@ public class Boss2D : MonoBehaviour
 
         // The 3D point is converted into the face's own space. Only x and y are kept, so the boss
         // sits flat on the face at z = 0.
-        Vector3 localPosLocal = face.transform.InverseTransformPoint(position3D);
+        Vector3 localPos = face.transform.InverseTransformPoint(position3D);
         GetComponent<MovingObject>().switchFace(face, true);
         // Local position and rotation are assigned after switchFace, because the coordinates were
         // taken relative to this face.
-        transform.localPosition = new Vector3(localPosLocal.x, localPosLocal.y, 0f);
+        transform.localPosition = new Vector3(localPos.x, localPos.y, 0f);
         transform.localRotation = rotation;
 
         Camera.main.GetComponent<CameraController>().screenShake(1.2f, 1.2f, 1.2f);
@@ -187,11 +187,11 @@ public class Boss2D : MonoBehaviour
         // bobs slowly: a period of about 88 ticks with amplitude 0.25.
         if ((glassHitTimer > 0) && (glassHitTimer < 60))
         {
-            spriteObject.transform.localPosition = new Vector3(0f, Mathf.Cos(((float) bobTimer) * 1.2f) / 7f, 0f);
+            spriteObject.transform.localPosition = new Vector3(0f, Mathf.Cos(bobTimer * 1.2f) / 7f, 0f);
         }
         else
         {
-            spriteObject.transform.localPosition = new Vector3(0f, Mathf.Cos(((float) bobTimer) / 14f) / 4f, 0f);
+            spriteObject.transform.localPosition = new Vector3(0f, Mathf.Cos(bobTimer / 14f) / 4f, 0f);
         }
 
         if (lastFace != GetComponent<MovingObject>().currentFace)
@@ -787,28 +787,28 @@ public class Boss2D : MonoBehaviour
 
         float angle = transform.localEulerAngles.z;
         float characterAngle = GameController.instance.character.transform.localEulerAngles.z;
-        float angle2 = Face.minimumAngleDegrees(angle - characterAngle);
+        float relativeAngle = Face.minimumAngleDegrees(angle - characterAngle);
 
         // The relative angle is snapped to 0, ±90 or 180 with a 10° tolerance. A hit that is still
         // at 0 never breaks glass.
-        if ((angle2 > 170f) || (angle2 < -170f))
+        if ((relativeAngle > 170f) || (relativeAngle < -170f))
         {
-            angle2 = 180f;
+            relativeAngle = 180f;
         } 
-        else if (angle2 > 80f)
+        else if (relativeAngle > 80f)
         {
-            angle2 = 90f;
+            relativeAngle = 90f;
         }
-        else if (angle2 < -80f)
+        else if (relativeAngle < -80f)
         {
-            angle2 = -90f;
+            relativeAngle = -90f;
         }
         else
         {
-            angle2 = 0;
+            relativeAngle = 0;
         }
 
-        if (angle2 == 0f)
+        if (relativeAngle == 0f)
         {
             deadly = false;
         }
@@ -819,7 +819,7 @@ public class Boss2D : MonoBehaviour
 
         // The player must be far enough below the boss in their own frame: at least 2.5 units when
         // upside down, otherwise 1.6.
-        if (angle2 == 180f)
+        if (relativeAngle == 180f)
         {
             if (relativePos.y < 2.5f)
             {

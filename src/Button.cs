@@ -55,9 +55,9 @@ public class Button : MonoBehaviour {
 			// On the cannon level, the button on "small cube (17)" starts pressed, so only one of
 			// the two cannon buttons is live at a time.
 			if (levelIsCannon) {
-				Polyhedron button = GameController.instance.level.getPolyhedron("small cube (17)");
-				Face face = button.getFace("front");
-				Button bt = face.button;
+				Polyhedron buttonCube = GameController.instance.level.getPolyhedron("small cube (17)");
+				Face cubeFace = buttonCube.getFace("front");
+				Button bt = cubeFace.button;
 				bt.deactivate();
 			}
 
@@ -120,15 +120,15 @@ public class Button : MonoBehaviour {
 
 				dir = -face.transform.right;
 
-				Polyhedron button = GameController.instance.level.getPolyhedron("small cube (16)");
-				Face cubeFace = button.getFace("front");
+				Polyhedron buttonCube = GameController.instance.level.getPolyhedron("small cube (16)");
+				Face cubeFace = buttonCube.getFace("front");
 				Button bt = cubeFace.button;
 				bt.activate();
 			} else {
 				dir = face.transform.right;
 
-				Polyhedron button = GameController.instance.level.getPolyhedron("small cube (17)");
-				Face cubeFace = button.getFace("front");
+				Polyhedron buttonCube = GameController.instance.level.getPolyhedron("small cube (17)");
+				Face cubeFace = buttonCube.getFace("front");
 				Button bt = cubeFace.button;
 				bt.activate();
 			}

@@ -275,36 +275,36 @@ public class CameraController : MonoBehaviour
 		cameraTargetLine.Normalize();
 
 
-		Vector3 tmp1 = Vector3.zero;
+		Vector3 desiredPos = Vector3.zero;
 		if ( cameraLevelSettings.useForcedPosition )
 		{
 			if ( cameraLevelSettings.target != null )
 			{
-				tmp1 = cameraLevelSettings.target.transform.position + cameraTargetLine * cameraLevelSettings.distance;
+				desiredPos = cameraLevelSettings.target.transform.position + cameraTargetLine * cameraLevelSettings.distance;
 			}
 			else
 			{
-				tmp1 =cameraLevelSettings.targetPoint + cameraTargetLine * cameraLevelSettings.distance;
+				desiredPos =cameraLevelSettings.targetPoint + cameraTargetLine * cameraLevelSettings.distance;
 			}
 		}
 		else
 		{
-			tmp1 = ch.getCharacter3D().transform.position + cameraTargetLine * cameraLevelSettings.distance;
+			desiredPos = ch.getCharacter3D().transform.position + cameraTargetLine * cameraLevelSettings.distance;
 		}
 
 		// Clamping the height changes the line as well, so that easing and rotation follow the
 		// clamped position.
-		if ( GameController.instance.level.useCameraMin && tmp1.y < GameController.instance.level.cameraMin )
+		if ( GameController.instance.level.useCameraMin && desiredPos.y < GameController.instance.level.cameraMin )
 		{
-			tmp1 = new Vector3( tmp1.x, GameController.instance.level.cameraMin, tmp1.z );
-			cameraTargetLine = tmp1 - ch.getCharacter3D().transform.position;
+			desiredPos = new Vector3( desiredPos.x, GameController.instance.level.cameraMin, desiredPos.z );
+			cameraTargetLine = desiredPos - ch.getCharacter3D().transform.position;
 			cameraTargetLine.Normalize();
 		}
 
-		if (  GameController.instance.level.useCameraMax && tmp1.y > GameController.instance.level.cameraMax )
+		if (  GameController.instance.level.useCameraMax && desiredPos.y > GameController.instance.level.cameraMax )
 		{
-			tmp1 = new Vector3( tmp1.x, GameController.instance.level.cameraMax, tmp1.z );
-			cameraTargetLine = tmp1 - ch.getCharacter3D().transform.position;
+			desiredPos = new Vector3( desiredPos.x, GameController.instance.level.cameraMax, desiredPos.z );
+			cameraTargetLine = desiredPos - ch.getCharacter3D().transform.position;
 			cameraTargetLine.Normalize();
 		}
 	 

@@ -112,7 +112,7 @@ public class CannonCustomRotation : MonoBehaviour
 		}
 
 		// Table and Cube are on the same plane
-		bool targetIsABomb = false;
+		bool aimAtCharacter = false;
 		// On the character's face, or with no outside edge, the cannon aims straight at the
 		// character; on the player's face it also fires at any angle.
 		if ( face == GameController.instance.characterMovingObject.currentFace ||
@@ -127,12 +127,12 @@ public class CannonCustomRotation : MonoBehaviour
 
 			neighborFaceLineShooter.Normalize();
 			if ( face == GameController.instance.characterMovingObject.currentFace )
-				targetIsABomb = true;
+				aimAtCharacter = true;
 		}
 
 		if ( neighborFaceLineShooter != Vector3.zero )
 		{
-			if ( targetIsABomb )
+			if ( aimAtCharacter )
 			{
 				rotationTarget = Mathf.Atan2(neighborFaceLineShooter.y, neighborFaceLineShooter.x);
 				rotationTarget *= Mathf.Rad2Deg;
@@ -161,14 +161,14 @@ public class CannonCustomRotation : MonoBehaviour
 			// way, overwriting it below.
 			transform.localEulerAngles = new Vector3( 0, 0, rotationTarget );
 			
-			float val1 = Face.minimumAngleDegrees( rotationTarget - rotation );
+			float angleDiff = Face.minimumAngleDegrees( rotationTarget - rotation );
 			float margin = 6;
-			if ( Mathf.Abs( val1 ) <= margin )
+			if ( Mathf.Abs( angleDiff ) <= margin )
 			{
 				rotation = rotationTarget;
 			}
 			else
-			if ( val1 > 0 )
+			if ( angleDiff > 0 )
 			{
 				rotation += margin;
 			}
