@@ -67,7 +67,7 @@ public class ShardCounter : MonoBehaviour
 		if(shakeTimer>0){
 			// Cosine of the step count oscillates while the amplitude drops by 0.4 per step; from
 			// 15.5 the shake lasts about 39 steps.
-			transform.position = position + shakeDirection*((float)Mathf.Cos((float)shakeTimer/1.0f)*shakeAmplitude);
+			transform.position = position + shakeDirection*(Mathf.Cos((float)shakeTimer/1.0f)*shakeAmplitude);
 			shakeTimer++;
 			shakeAmplitude-=0.4f;
 			if(shakeAmplitude <= 0.0f){

@@ -174,7 +174,7 @@ public class Spinner : MonoBehaviour
 					release();
 				}
 
-				Polyhedron polyhedron2 = face.transform.parent.gameObject.GetComponent<Polyhedron>();
+				Polyhedron facePolyhedron = face.transform.parent.gameObject.GetComponent<Polyhedron>();
 				Vector3 v = face.transform.TransformVector(transform.up);
 				if(spinningVelocity>0) {
 					if(dropTowerLevel) {
@@ -194,24 +194,23 @@ public class Spinner : MonoBehaviour
 					}
 
 					if(cannonTravelLevel) {
-						polyhedron2.transform.position += v * spinningVelocity / 500;
+						facePolyhedron.transform.position += v * spinningVelocity / 500;
 					}
 
 					if(ARCannonLevel) {
-						polyhedron2.transform.position += face.transform.forward * spinningVelocity / 500 * GameController.instance.level.AR_SCALE;
+						facePolyhedron.transform.position += face.transform.forward * spinningVelocity / 500 * GameController.instance.level.AR_SCALE;
 					}
 				}
 
 				// With no one docked and the character alive, the cannon level drifts the
 				// polyhedron back at 5/290 units per frame.
 				if(dockTimer==0 && GameController.instance.character.deadTimer==0 && cannonTravelLevel) {
-					polyhedron2.transform.position -= v * 5f/290;
+					facePolyhedron.transform.position -= v * 5f/290;
 				}
 
-				Polyhedron polyhedron3 = face.transform.parent.gameObject.GetComponent<Polyhedron>();
 				// Speed is shown to the polyhedron at 1/120 of spin velocity, so 0 whenever
 				// undocked.
-				polyhedron3.currentSpeed = spinningVelocity/120;
+				facePolyhedron.currentSpeed = spinningVelocity/120;
 		}
 
 		void dock() {			

@@ -27,8 +27,8 @@ public class Star : MonoBehaviour
 			// the face transform.
 			Vector3 starPos = new Vector3 (transform.localPosition.x, transform.localPosition.y, 0);
 			Face starFace = gameObject.GetComponent<MovingObject> ().currentFace;
-			Vector3 starScreenPos = starFace.transform.TransformPoint (starPos);
+			Vector3 starWorldPos = starFace.transform.TransformPoint (starPos);
 			GameController.collectStar (GlobalSettings.getInstance ().levelNumber);
-			GameController.instance.UI_star.travelToCorner (starScreenPos);
+			GameController.instance.UI_star.travelToCorner (starWorldPos);
 		}
 }

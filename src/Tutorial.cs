@@ -70,35 +70,35 @@ public class Tutorial : MonoBehaviour {
 		if(introLevel) {
 			// The cube and face names must exist in the level, as the returned Polyhedron is used
 			// without a null check.
-			Polyhedron cube4 = GameController.instance.level.getPolyhedron("cube (4)");
-			faceToStartJump = cube4.getFace("back");
+			Polyhedron cube = GameController.instance.level.getPolyhedron("cube (4)");
+			faceToStartJump = cube.getFace("back");
 			Polyhedron cube12 = GameController.instance.level.getPolyhedron("cube (12)");
 			facesToStopJump.Add(cube12.getFace("back"));
 			facesToStopJump.Add(cube12.getFace("front"));
 			facesToStopJump.Add(cube12.getFace("left"));
 			facesToStopJump.Add(cube12.getFace("right"));
 
-			cube4 = GameController.instance.level.getPolyhedron("cube (6)");
-			facesToShowExit.Add(cube4.getFace("top"));
-			cube4 = GameController.instance.level.getPolyhedron("cube (7)");
-			facesToShowExit.Add(cube4.getFace("top"));
-			cube4 = GameController.instance.level.getPolyhedron("cube (8)");
-			facesToShowExit.Add(cube4.getFace("top"));
-			cube4 = GameController.instance.level.getPolyhedron("cube (9)");
-			facesToShowExit.Add(cube4.getFace("top"));
-			cube4 = GameController.instance.level.getPolyhedron("cube (10)");
-			facesToShowExit.Add(cube4.getFace("top"));
+			cube = GameController.instance.level.getPolyhedron("cube (6)");
+			facesToShowExit.Add(cube.getFace("top"));
+			cube = GameController.instance.level.getPolyhedron("cube (7)");
+			facesToShowExit.Add(cube.getFace("top"));
+			cube = GameController.instance.level.getPolyhedron("cube (8)");
+			facesToShowExit.Add(cube.getFace("top"));
+			cube = GameController.instance.level.getPolyhedron("cube (9)");
+			facesToShowExit.Add(cube.getFace("top"));
+			cube = GameController.instance.level.getPolyhedron("cube (10)");
+			facesToShowExit.Add(cube.getFace("top"));
 
 		}
 
 		if(AR_introLevel) {
-			Polyhedron cube4 = GameController.instance.level.getPolyhedron("cube (3)");
-			faceToStartJump = cube4.getFace("front");
-			cube4 = GameController.instance.level.getPolyhedron("cube (3)");
-			facesToStopJump.Add(cube4.getFace("top"));
+			Polyhedron cube = GameController.instance.level.getPolyhedron("cube (3)");
+			faceToStartJump = cube.getFace("front");
+			cube = GameController.instance.level.getPolyhedron("cube (3)");
+			facesToStopJump.Add(cube.getFace("top"));
 
-			cube4 = GameController.instance.level.getPolyhedron("cube");
-			facesToShowExit.Add(cube4.getFace("back"));
+			cube = GameController.instance.level.getPolyhedron("cube");
+			facesToShowExit.Add(cube.getFace("back"));
 		}
 
 		if(gravitySwitchLevel) {

@@ -86,8 +86,7 @@ public class WalkerEnemy : MonoBehaviour
 								turnAround();
 						}
 						bool offFace = false;
-						Vector3 groundPoint;
-						groundPoint = forwardGround.position;
+						Vector3 groundPoint = forwardGround.position;
 						groundPoint = gameObject.GetComponent<MovingObject>().currentFace.face2d.transform.InverseTransformPoint(groundPoint);
 						// Ground beyond the face edge is not treated as a ledge, so walkers cross
 						// cube edges instead of turning.
